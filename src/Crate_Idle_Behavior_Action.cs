@@ -1,0 +1,26 @@
+using UnityEngine;
+
+/// <summary>
+/// Crate behaviour slot with no idle logic of its own.
+/// </summary>
+public class Crate_Idle_Behavior_Action : AIBehavior {
+
+    protected override void Start() {
+        base.Start();
+    }
+
+    protected override void EnterBehavior(params object[] parameters) {
+    }
+
+    protected override void ExitBehavior() {
+
+    }
+
+    protected override void UpdateBehavior() {
+
+    }
+
+    protected override void LateUpdateBehavior() {
+
+    }
+}
