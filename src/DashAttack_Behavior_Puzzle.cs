@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameDataEditor;
 
 /// <summary>
 /// Green enemy for puzzle mode that dashes across tiles

@@ -1,7 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 
-using HedgehogTeam.EasyTouch;
 
 /// <summary>
 /// A death ball caught by a player: time slows, arrows show the open directions and a swipe throws

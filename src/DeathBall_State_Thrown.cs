@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using FullInspector;
 
 /// <summary>
 /// State for a ball flying across the grid one tile at a time; every blocked path ends in the

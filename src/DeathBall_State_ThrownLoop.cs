@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using FullInspector;
 
 /// <summary>
 /// Flight after passing through a portal; it switches back to THROWN on the first empty tile.

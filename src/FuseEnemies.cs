@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using MisaLia;
 
 /// <summary>
 /// Static helpers for finding, breaking up and cleaning up groups of same-coloured enemies that

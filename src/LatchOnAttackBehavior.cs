@@ -1,5 +1,4 @@
 using System.Collections;
-using PowerPuff.Common;
 using UnityEngine;
 using DG.Tweening;
 

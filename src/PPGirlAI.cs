@@ -1,5 +1,4 @@
 using UnityEngine;
-using DarkTonic.MasterAudio;
 
 [DisallowMultipleComponent]
 public class PPGirlAI:MonoBehaviour {

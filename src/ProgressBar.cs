@@ -1,9 +1,6 @@
 using System;
 using System.Collections;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using UnityEngine;
-using TouchScript.Gestures;
 using DG.Tweening;
 
 /// <summary>

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using DG.Tweening;
 
 /// <summary>
 /// Ranged attack: moves 120 units above or below the target, opens a counter window, then fires a

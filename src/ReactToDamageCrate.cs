@@ -1,5 +1,4 @@
 using UnityEngine;
-using FullInspector;
 
 /// <summary>
 /// Crates simply pass damage on to their health.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using BitStrap;
 
 //simple class for rotating the selection circle behind the AC at a constant speed, and scaling it up while an attack charges.
 public class SelectionCircle : MonoBehaviour

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using FullInspector;
 
 /// <summary>
 /// Blossom's shield lasts countdownDuration seconds in exploration or countdownTurns player turns

@@ -1,0 +1,75 @@
+// The host's input script: one command a line (see README.md); it drives the engine stand-in's frames and input.
+using System;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+
+namespace GameHost
+{
+    public class ScriptRunner
+    {
+        readonly TextWriter output;
+
+        public ScriptRunner(TextWriter output)
+        {
+            this.output = output;
+            UnityEngine.Debug.Output = output;
+            Engine.SceneBuilder = Scenes.Build;
+        }
+
+        static float Num(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+        /// <summary>Runs one command of the script.</summary>
+        public void Run(string line)
+        {
+            int hash = line.IndexOf('#');
+            if (hash >= 0) line = line.Substring(0, hash);
+            string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (w.Length == 0) return;
+            output.WriteLine("> " + string.Join(" ", w));
+            switch (w[0])
+            {
+                case "scene":
+                    Scenes.Arguments = w;
+                    Engine.LoadScene(w[1]);
+                    Engine.Step();
+                    break;
+                case "wait":
+                    Engine.Run(Num(w[1]));
+                    break;
+                case "orient":
+                    Input.deviceOrientation = (DeviceOrientation)Enum.Parse(typeof(DeviceOrientation), w[1]);
+                    Engine.Step();
+                    break;
+                case "key":
+                    KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), w[1]);
+                    Input.SetKey(key, true);
+                    Engine.Step();
+                    Input.SetKey(key, false);
+                    Engine.Step();
+                    break;
+                case "touch":
+                    Pointer.Down(new Vector2(Num(w[1]), Num(w[2])));
+                    break;
+                case "drag":
+                    Pointer.Drag(new Vector2(Num(w[1]), Num(w[2])));
+                    break;
+                case "release":
+                    Pointer.Up();
+                    break;
+                case "tap":
+                    Pointer.Tap(Pointer.CellOnScreen(Num(w[1]), Num(w[2])));
+                    break;
+                case "swipe":
+                    Pointer.Swipe(Pointer.CellOnScreen(Num(w[1]), Num(w[2])), Pointer.CellOnScreen(Num(w[3]), Num(w[4])));
+                    break;
+                case "show":
+                    Show.Print(output);
+                    break;
+                default:
+                    output.WriteLine("unknown command: " + w[0]);
+                    break;
+            }
+        }
+    }
+}

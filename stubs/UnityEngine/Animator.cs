@@ -1,0 +1,66 @@
+// Stand-in for the Unity engine: Animator holds its current state and parameters; states last a fixed
+// length of time (no clips are here), so a state's normalizedTime runs from 0 to 1 over that length.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
+
+    public struct AnimatorStateInfo
+    {
+        internal string stateName;
+        internal float stateTime;
+        internal float stateLength;
+
+        public bool IsName(string name) { return stateName == name || (stateName != null && stateName.EndsWith("." + name)); }
+
+        public float normalizedTime { get { return stateLength > 0 ? stateTime / stateLength : 1f; } }
+
+        public float length { get { return stateLength; } }
+    }
+
+    public class Animator : Behaviour
+    {
+        /// <summary>How long a state plays, since no clips are here.</summary>
+        public const float DefaultStateLength = 1f;
+
+        public float speed = 1f;
+        public AnimatorUpdateMode updateMode;
+        public string defaultState = "";
+        [System.NonSerialized] string state;
+        [System.NonSerialized] float stateTime;
+        [System.NonSerialized] readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+
+        public string currentState { get { return state ?? defaultState; } }
+
+        public void Play(string stateName) { Play(stateName, -1, 0f); }
+
+        public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
+
+        public void Play(string stateName, int layer, float normalizedTime)
+        {
+            state = stateName;
+            stateTime = normalizedTime * DefaultStateLength;
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return new AnimatorStateInfo { stateName = currentState, stateTime = stateTime, stateLength = DefaultStateLength };
+        }
+
+        public void SetBool(string name, bool value) { parameters[name] = value; }
+
+        public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && (bool)v; }
+
+        public void SetTrigger(string name) { parameters[name] = true; }
+
+        public void SetFloat(string name, float value) { parameters[name] = value; }
+
+        public void SetInteger(string name, int value) { parameters[name] = value; }
+
+        void Update()
+        {
+            stateTime += (updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime) * speed;
+        }
+    }
+}

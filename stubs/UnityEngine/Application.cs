@@ -1,0 +1,23 @@
+// Stand-in for the Unity engine: Application (scene loading through the Engine, platform flags).
+namespace UnityEngine
+{
+    public static class Application
+    {
+        public static bool isEditor { get { return false; } }
+
+        public static bool isPlaying { get { return true; } }
+
+        public static string loadedLevelName { get { return Engine.LoadedLevel; } }
+
+        public static int targetFrameRate { get; set; } = 30;
+
+        public static string persistentDataPath { get { return System.IO.Directory.GetCurrentDirectory(); } }
+
+        /// <summary>Unloads the scene at the end of this frame and has the host build the named one.</summary>
+        public static void LoadLevel(string name) { Engine.RequestLoad(name); }
+
+        public static void Quit() { }
+
+        public static void OpenURL(string url) { }
+    }
+}

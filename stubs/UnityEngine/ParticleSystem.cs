@@ -1,0 +1,51 @@
+// Stand-in for the Unity engine: ParticleSystem holds whether it plays and its settings, and emits nothing.
+namespace UnityEngine
+{
+    public class ParticleSystem : Component
+    {
+        public float duration = 5f;
+        public bool loop = true;
+        public bool playOnAwake = true;
+        public Color startColor = Color.white;
+        [System.NonSerialized] bool playing;
+        [System.NonSerialized] float startedAt;
+
+        public bool isPlaying { get { return playing && (loop || Time.time - startedAt < duration); } }
+
+        public bool isStopped { get { return !isPlaying; } }
+
+        public void Play() { Play(true); }
+
+        public void Play(bool withChildren)
+        {
+            playing = true;
+            startedAt = Time.time;
+            if (withChildren) foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>()) if (p != this) p.Play(false);
+        }
+
+        public void Stop() { Stop(true); }
+
+        public void Stop(bool withChildren)
+        {
+            playing = false;
+            if (withChildren) foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>()) if (p != this) p.Stop(false);
+        }
+
+        public void Pause() { playing = false; }
+
+        public void Clear() { }
+
+        public MainModule main { get { return new MainModule(this); } }
+
+        public struct MainModule
+        {
+            readonly ParticleSystem system;
+            internal MainModule(ParticleSystem system) { this.system = system; }
+            public float duration { get { return system.duration; } }
+            public bool loop { get { return system.loop; } set { system.loop = value; } }
+            public Color startColor { get { return system.startColor; } set { system.startColor = value; } }
+        }
+
+        void Awake() { if (playOnAwake) Play(false); }
+    }
+}

@@ -1,0 +1,130 @@
+// Stand-in for the Unity engine: Random, a seedable global random source (seed 0 at start, so runs repeat).
+using System;
+
+namespace UnityEngine
+{
+    public static class Random
+    {
+        static System.Random generator = new System.Random(0);
+        static int currentSeed = 0;
+
+        public static void InitState(int seed)
+        {
+            currentSeed = seed;
+            generator = new System.Random(seed);
+        }
+
+        public static int seed
+        {
+            get { return currentSeed; }
+            set { InitState(value); }
+        }
+
+        // Uniform in 0..1 with both ends reachable (2^24 + 1 evenly spaced steps).
+        public static float value
+        {
+            get { return generator.Next(0, 0x1000001) / 16777216f; }
+        }
+
+        static double NextDouble()
+        {
+            return generator.NextDouble();
+        }
+
+        public static float Range(float minInclusive, float maxInclusive)
+        {
+            float t = value;
+            if (t >= 1f)
+                return maxInclusive;
+            return minInclusive + (maxInclusive - minInclusive) * t;
+        }
+
+        // max is exclusive; when max <= min the result is min.
+        public static int Range(int minInclusive, int maxExclusive)
+        {
+            if (maxExclusive <= minInclusive)
+                return minInclusive;
+            return generator.Next(minInclusive, maxExclusive);
+        }
+
+        public static Vector2 insideUnitCircle
+        {
+            get
+            {
+                double angle = NextDouble() * 2.0 * Math.PI;
+                double radius = Math.Sqrt(NextDouble());
+                return new Vector2((float)(Math.Cos(angle) * radius), (float)(Math.Sin(angle) * radius));
+            }
+        }
+
+        public static Vector3 onUnitSphere
+        {
+            get
+            {
+                double z = NextDouble() * 2.0 - 1.0;
+                double angle = NextDouble() * 2.0 * Math.PI;
+                double r = Math.Sqrt(Math.Max(0.0, 1.0 - z * z));
+                return new Vector3((float)(r * Math.Cos(angle)), (float)(r * Math.Sin(angle)), (float)z);
+            }
+        }
+
+        public static Vector3 insideUnitSphere
+        {
+            get
+            {
+                Vector3 dir = onUnitSphere;
+                float radius = (float)Math.Cbrt(NextDouble());
+                return dir * radius;
+            }
+        }
+
+        // Uniformly distributed rotation.
+        public static Quaternion rotation
+        {
+            get
+            {
+                double u1 = NextDouble();
+                double u2 = NextDouble() * 2.0 * Math.PI;
+                double u3 = NextDouble() * 2.0 * Math.PI;
+                double a = Math.Sqrt(1.0 - u1);
+                double b = Math.Sqrt(u1);
+                return new Quaternion((float)(a * Math.Sin(u2)), (float)(a * Math.Cos(u2)), (float)(b * Math.Sin(u3)), (float)(b * Math.Cos(u3)));
+            }
+        }
+
+        public static Quaternion rotationUniform
+        {
+            get { return rotation; }
+        }
+
+        public static Color ColorHSV()
+        {
+            return ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
+        }
+
+        public static Color ColorHSV(float hueMin, float hueMax)
+        {
+            return ColorHSV(hueMin, hueMax, 0f, 1f, 0f, 1f, 1f, 1f);
+        }
+
+        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax)
+        {
+            return ColorHSV(hueMin, hueMax, saturationMin, saturationMax, 0f, 1f, 1f, 1f);
+        }
+
+        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax)
+        {
+            return ColorHSV(hueMin, hueMax, saturationMin, saturationMax, valueMin, valueMax, 1f, 1f);
+        }
+
+        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)
+        {
+            float h = Mathf.Lerp(hueMin, hueMax, value);
+            float s = Mathf.Lerp(saturationMin, saturationMax, value);
+            float v = Mathf.Lerp(valueMin, valueMax, value);
+            Color c = Color.HSVToRGB(h, s, v, true);
+            c.a = Mathf.Lerp(alphaMin, alphaMax, value);
+            return c;
+        }
+    }
+}
