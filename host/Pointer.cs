@@ -15,7 +15,9 @@ namespace GameHost
             Input.SetTouches(new Touch { fingerId = 0, position = position, deltaPosition = position - last, phase = phase, tapCount = 1 });
             last = position;
             Engine.Step();
+            // A finger that stays down is stationary in the frames that follow, until the next command.
             if (phase == TouchPhase.Ended) Input.SetTouches();
+            else Input.SetTouches(new Touch { fingerId = 0, position = position, phase = TouchPhase.Stationary, tapCount = 1 });
         }
 
         public static void Down(Vector2 position) { last = position; Frame(position, TouchPhase.Began, KeyCode.Mouse0, true); }

@@ -176,7 +176,7 @@ public abstract class AIBehavior : MonoBehaviour
 
 			// Behaviors stay active but frozen outside Main mode; the timers in subclasses that
 			// use Time.time still run meanwhile.
-			if (GameModeManager.instance.gameMode == GameMode.Main)
+			if (GameModeManager.instance.gameMode == GameMode.Action)
             {
 				this.UpdateBehavior();
 			}
@@ -194,7 +194,7 @@ public abstract class AIBehavior : MonoBehaviour
         {
             yield return new WaitForEndOfFrame();
 
-            if (GameModeManager.instance.gameMode == GameMode.Main)
+            if (GameModeManager.instance.gameMode == GameMode.Action)
             {
 				this.LateUpdateBehavior();
 			}

@@ -326,7 +326,7 @@ public class Charge_Behavior : AIBehavior {
 					if (!hitStageCollider)
 					{
 						bool superComboIsActive = false;
-						for (int i = 0; i < GameController.instance.ppGirls.Count ; i++ ) 
+						for (int i = 0; i < GameController.instance.ppGirls.Length ; i++ ) 
 						{
 							if (GameController.instance.ppGirls[i].HasStatusEffect(StatusEffectType.SuperComboAttack))
 							{

@@ -19,7 +19,7 @@ public class ElectricBoxCollider : MonoBehaviour {
 		}
 		// Players reach the group only in story mode.
 		if(other.gameObject.layer == LayerMask.NameToLayer("Player") 
-			&& GameModeManager.instance.gameMode == GlobalConstants.GameMode.STORY){
+			&& GameModeManager.instance.gameMode == GameMode.Action){
 			EnemyActor mob = other.gameObject.GetComponent<EnemyActor>();
 			if(mob != null){
 				mob.touchingElectricity = false;

@@ -243,10 +243,10 @@ public class EnemyProjectileGiantActor : GiantEnemyActor {
         // One eye cube is spawned for each fused enemy, tinted to match this giant's colour.
         for (int i = 0; i < enemiesFused; i++) {
             GameObject eyeCube = ObjectPool.GetObjectFromResource("Prefabs/FX/EyeCube", animationController.transform.position, true);
-            if (enemyType == EnemyActor.EnemyType.PurpleBig) {
+            if (enemyType == EnemyType.PurpleBig) {
                 eyeCube.GetComponent<EyeCubeDeath>().UpdateToColorType(EyeCube.Type.Purple);
             }
-            if (enemyType == EnemyActor.EnemyType.OrangeBig) {
+            if (enemyType == EnemyType.OrangeBig) {
                 eyeCube.GetComponent<EyeCubeDeath>().UpdateToColorType(EyeCube.Type.Orange);
             }
             eyeCube.GetComponent<EyeCubeDeath>().Initialize(this.transform);

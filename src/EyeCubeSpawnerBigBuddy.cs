@@ -21,7 +21,7 @@ public class EyeCubeSpawnerBigBuddy : EyeCube {
             bbActor.activeEyeCubes.Add(this);
         }
 
-        Initialize(spawnObject.location, tweenDelay, 1f);
+        Initialize((Point)spawnObject.location, tweenDelay, 1f, 0f);
         // Both orange enemy types get an orange cube; every other type gets purple.
         if (spawnObj.type == EnemyType.Orange || spawnObj.type == EnemyType.OrangeTurtleHelmet) {
             UpdateToColorType(EyeCube.Type.Orange);

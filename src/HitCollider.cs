@@ -170,7 +170,7 @@ public class HitCollider : MonoBehaviour {
                 EnemyActor enemyTarget = target.GetComponentInParent<EnemyActor>();
 
 				// Perks apply only when the hitter is a PPGirl and the game mode is FTUE.
-				if (enemyTarget != null && GameModeManager.instance.gameMode == GameMode.FTUE) 
+				if (enemyTarget != null && GameModeManager.instance.gameMode == GameMode.Action) 
 				{
 					if (enemyTarget.enemyType == EnemyType.Orange || enemyTarget.enemyType == EnemyType.OrangeBig
 						|| enemyTarget.enemyType == EnemyType.OrangeTurtleHelmet) 

@@ -138,7 +138,7 @@ public class HitColliderSCA : HitCollider {
                     superComboNotifyBehavior.UpdateDamageTotal(0.25f, score, isFinalHit);
 
                     damageInfo = new DamageInfo(damage, new Vector2(0, Mathf.Abs(pushbackAmount.y)), (int)Mathf.Sign(pushbackAmount.y), 200f, shakePositionDuration, shakePositionStrength, shakePositionVibrato, hitter);
-                    damageInfo.damageType = isFinalHit ? DamageType.Super : DamageType.SuperSecondary;
+                    damageInfo.damageType = isFinalHit ? DamageType.SuperComboFinalHit : DamageType.SuperCombo;
                     
                     // Non-final hits always leave at least 1 health. With health 5 and damage 8
                     // the damage becomes 4, and at health 1 it becomes 0. The final hit deals its
@@ -182,7 +182,7 @@ public class HitColliderSCA : HitCollider {
                     float damageTemp = damage;
 
                     damageInfo = new DamageInfo(damage, new Vector2(0, Mathf.Abs(pushbackAmount.y)), (int)Mathf.Sign(pushbackAmount.y), 200f, shakePositionDuration, shakePositionStrength, shakePositionVibrato, hitter);
-                    damageInfo.damageType = isFinalHit ? DamageType.Super : DamageType.SuperSecondary;
+                    damageInfo.damageType = isFinalHit ? DamageType.SuperComboFinalHit : DamageType.SuperCombo;
                     if (enemy.health.CurrentHealth - damageInfo.damage <= 0 && enemy.health.CurrentHealth > 1 && isFinalHit == false)
                     {
                         damageInfo.damage = enemy.health.CurrentHealth - 1;

@@ -127,7 +127,7 @@ public class JelloBounceTile : TileEffector
             UpdateDirection();
         }
 
-        if (GameModeManager.instance.gameMode == GameController.E_GAME_TYPE.PUZZLE_MODE && allowedToBounce)
+        if (GameModeManager.instance.gameMode == GameMode.Action && allowedToBounce)
         {
             for (int i = 0; i < playerHits.Length; i++)
             {

@@ -112,7 +112,7 @@ public class LaserProjectile : MonoBehaviour, ISortable
 		{
 			if(!ignoreCollisionChecking)
 			{
-				if(GameModeManager.instance.gameMode == GameModeType.Classic)
+				if(GameModeManager.instance.gameMode == GameMode.Action)
 				{
 					CheckForCollision();
 				}

@@ -224,7 +224,7 @@ public class MatchBeam_Behavior_Puzzle : State
                                     //This lets us hit enemies with the beam at the start of the grid.
                                     if (enemyActor.puzzleStateMachine.activeStateName == PPGirlAIStateNames.IDLE 
                                         && !(enemyActor is MojoFist) 
-                                        && enemyActor.enemyType != EnemyType.White && enemyActor.enemyType != EnemyType.None)
+                                        && enemyActor.enemyType != EnemyType.White && enemyActor.enemyType != EnemyType.Black)
                                     {
                                         enemyActor.puzzleStateMachine.ChangeState(PPGirlAIStateNames.DIZZY);
                                     }

@@ -98,7 +98,7 @@ public class MojoHealthBar : MonoBehaviour
 	{
 		// A mode change moves the bar to that mode's position while keeping its current shown or
 		// hidden state.
-		if (gameMode == GameMode.Juggle)
+		if (gameMode == GameMode.Action)
 		{
 			if (onScreen)
 			{

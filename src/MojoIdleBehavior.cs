@@ -41,7 +41,7 @@ public class MojoIdleBehavior : AIBehavior {
 		}
 
 		if(attackTimerActive && Time.time > attackTimer) {
-			AIBehaviorType nextAttackType = (Random.value <= 0.6f) ? AIBehaviorType.FistAttack : AIBehaviorType.MissileAttack;
+			AIBehaviorType nextAttackType = (Random.value <= 0.6f) ? AIBehaviorType.ProjectileAttack : AIBehaviorType.Attack;
 			actor.stateMachine.SwitchToBehavior(nextAttackType, true);
 		}
 	}

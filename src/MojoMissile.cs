@@ -80,7 +80,7 @@ public class MojoMissile : MonoBehaviour, ISortable
         bool ghostMissile = false;
         bool isMojoFist = false;
 
-        if (GameModeManager.instance.gameMode == GameMode.Standard)
+        if (GameModeManager.instance.gameMode == GameMode.Action)
         {
             if (!dudMissile)
             {
@@ -173,7 +173,7 @@ public class MojoMissile : MonoBehaviour, ISortable
             animationController.transform.localPosition = Vector3.zero;
             missileActor.IsDud = true;
 
-            if (GameModeManager.instance.gameMode == GameMode.Standard)
+            if (GameModeManager.instance.gameMode == GameMode.Action)
             {
                 missileActor.behaviorContainer.SetActive(true);
                 missileActor.stateMachine.DisableAllBehavior();

@@ -71,7 +71,7 @@ public class MojoStampedeAttackBehavior : AIBehavior {
 			Vector3 offScreenPos = transform.position + new Vector3(0, -770, 0);
 			actor.StartMoveTo(offScreenPos, stampedeMoveSpeed, delegate(bool hitStageCollider) {
 				actor.animationController.Play("IdlePuzzle");
-			}, false, true, false, true, false, includePPGS:true);
+			}, false, true, false, true, false, ignoreStageColliders:true);
 
 			StartCoroutine(RunShake());
 			stampeding = true;
@@ -110,7 +110,7 @@ public class MojoStampedeAttackBehavior : AIBehavior {
 				};
 			}
 
-			actor.StartMoveTo(startPosition, stampedeMoveSpeed, moveCallback, false, true, false, true, false, includePPGS:true);
+			actor.StartMoveTo(startPosition, stampedeMoveSpeed, moveCallback, false, true, false, true, false, ignoreStageColliders:true);
 
 			StartCoroutine(RunShake());
 

@@ -29,6 +29,9 @@ public struct Point
     public static implicit operator Vector2(Point p) { return new Vector2(p.x, p.y); }
     public static explicit operator Vector3(Point p) { return new Vector3(p.x, p.y, 0); }
 
+    /// <summary>The direction as a unit vector; (1, 1) gives about (0.71, 0.71).</summary>
+    public Vector2 normalized { get { return ((Vector2)this).normalized; } }
+
     public override bool Equals(object obj) { return obj is Point && this == (Point)obj; }
     public override int GetHashCode() { return x * 397 ^ y; }
     public override string ToString() { return "(" + x + ", " + y + ")"; }

@@ -142,7 +142,7 @@ public class SingSpecialAbility_Puzzle : StateSpecialAbility
                     localActor = localObj.GetComponent<EnemyActor>();
                     if (localActor.puzzleStateMachine.activeStateName != PPGirlAIStateNames.SPAWN 
                         && localActor.enemyType != EnemyType.White
-                        && localActor.enemyType != EnemyType.Gray)
+                        && localActor.enemyType != EnemyType.Black)
                     {
                         localActor.puzzleStateMachine.ChangeState(PPGirlAIStateNames.DIZZY, 1);
                     }

@@ -41,7 +41,7 @@ public class Spawn_Behavior_Puzzle : State
 
 			TurnController.instance.onEnemyTurn += HandleOnEnemyTurn;
 		}
-		else if (GameModeManager.instance.gameMode != GameMode.Minigame)
+		else if (GameModeManager.instance.gameMode != GameMode.Action)
 		{
 			GFAudioManager.instance.PlayClipFromResources("Audio/Sound/sfx_npc_purple_puddleappear", GFAudioManager.SFX_GROUP);
 

@@ -563,7 +563,7 @@ public class SuperComboAttackBehavior : AIBehavior
 		if(target != null)
 		{
 			Actor targetActor = target.GetComponent<Actor>();
-			if(targetActor != null && GameModeManager.instance.gameMode == GameMode.Normal)
+			if(targetActor != null && GameModeManager.instance.gameMode == GameMode.Action)
 			{
 				targetActor.GetComponent<Rigidbody2D>().isKinematic = false;
 			}
@@ -622,7 +622,7 @@ public class SuperComboAttackBehavior : AIBehavior
         if(target != null)
 		{
 			Actor targetActor = target.GetComponent<Actor>();
-			if(targetActor != null && GameModeManager.instance.gameMode == GameMode.Normal)
+			if(targetActor != null && GameModeManager.instance.gameMode == GameMode.Action)
 			{
 				targetActor.GetComponent<Rigidbody2D>().isKinematic = false;
 			}

@@ -342,7 +342,7 @@ public class SuperComboAttackEffect : StatusEffect
 		if(MojoMechActor.Instance == null)
 		{
 			//Return the correct screen orientation operations..
-			if(SpawnerManager.stageID > SpawnerManager.StageID.Test_Episode_2 || SpawnerManager.stageID == SpawnerManager.StageID.None)
+			if(SpawnerManager.stageID > Stage.Test_Episode_2 || SpawnerManager.stageID == Stage.None)
 			{
 				//Reset screen orientation things..
 				ScreenOrientationManager.instance.lockOrientation = false;

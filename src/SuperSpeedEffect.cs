@@ -381,7 +381,7 @@ public class SuperSpeedEffect : StatusEffect
                 score = superComboData.bonusPointsTier3;
             }
 
-            spawnBonusObj.GetComponent<FlipBonus>().Initialize(score);
+            spawnBonusObj.GetComponent<FlipBonus>().Initialize(score, 0f, null);
 
             FinishEffect();
         }
@@ -425,7 +425,7 @@ public class SuperSpeedEffect : StatusEffect
 
         // Campaign skips the tile recolor and background fade, and this return also skips
         // RemoveThisEffect below.
-        if (GameModeManager.instance.gameMode == GameMode.Campaign)
+        if (GameModeManager.instance.gameMode == GameMode.Action)
             return;
 
         Point point = new Point();
@@ -524,7 +524,7 @@ public class SuperSpeedEffect : StatusEffect
         actor.animationController.timeScale = originalTimeScale;
         
         // Campaign does not report the end of the event.
-        if (GameModeManager.instance.gameMode == GameMode.Campaign)
+        if (GameModeManager.instance.gameMode == GameMode.Action)
             return;
 
         GameController.instance.FinishedSuperSpeedEvent();

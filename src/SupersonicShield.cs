@@ -91,7 +91,7 @@ public class SupersonicShield : MonoBehaviour {
 	private void StartCountdown()
 	{	
 		// Exploration Mode
-		if(GameModeManager.instance.gameMode == GameMode.Exploration)
+		if(GameModeManager.instance.gameMode == GameMode.Action)
 		{			
 			if(countdownRoutine != null)
 			{
@@ -122,7 +122,7 @@ public class SupersonicShield : MonoBehaviour {
 	private void StartCountdown(int turns, float timeSec)
 	{
 		// Exploration Mode
-		if(GameModeManager.instance.gameMode == GameMode.Exploration)
+		if(GameModeManager.instance.gameMode == GameMode.Action)
 		{			
 			if(countdownRoutine != null)
 			{
@@ -200,7 +200,7 @@ public class SupersonicShield : MonoBehaviour {
 
 	private System.Collections.IEnumerator BlinkRoutine()
 	{
-		if(startingGameMode == GameMode.Exploration)
+		if(startingGameMode == GameMode.Action)
 		{
 			float blinkDecay = 0.03f;
 			

@@ -40,7 +40,7 @@ public class ThrownLoop_Behavior_Puzzle : State
         portalIDFrom = -1;
         // Directional loops share one counter, while portal loops are counted per portal ID, so
         // the same ID must be used here and later in CanLoop.
-        if(GameGrid.instance.loopMode == GameGridLoopMode.directional)
+        if(GameGrid.instance.loopMode == GameGridLoopMode.Simple)
         {
             PuzzleModeController.CountLoop();
         }
@@ -123,7 +123,7 @@ public class ThrownLoop_Behavior_Puzzle : State
             // CanLoop reports false. In portal mode with no portal ID it stays false.
             GameGrid.instance.SwapObjects(_gridObject.gridPosition, dataAtGridPosition.gridPosition, false);
             bool hasLoopsRemaining = false;
-            if(GameGrid.instance.loopMode == GameGridLoopMode.directional)
+            if(GameGrid.instance.loopMode == GameGridLoopMode.Simple)
             {
                 hasLoopsRemaining = !PuzzleModeController.CanLoop();
             }
@@ -327,7 +327,7 @@ public class ThrownLoop_Behavior_Puzzle : State
             GameGrid.instance.SwapObjects(_gridObject.gridPosition, data.gridPosition, false);
             // do the thrown state
             bool hasLoopsRemaining = false;
-            if(GameGrid.instance.loopMode == GameGridLoopMode.directional)
+            if(GameGrid.instance.loopMode == GameGridLoopMode.Simple)
             {
                 hasLoopsRemaining = !PuzzleModeController.CanLoop();
             }
@@ -362,7 +362,7 @@ public class ThrownLoop_Behavior_Puzzle : State
             }
             // do the thrown state
             bool hasLoopsRemaining = false;
-            if(GameGrid.instance.loopMode == GameGridLoopMode.directional)
+            if(GameGrid.instance.loopMode == GameGridLoopMode.Simple)
             {
                 hasLoopsRemaining = !PuzzleModeController.CanLoop();
             }

@@ -133,7 +133,7 @@ public class ThunderclapSpecialAttack : StateSpecialAbility
                             // Only enemies that the match check left idle get dizzy, so an enemy
                             // that started matching keeps that state.
                             if (nextEnemy.puzzleStateMachine.activeStateName == PPGirlAIStateNames.IDLE && !(nextEnemy is MojoFist)
-                                && nextEnemy.enemyType != EnemyType.White && nextEnemy.enemyType != EnemyType.Gray)
+                                && nextEnemy.enemyType != EnemyType.White && nextEnemy.enemyType != EnemyType.Black)
                             {
                                 nextEnemy.puzzleStateMachine.ChangeState(PPGirlAIStateNames.DIZZY);
                             }

@@ -31,7 +31,7 @@ public class TurtleFlippedEffect : StatusEffect
         if(actor.gameObject.activeInHierarchy)
             StartCoroutine(OutroSequence());
 
-        if(GameModeManager.instance.gameMode == GameMode.Campaign)
+        if(GameModeManager.instance.gameMode == GameMode.Action)
         {
             actor.stateMachine.SwitchToBehavior(AIBehaviorType.Idle, true);
         }

@@ -183,7 +183,7 @@ public partial class Tutorial : MonoBehaviour
         GameUI.instance.ShowScoreMeter(true);
         GameUI.instance.ShowComboMeter();
 
-        GameUI.instance.HideCinemaBars();
+        GameUI.instance.HideCinemaBars(1.0f);
 
         GameCamera.instance.allowAutoZooming = true;
         GameCamera.instance.FinishForceFollow();

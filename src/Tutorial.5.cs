@@ -50,7 +50,7 @@ public partial class Tutorial : MonoBehaviour
         // Blossom is forced to (2,5) so that the pointer and the upward swipe line up with the
         // enemies spawned next. The direction argument is ignored while forceMove is set to a
         // target.
-        if (!blossom.GetComponent<GameGridObject>().position.Equals (new Point(2,5))) {
+        if (!blossom.GetComponent<GameGridObject>().gridPosition.Equals (new Point(2,5))) {
 			blossomMoveBehavior.forceMove = true;
 			blossomMoveBehavior.forceGridPos = new Point(2,5);
 			blossom.puzzleStateMachine.ChangeState (PPGirlAIStateNames.MOVING, new object[]{new Point(-1,0)});
@@ -634,9 +634,9 @@ public partial class Tutorial : MonoBehaviour
         // below. If several checks pass, the last one wins.
         bool foundGirl = false;
         PPGirl ppgirlFound = blossom;
-        Point blossomPoint = blossom.GetComponent<GameGridObject>().position;
-		Point bubblesPoint = bubbles.GetComponent<GameGridObject>().position;
-		Point buttercupPoint = buttercup.GetComponent<GameGridObject>().position;
+        Point blossomPoint = blossom.GetComponent<GameGridObject>().gridPosition;
+		Point bubblesPoint = bubbles.GetComponent<GameGridObject>().gridPosition;
+		Point buttercupPoint = buttercup.GetComponent<GameGridObject>().gridPosition;
 
         Move_Behavior_Puzzle bubblesMoveBehavior = (Move_Behavior_Puzzle)bubbles.puzzleStateMachine.GetState(PPGirlAIStateNames.MOVING);
         Move_Behavior_Puzzle buttercupMoveBehavior = (Move_Behavior_Puzzle)buttercup.puzzleStateMachine.GetState(PPGirlAIStateNames.MOVING);
@@ -674,7 +674,7 @@ public partial class Tutorial : MonoBehaviour
             {
                 yield return new WaitForEndOfFrame();
             }
-            if (blossom.GetComponent<GameGridObject>().position.Equals(new Point(0, 0)))
+            if (blossom.GetComponent<GameGridObject>().gridPosition.Equals(new Point(0, 0)))
             {
                 foundGirl = true;
             }

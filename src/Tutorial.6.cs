@@ -200,9 +200,9 @@ public partial class Tutorial : MonoBehaviour
 		var enemySpawnSpot = new Vector2(3, 3);
 		if (startingGameMode == GameMode.Puzzle)
 		{
-			var blossomPoint = blossom.GetComponent<GameGridObject>().position;
-			var bubblesPoint = bubbles.GetComponent<GameGridObject>().position;
-			var buttercupPoint = buttercup.GetComponent<GameGridObject>().position;
+			var blossomPoint = blossom.GetComponent<GameGridObject>().gridPosition;
+			var bubblesPoint = bubbles.GetComponent<GameGridObject>().gridPosition;
+			var buttercupPoint = buttercup.GetComponent<GameGridObject>().gridPosition;
 			var enemySpot = new Point((int) enemySpawnSpot.x, (int) enemySpawnSpot.y);
 			var moveSpot1 = new Point(2,2);
 			var moveSpot2 = new Point(2,3);

@@ -18,5 +18,8 @@ namespace TMPro
         {
             get { return GetComponent<TextContainer>() ?? gameObject.AddComponent<TextContainer>(); }
         }
+
+        /// <summary>Rebuilds the text's mesh; there is no mesh here.</summary>
+        public void ForceMeshUpdate() { }
     }
 }

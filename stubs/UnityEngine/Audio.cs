@@ -27,6 +27,8 @@ namespace UnityEngine
 
         public void Pause() { playing = false; }
 
+        public void UnPause() { playing = true; }
+
         public void PlayOneShot(AudioClip clip) { }
 
         public void PlayOneShot(AudioClip clip, float volumeScale) { }

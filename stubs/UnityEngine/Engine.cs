@@ -390,6 +390,9 @@ namespace UnityEngine
             Updated?.Invoke();
             Pass("LateUpdate");
             LateUpdated?.Invoke();
+            // Unity destroys objects after the update loop and before rendering, so before the
+            // WaitForEndOfFrame coroutines; what those coroutines destroy goes at the end of the frame.
+            RunDestroys();
             ResumeCoroutines(co => co.waitingOn is WaitForEndOfFrame);
             RunDestroys();
             Input.EndFrame();

@@ -35,6 +35,9 @@ namespace UnityEngine
 
         public void Clear() { }
 
+        /// <summary>Emits the given number of particles at once; there are no particles here.</summary>
+        public void Emit(int count) { }
+
         public MainModule main { get { return new MainModule(this); } }
 
         public struct MainModule

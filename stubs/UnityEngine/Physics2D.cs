@@ -215,6 +215,15 @@ namespace UnityEngine
             return Fill(Overlapping(Shape2D.Circle(point, radius), layerMask), results);
         }
 
+        /// <summary>Every collider whose shape contains the point.</summary>
+        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers)
+        {
+            var found = new List<Collider2D>();
+            foreach (Collider2D c in Candidates(layerMask))
+                if (Geometry2D.Contains(c.WorldShape(), point)) found.Add(c);
+            return found.ToArray();
+        }
+
         /// <summary>The first collider overlapping the box between two corners (in any order), or null.</summary>
         public static Collider2D OverlapArea(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers)
         {

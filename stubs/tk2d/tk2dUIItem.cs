@@ -1,4 +1,4 @@
-// Stand-in for the 2D Toolkit plugin: tk2dUIItem, a touchable UI item raising its down, up and click events; the host presses it with SimulateClick.
+// Stand-in for the 2D Toolkit plugin: tk2dUIItem, a touchable UI item raising its down, up and click events (the host presses it with SimulateClick), and tk2dUIScrollableArea, a draggable scroll area.
 using System;
 using UnityEngine;
 
@@ -31,4 +31,20 @@ public class tk2dUIItem : MonoBehaviour
         if (!SimulateDown()) return false;
         return SimulateUp();
     }
+}
+
+/// <summary>
+/// A scrollable tk2dUI area: its content is dragged with the background button. BackgroundButtonRelease
+/// and BackgroundButtonHoverOut end a drag the way letting go or leaving the area does.
+/// </summary>
+public class tk2dUIScrollableArea : MonoBehaviour
+{
+    /// <summary>True while the background is held and dragging the content.</summary>
+    public bool isBackgroundButtonDown;
+    /// <summary>True while the pointer is over the background.</summary>
+    public bool isBackgroundButtonOver;
+
+    public void BackgroundButtonRelease() { isBackgroundButtonDown = false; }
+
+    public void BackgroundButtonHoverOut() { isBackgroundButtonOver = false; }
 }
