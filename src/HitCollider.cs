@@ -169,7 +169,7 @@ public class HitCollider : MonoBehaviour {
                 PPGirl ppGirl = hitter.GetComponent<PPGirl>();
                 EnemyActor enemyTarget = target.GetComponentInParent<EnemyActor>();
 
-				// Perks apply only when the hitter is a PPGirl and the game mode is FTUE.
+				// Perks apply only when the hitter is a PPGirl and the game mode is Action.
 				if (enemyTarget != null && GameModeManager.instance.gameMode == GameMode.Action) 
 				{
 					if (enemyTarget.enemyType == EnemyType.Orange || enemyTarget.enemyType == EnemyType.OrangeBig

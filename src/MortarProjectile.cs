@@ -120,7 +120,7 @@ public class MortarProjectile : MonoBehaviour, ISortable
 				// The hit particle is tilted by the negated z angle of the projectile.
 				particle.transform.rotation = Quaternion.Euler(new Vector3(-transform.eulerAngles.z, particle.transform.eulerAngles.y, particle.transform.eulerAngles.z));
 
-				// OverWorld damages every Player or Attackable collider within damageRadius; other
+				// Action mode damages every Player or Attackable collider within damageRadius; other
 				// modes hit only the object on the target tile.
 				if ((int)GameModeManager.instance.gameMode == ((int)GameMode.Action))
 				{

@@ -423,7 +423,7 @@ public class SuperSpeedEffect : StatusEffect
         GameGrid.instance.ChangeTilesToLayer(LayerMask.NameToLayer("AlwaysBelow"));
         BlackOverlay.instance.Fade(0, overlayFadeOutDuration, Ease.InOutCubic);
 
-        // Campaign skips the tile recolor and background fade, and this return also skips
+        // Action mode skips the tile recolor and background fade, and this return also skips
         // RemoveThisEffect below.
         if (GameModeManager.instance.gameMode == GameMode.Action)
             return;
@@ -523,7 +523,7 @@ public class SuperSpeedEffect : StatusEffect
 
         actor.animationController.timeScale = originalTimeScale;
         
-        // Campaign does not report the end of the event.
+        // Action mode does not report the end of the event.
         if (GameModeManager.instance.gameMode == GameMode.Action)
             return;
 

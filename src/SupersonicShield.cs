@@ -90,7 +90,7 @@ public class SupersonicShield : MonoBehaviour {
 
 	private void StartCountdown()
 	{	
-		// Exploration Mode
+		// Action Mode
 		if(GameModeManager.instance.gameMode == GameMode.Action)
 		{			
 			if(countdownRoutine != null)
@@ -121,7 +121,7 @@ public class SupersonicShield : MonoBehaviour {
 
 	private void StartCountdown(int turns, float timeSec)
 	{
-		// Exploration Mode
+		// Action Mode
 		if(GameModeManager.instance.gameMode == GameMode.Action)
 		{			
 			if(countdownRoutine != null)
