@@ -1,6 +1,9 @@
 // The host's `show`: prints in text what the screen shows now, read from the game's own objects.
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using TMPro;
 using UnityEngine;
 
 namespace GameHost
@@ -9,7 +12,87 @@ namespace GameHost
     {
         public static void Print(TextWriter o)
         {
-            o.WriteLine("scene " + Application.loadedLevelName + "  time " + Time.time.ToString("0.00") + "  objects " + Engine.SceneObjects().Count(g => g.activeInHierarchy));
+            o.WriteLine("--- " + Application.loadedLevelName + "  time " + Time.time.ToString("0.00") + (Time.timeScale != 1 ? "  timeScale " + Time.timeScale : ""));
+            if (GameModeManager.instance != null) PrintStage(o);
+            foreach (SpecialAbilityButton button in UnityEngine.Object.FindObjectsOfType<SpecialAbilityButton>())
+            {
+                tk2dClippedSprite overlay = button.cooldownOverlay != null ? button.cooldownOverlay.GetComponent<tk2dClippedSprite>() : null;
+                float fill = overlay != null ? overlay.ClipRect.y : 1f;
+                o.WriteLine("button " + button.name + (fill >= 1f ? "  ready" : "  cooldown " + (int)(fill * 100) + "%"));
+            }
+            foreach (TextMeshPro text in UnityEngine.Object.FindObjectsOfType<TextMeshPro>())
+                if (!string.IsNullOrEmpty(text.text)) o.WriteLine("text " + text.name + ": " + text.text.Replace("\n", " / "));
+        }
+
+        static void PrintStage(TextWriter o)
+        {
+            SpawnerManager spawner = SpawnerManager.instance;
+            string line = "mode " + GameModeManager.instance.gameMode;
+            if (ScreenOrientationManager.instance != null) line += " (" + ScreenOrientationManager.instance.curOrientation + ")";
+            if (spawner != null) line += "  turn " + spawner.turnNumber + "/" + spawner.spawner.targetDensityTurns + (TurnController.isEnemyTurn ? " enemy turn" : "");
+            if (ScoreCounter.instance != null) line += "  score " + ScoreCounter.instance.GetScore() + "  pickles " + ScoreCounter.instance.GetPickles();
+            if (ComboMeter.instance != null) line += "  combo " + ComboMeter.instance.currentComboAmount;
+            o.WriteLine(line);
+            if (spawner != null && spawner.playedStageClear) o.WriteLine("STAGE WON");
+            if (GameController.instance != null && GameController.instance.gameOver) o.WriteLine("GAME OVER");
+
+            GameGrid grid = GameGrid.instance;
+            if (grid == null) return;
+            var codes = new Dictionary<GameObject, string>();
+            if (GameController.instance != null && GameController.instance.ppGirls != null)
+                foreach (PPGirl girl in GameController.instance.ppGirls)
+                    if (girl != null) codes[girl.gameObject] = girl.characterName.ToString().Substring(0, 2);
+            if (spawner != null)
+            {
+                int n = 0;
+                foreach (GameObject enemy in spawner.enemies) if (enemy != null) codes[enemy] = "e" + ++n;
+                n = 0;
+                foreach (GameObject item in spawner.collectibles) if (item != null) codes[item] = "c" + ++n;
+            }
+
+            o.WriteLine("grid " + grid.columns + "x" + grid.rows + (grid.loopMode != GameGridLoopMode.Simple ? " " + grid.loopMode : ""));
+            o.WriteLine("    " + string.Concat(Enumerable.Range(0, grid.columns).Select(c => c.ToString().PadLeft(3))));
+            for (int row = 0; row < grid.rows; row++)
+            {
+                string cells = "";
+                for (int column = 0; column < grid.columns; column++)
+                {
+                    GameGridTileData data = grid.GetDataAtGridPosition(new Point(column, row));
+                    GameGridObject top = data != null ? data.topObject : null;
+                    string code = top == null ? "." : codes.TryGetValue(top.gameObject, out string c) ? c : top.name.Substring(0, 2);
+                    if (data != null && data.tile != null && data.tile.color == grid.dangerTileColor && code == ".") code = "!";
+                    cells += code.PadLeft(3);
+                }
+                o.WriteLine(row.ToString().PadLeft(3) + " " + cells);
+            }
+
+            if (GameController.instance != null && GameController.instance.ppGirls != null)
+                foreach (PPGirl girl in GameController.instance.ppGirls)
+                    if (girl != null) o.WriteLine(Describe(girl, girl.characterName.ToString()) + (PPGirlSelector.CurrentlySelectedGirl == girl ? "  selected" : ""));
+            if (spawner == null) return;
+            foreach (GameObject enemy in spawner.enemies)
+                if (enemy != null) o.WriteLine(Describe(enemy.GetComponent<Actor>(), codes[enemy] + " " + enemy.GetComponent<EnemyActor>().enemyType));
+            foreach (GameObject item in spawner.collectibles)
+                if (item != null) o.WriteLine(codes[item] + " " + item.name.Replace("(Clone)", "") + " " + Cell(item));
+        }
+
+        static string Cell(GameObject go)
+        {
+            GameGridObject g = go.GetComponent<GameGridObject>();
+            Point p = GameModeManager.instance.gameMode == GameMode.Puzzle && g != null ? g.gridPosition : GameGrid.instance.grid.WorldToGridPosition(go.transform.position);
+            return "(" + p.x + "," + p.y + ")";
+        }
+
+        static string Describe(Actor actor, string label)
+        {
+            if (actor == null) return label;
+            string what = GameModeManager.instance.gameMode == GameMode.Puzzle ? actor.puzzleStateMachine.activeStateName : actor.stateMachine.CurrentBehaviorType.ToString();
+            string line = label.PadRight(22) + Cell(actor.gameObject).PadRight(9);
+            if (actor.health != null) line += "health " + actor.health.CurrentHealth + "/" + actor.health.MaxHealth + "  ";
+            line += what;
+            var effects = Enum.GetValues(typeof(StatusEffectType)).Cast<StatusEffectType>().Where(actor.HasStatusEffect).ToList();
+            if (effects.Count > 0) line += "  [" + string.Join(", ", effects) + "]";
+            return line;
         }
     }
 }

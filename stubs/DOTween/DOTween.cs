@@ -80,7 +80,6 @@ namespace DG.Tweening
     {
         static readonly List<Tween> tweens = new List<Tween>();
         static bool hooked;
-        static int lastFrame;
 
         internal static T Add<T>(T tween) where T : Tween
         {
@@ -89,7 +88,6 @@ namespace DG.Tweening
                 hooked = true;
                 Engine.Updated += Update;
             }
-            CheckEngineReset();
             tweens.Add(tween);
             return tween;
         }
@@ -103,17 +101,8 @@ namespace DG.Tweening
             tweens.Clear();
         }
 
-        /// <summary>Engine.Reset starts time again from frame 0: the tweens of the old run are dropped.</summary>
-        static void CheckEngineReset()
-        {
-            int frame = Time.frameCount;
-            if (frame < lastFrame) Clear();
-            lastFrame = frame;
-        }
-
         static void Update()
         {
-            CheckEngineReset();
             float scaled = Time.deltaTime;
             float unscaled = Time.unscaledDeltaTime;
             foreach (Tween t in tweens.ToArray())
