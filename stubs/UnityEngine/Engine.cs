@@ -124,7 +124,6 @@ namespace UnityEngine
         internal static void HierarchyActiveChanged(GameObject go, bool nowActive)
         {
             if (go.isAsset || go.destroyed) return;
-            if (!go.activeSelf) return;
             foreach (Component c in go.components.ToArray())
             {
                 if (nowActive) Awaken(c);
@@ -134,7 +133,8 @@ namespace UnityEngine
                     if (c is MonoBehaviour mb) StopCoroutines(mb, co => true);
                 }
             }
-            foreach (Transform child in go.transform) HierarchyActiveChanged(child.gameObject, nowActive);
+            foreach (Transform child in go.transform)
+                if (child.gameObject.activeSelf) HierarchyActiveChanged(child.gameObject, nowActive);
         }
 
         #endregion
@@ -388,6 +388,8 @@ namespace UnityEngine
             ResumeCoroutines(ReadyAfterUpdate);
             RunInvokes();
             Updated?.Invoke();
+            // Unity starts what the Update loop made before LateUpdate, so its Start runs this frame.
+            StartPass();
             Pass("LateUpdate");
             LateUpdated?.Invoke();
             // Unity destroys objects after the update loop and before rendering, so before the
