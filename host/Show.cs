@@ -14,6 +14,13 @@ namespace GameHost
         {
             o.WriteLine("--- " + Application.loadedLevelName + "  time " + Time.time.ToString("0.00") + (Time.timeScale != 1 ? "  timeScale " + Time.timeScale : ""));
             if (GameModeManager.instance != null) PrintStage(o);
+            if (TitleScreenController.instance != null) PrintTitle(o, TitleScreenController.instance);
+            foreach (ChapterButton chapter in UnityEngine.Object.FindObjectsOfType<ChapterButton>())
+                o.WriteLine("chapter " + chapter.landscapeChapterNumber.text + ": " + chapter.landscapeChapterName.text + "  A+ " + chapter.landscapeChapterStats.text
+                    + (chapter.landscapeBtnCollider.enabled ? "" : "  locked") + "  " + chapter.animator.currentState);
+            PresentBalloons presents = UnityEngine.Object.FindObjectOfType<PresentBalloons>();
+            if (presents != null) PrintPresents(o, presents);
+            if (StickerScreenManager.instance != null) PrintStickerScreen(o, StickerScreenManager.instance);
             foreach (SpecialAbilityButton button in UnityEngine.Object.FindObjectsOfType<SpecialAbilityButton>())
             {
                 tk2dClippedSprite overlay = button.cooldownOverlay != null ? button.cooldownOverlay.GetComponent<tk2dClippedSprite>() : null;
@@ -22,6 +29,35 @@ namespace GameHost
             }
             foreach (TextMeshPro text in UnityEngine.Object.FindObjectsOfType<TextMeshPro>())
                 if (!string.IsNullOrEmpty(text.text)) o.WriteLine("text " + text.name + ": " + text.text.Replace("\n", " / "));
+        }
+
+        static void PrintTitle(TextWriter o, TitleScreenController title)
+        {
+            AgeGate gate = title.ageGate;
+            o.WriteLine("title  episodes button " + (title.episodesButton.activeSelf ? "shown" : "hidden")
+                + (gate.gameObject.activeSelf ? "  age gate for " + (gate.episodesCheck ? "episodes" : "more games") + ": " + gate.questionText.text : "")
+                + (title.episodesScreen.activeSelf ? "  EPISODES SCREEN" : "") + (title.moreGamesScreen.activeSelf ? "  MORE GAMES SCREEN" : ""));
+        }
+
+        static void PrintPresents(TextWriter o, PresentBalloons presents)
+        {
+            Animator[] balloons = { presents.presentBalloon1, presents.presentBalloon2, presents.presentBalloon3 };
+            o.WriteLine("present balloons " + string.Join(", ", balloons.Select((b, i) => (i + 1) + (b.gameObject.activeSelf ? " " + (b.currentState == "" ? "up" : b.currentState) : " gone")))
+                + (presents.revealEffect.activeSelf ? "  revealed sticker " + presents.revealStickerSprite.spriteName : ""));
+        }
+
+        static void PrintStickerScreen(TextWriter o, StickerScreenManager screen)
+        {
+            StatBar bar = screen.statBar;
+            if (screen.currentPPGirl != StickerPPGirlRestriction.None) o.WriteLine("sticker screen " + screen.currentPPGirl + "  hearts " + bar.heartCount.text + "  pow " + bar.powCount.text
+                + "  spice ability " + (bar.spiceAbilityButton.activeSelf ? bar.spiceAbilitySprite.spriteName : "none")
+                + "  sugar ability " + (bar.sugarAbilityButton.activeSelf ? bar.sugarAbilitySprite.spriteName : "none"));
+            foreach (StickerDataObj collected in Player.instance.data.collectedStickers)
+                o.WriteLine("collected sticker " + collected.collectedUID + " " + DataManager.instance.stickerDatabase.GetSticker(collected.uid).iconSprite
+                    + (collected.ppGirlOwner == "" ? "" : "  on " + collected.ppGirlOwner + "'s phone at " + collected.position));
+            List<string> shown = screen.stickerScroller.stickerObjects.Where(s => s.activeInHierarchy)
+                .Select(s => s.name + (s.transform.parent == screen.phoneGroup.transform ? " on phone" : s.transform.parent == null ? " held" : " in scroller")).ToList();
+            if (shown.Count > 0) o.WriteLine("stickers " + string.Join(", ", shown));
         }
 
         static void PrintStage(TextWriter o)
