@@ -110,7 +110,9 @@ namespace GameHost
             GameObject cam = Obj("Main Camera", holder.transform);
             cam.tag = "MainCamera";
             cam.transform.localPosition = new Vector3(0, 0, -1000);
-            cam.AddComponent<Camera>().orthographicSize = 512;
+            Camera mainCamera = cam.AddComponent<Camera>();
+            mainCamera.orthographicSize = 512;
+            mainCamera.cullingMask = ~(1 << LayerMask.NameToLayer("UI"));
             cam.AddComponent<tk2dCamera>();
             GameCamera gameCamera = cam.AddComponent<GameCamera>();
             gameCamera.holder = holder.transform;
@@ -152,7 +154,12 @@ namespace GameHost
         static GameObject BuildGameUI()
         {
             GameObject uiObj = Obj("GameUI", null, false);
-            uiObj.AddComponent<Camera>();
+            // The HUD's camera draws the UI layer, one world unit a pixel, in front of the game camera.
+            uiObj.transform.position = new Vector3(0, 0, -1000);
+            Camera uiCamera = uiObj.AddComponent<Camera>();
+            uiCamera.orthographicSize = 384;
+            uiCamera.depth = 1;
+            uiCamera.cullingMask = 1 << LayerMask.NameToLayer("UI");
             uiObj.AddComponent<Colorful.Glitch>();
             GameUI ui = uiObj.AddComponent<GameUI>();
             Transform t = uiObj.transform;

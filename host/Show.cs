@@ -77,7 +77,7 @@ namespace GameHost
             var codes = new Dictionary<GameObject, string>();
             if (GameController.instance != null && GameController.instance.ppGirls != null)
                 foreach (PPGirl girl in GameController.instance.ppGirls)
-                    if (girl != null) codes[girl.gameObject] = girl.characterName.ToString().Substring(0, 2);
+                    if (girl != null) codes[girl.gameObject] = girl.characterName.ToString().Substring(0, 3);
             if (spawner != null)
             {
                 int n = 0;
@@ -87,7 +87,7 @@ namespace GameHost
             }
 
             o.WriteLine("grid " + grid.columns + "x" + grid.rows + (grid.loopMode != GameGridLoopMode.Simple ? " " + grid.loopMode : ""));
-            o.WriteLine("    " + string.Concat(Enumerable.Range(0, grid.columns).Select(c => c.ToString().PadLeft(3))));
+            o.WriteLine("    " + string.Concat(Enumerable.Range(0, grid.columns).Select(c => c.ToString().PadLeft(4))));
             for (int row = 0; row < grid.rows; row++)
             {
                 string cells = "";
@@ -97,7 +97,7 @@ namespace GameHost
                     GameGridObject top = data != null ? data.topObject : null;
                     string code = top == null ? "." : codes.TryGetValue(top.gameObject, out string c) ? c : top.name.Substring(0, 2);
                     if (data != null && data.tile != null && data.tile.color == grid.dangerTileColor && code == ".") code = "!";
-                    cells += code.PadLeft(3);
+                    cells += code.PadLeft(4);
                 }
                 o.WriteLine(row.ToString().PadLeft(3) + " " + cells);
             }
