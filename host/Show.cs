@@ -71,6 +71,9 @@ namespace GameHost
             o.WriteLine(line);
             if (spawner != null && spawner.playedStageClear) o.WriteLine("STAGE WON");
             if (GameController.instance != null && GameController.instance.gameOver) o.WriteLine("GAME OVER");
+            EverythingNiceBar en = EverythingNiceBar.instance;
+            if (en != null && en.gameObject.activeInHierarchy && (en.CurrentEN > 0 || en.readyToActivate || en.ENAttackIsActive))
+                o.WriteLine("everything nice bar " + en.CurrentEN + (en.readyToActivate ? "  ready" : "") + (en.ENAttackIsActive ? "  attacking" : ""));
 
             GameGrid grid = GameGrid.instance;
             if (grid == null) return;
@@ -81,9 +84,9 @@ namespace GameHost
             if (spawner != null)
             {
                 int n = 0;
-                foreach (GameObject enemy in spawner.enemies) if (enemy != null) codes[enemy] = "e" + ++n;
+                foreach (GameObject enemy in spawner.enemies) if (enemy != null && enemy.activeInHierarchy) codes[enemy] = "e" + ++n;
                 n = 0;
-                foreach (GameObject item in spawner.collectibles) if (item != null) codes[item] = "c" + ++n;
+                foreach (GameObject item in spawner.collectibles) if (item != null && item.activeInHierarchy) codes[item] = "c" + ++n;
             }
 
             o.WriteLine("grid " + grid.columns + "x" + grid.rows + (grid.loopMode != GameGridLoopMode.Simple ? " " + grid.loopMode : ""));
@@ -107,9 +110,13 @@ namespace GameHost
                     if (girl != null) o.WriteLine(Describe(girl, girl.characterName.ToString()) + (PPGirlSelector.CurrentlySelectedGirl == girl ? "  selected" : ""));
             if (spawner == null) return;
             foreach (GameObject enemy in spawner.enemies)
-                if (enemy != null) o.WriteLine(Describe(enemy.GetComponent<Actor>(), codes[enemy] + " " + enemy.GetComponent<EnemyActor>().enemyType));
+                if (enemy != null && codes.ContainsKey(enemy)) o.WriteLine(Describe(enemy.GetComponent<Actor>(), codes[enemy] + " " + enemy.GetComponent<EnemyActor>().enemyType));
             foreach (GameObject item in spawner.collectibles)
-                if (item != null) o.WriteLine(codes[item] + " " + item.name.Replace("(Clone)", "") + " " + Cell(item));
+                if (item != null && codes.ContainsKey(item)) o.WriteLine(codes[item] + " " + item.name.Replace("(Clone)", "") + " " + Cell(item));
+            foreach (MojoFist fist in UnityEngine.Object.FindObjectsOfType<MojoFist>())
+                o.WriteLine(Describe(fist, "fist " + fist.HandName) + (fist.Malfunctioned ? "  malfunctioned" : ""));
+            foreach (MojoHealthBar bar in UnityEngine.Object.FindObjectsOfType<MojoHealthBar>())
+                o.WriteLine("boss health bar " + (bar.OnScreen ? "shown" : "hidden") + "  " + bar.notches.Count(n => n.CurrentSprite.name != bar.grayedOutSprite && n.CurrentSprite.name != "") + "/" + bar.notches.Count + " notches lit");
         }
 
         static string Cell(GameObject go)

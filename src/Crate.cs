@@ -41,7 +41,10 @@ public class Crate : Actor
 		_puzzleStateMachine.AddState(PPGirlAIStateNames.THROWN, new Crate_State_Thrown(this));
 		_puzzleStateMachine.AddState(PPGirlAIStateNames.THROWN_LOOP, new Crate_State_ThrownLoop(this));
 		_puzzleStateMachine.AddState(PPGirlAIStateNames.BUMP, new Crate_State_Bump(this));
-		_puzzleStateMachine.AddState(PPGirlAIStateNames.BREAKOPEN, new Crate_State_Break(this));
+		// A thrown enemy that cannot push the crate sets it off as it would a bomb: it breaks.
+		Crate_State_Break breakState = new Crate_State_Break(this);
+		_puzzleStateMachine.AddState(PPGirlAIStateNames.BREAKOPEN, breakState);
+		_puzzleStateMachine.AddState(PPGirlAIStateNames.DETONATE, breakState);
 	}
 
 	/// <summary>
@@ -69,6 +72,7 @@ public class Crate : Actor
 		base.Start();
 
 		health.onDeath += HandleDeath;
+		_gameModeManager.GameModeChanged += HandleGameModeChanged;
 	}
 
 	#endregion
@@ -105,6 +109,18 @@ public class Crate : Actor
 	{
 		yield return new WaitForEndOfFrame();
 		_puzzleStateMachine.ChangeState(PPGirlAIStateNames.SPAWN);
+	}
+
+	/// <summary>
+	/// A crate dropped in Puzzle mode never ran its Action spawn behavior; in Action mode it takes
+	/// up the idle, so hits count.
+	/// </summary>
+	void HandleGameModeChanged(GameMode gameMode)
+	{
+		if (gameMode == GameMode.Action && gameObject.activeInHierarchy)
+		{
+			stateMachine.SwitchToBehavior(AIBehaviorType.Idle);
+		}
 	}
 
 	/// <summary>

@@ -330,9 +330,10 @@ public class GameGrid : MonoBehaviour
     }
 
     /// <summary>
-    /// Everything on the first cell moves to the second and everything on the second to the
-    /// first. With teleport the moved objects are placed at their new homes at once; otherwise
-    /// only the grid changes and their movers slide them there.
+    /// The object on top of the first cell moves to the second and the one on top of the second
+    /// to the first; what lies beneath (a tile effector, a spawning enemy passed over) stays. With
+    /// teleport the moved objects are placed at their new homes at once; otherwise only the grid
+    /// changes and their movers slide them there.
     /// </summary>
     public void SwapObjects(Point from, Point to, bool teleport = false)
     {
@@ -341,15 +342,15 @@ public class GameGrid : MonoBehaviour
 
         List<GameGridObject> fromObjects = new List<GameGridObject>();
         List<GameGridObject> toObjects = new List<GameGridObject>();
-        if (fromData != null)
+        if (fromData != null && fromData.topObject != null)
         {
-            fromObjects.AddRange(fromData.gridObjects);
-            fromData.gridObjects.Clear();
+            fromObjects.Add(fromData.topObject);
+            fromData.gridObjects.Remove(fromData.topObject);
         }
-        if (toData != null)
+        if (toData != null && toData.topObject != null)
         {
-            toObjects.AddRange(toData.gridObjects);
-            toData.gridObjects.Clear();
+            toObjects.Add(toData.topObject);
+            toData.gridObjects.Remove(toData.topObject);
         }
 
         PlaceSwapped(fromObjects, toData, to, teleport);
