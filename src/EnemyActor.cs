@@ -203,6 +203,7 @@ public abstract class EnemyActor : Actor
 		_puzzleStateMachine.AddState(PPGirlAIStateNames.THROWN, new Thrown_Behavior_Puzzle(this));
 		_puzzleStateMachine.AddState(PPGirlAIStateNames.THROWN_LOOP, new ThrownLoop_Behavior_Puzzle(this));
 		_puzzleStateMachine.AddState(PPGirlAIStateNames.BUMP, new Bump_Behavior_Puzzle(this));
+		_puzzleStateMachine.AddState(PPGirlAIStateNames.CAUGHT, new Caught_Behavior_Puzzle(this));
 		_puzzleStateMachine.AddState(PPGirlAIStateNames.CHECK_MATCH, new CheckMatch_Behavior_Puzzle(this));
 		_puzzleStateMachine.AddState(PPGirlAIStateNames.MATCH, new Match_Behavior_Puzzle(this));
 		_puzzleStateMachine.AddState(PPGirlAIStateNames.MATCH_BEAM, new MatchBeam_Behavior_Puzzle(this));
