@@ -55,6 +55,8 @@ namespace GameHost
         static void BuildGame()
         {
             string stage = Arguments.Length > 2 ? Arguments[2] : "Stage_1-2-Initial";
+            // A fourth word names the stage being played, as the stage select sets it (e.g. ID_01_10 for the mech's boss stage).
+            if (Arguments.Length > 3) SpawnerManager.stageID = (Stage)Enum.Parse(typeof(Stage), Arguments[3]);
 
             // Every root is built inactive and turned on once its values are set, in the scene's order,
             // so each script's Awake sees its serialized values, as it does when a scene loads.
@@ -82,6 +84,7 @@ namespace GameHost
             GameController gameController = controller.AddComponent<GameController>();
             controller.AddComponent<GameModeManager>();
             controller.AddComponent<Pause>();
+            controller.AddComponent<MusicOrientationReactor>();
             controller.AddComponent<InputHelper>();
             controller.AddComponent<SwipeManager>().minSwipeDistance = 30;
             controller.AddComponent<Joystick>().deadZone = 20;
@@ -158,9 +161,12 @@ namespace GameHost
             uiObj.transform.position = new Vector3(0, 0, -1000);
             Camera uiCamera = uiObj.AddComponent<Camera>();
             uiCamera.orthographicSize = 384;
+            uiCamera.farClipPlane = 2000;
             uiCamera.depth = 1;
             uiCamera.cullingMask = 1 << LayerMask.NameToLayer("UI");
             uiObj.AddComponent<Colorful.Glitch>();
+            uiObj.AddComponent<Colorful.AnalogTV>();
+            uiObj.AddComponent<Colorful.TVVignette>();
             GameUI ui = uiObj.AddComponent<GameUI>();
             Transform t = uiObj.transform;
             ui.cameraTk2d = uiObj.AddComponent<tk2dCamera>();
@@ -175,6 +181,7 @@ namespace GameHost
             EverythingNiceBar enBar = Child<EverythingNiceBar>("EverythingNiceBar", hud.transform);
             enBar.enPointBonusPerEnemy = 100;
             enBar.enFillSprite = Child<tk2dSlicedSprite>("Fill", enBar.transform);
+            Child<Animator>("Animation", enBar.transform);
             enBar.fillParticleTrans = Obj("FillParticle", enBar.transform).transform;
             enBar.endOfBar = Obj("EndOfBar", enBar.transform).transform;
             ui.enBar = enBar;
@@ -203,7 +210,20 @@ namespace GameHost
             ui.pauseButtonBackingSprite = Child<tk2dSlicedSprite>("Backing", pauseButton.transform);
 
             GameObject abilities = Obj("SpecialAbilities", hud.transform);
-            abilities.AddComponent<SpecialAbilityEquip>();
+            SpecialAbilityEquip equip = abilities.AddComponent<SpecialAbilityEquip>();
+            Set(equip, "specialAbilityBtnProto", Resources.Load<GameObject>("Prefabs/GUI/SpecialAbilityButton"));
+            // Each heroine's slots: her Action (spice) button bottom right in landscape, her Puzzle (sugar) button along the bottom in portrait.
+            string[] girls = { "blossom", "bubbles", "buttercup" };
+            for (int i = 0; i < girls.Length; i++)
+            {
+                object slots = Activator.CreateInstance(typeof(SpecialAbilityEquip).GetField(girls[i] + "Slots", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).FieldType);
+                Transform spice = Obj(girls[i] + "SpiceSlot", abilities.transform).transform, sugar = Obj(girls[i] + "SugarSlot", abilities.transform).transform;
+                spice.localPosition = new Vector3(290 + 90 * i, -320, 0);
+                sugar.localPosition = new Vector3(-150 + 150 * i, -330, 0);
+                Set(slots, "spiceSlot", spice);
+                Set(slots, "sugarSlot", sugar);
+                Set(equip, girls[i] + "Slots", slots);
+            }
 
             ui.InGameItems = new[] { hud };
             ui.gameWonHideItems = new[] { hud };
@@ -233,6 +253,7 @@ namespace GameHost
             ui.profHand = Child<ProfessorHand>("ProfessorHand", t);
             ui.profHand.animator = ui.profHand.gameObject.AddComponent<Animator>();
             ui.profHand.trailRendererTrans = Obj("Trail", ui.profHand.transform).transform;
+            ui.profHand.gameObject.AddComponent<tk2dCameraAnchor>();
             ui.profHand.gameObject.SetActive(false);
             ui.middleCenterAnchor = Child<tk2dCameraAnchor>("MiddleCenter", t);
 
@@ -493,9 +514,11 @@ namespace GameHost
         }
 
         /// <summary>Where the grid's cell (column, row) is drawn on the screen.</summary>
+        /// <summary>Where the grid's cell (column, row) is drawn on the screen; a fraction reaches between cell centres.</summary>
         public static Vector2 CellOnScreen(float column, float row)
         {
-            Vector3 world = GameGrid.instance.grid.GridToWorldPosition(new Vector2(column, row));
+            Grid2D grid = GameGrid.instance.grid;
+            Vector3 world = grid.GridToWorldPosition(new Point(0, 0)) + new Vector3(column * grid.tileWidth, -row * grid.tileHeight, 0);
             return Camera.main.WorldToScreenPoint(world);
         }
     }

@@ -60,6 +60,11 @@ namespace GameHost
                 case "tap":
                     Pointer.Tap(Pointer.CellOnScreen(Num(w[1]), Num(w[2])));
                     break;
+                case "hold":
+                    Pointer.Down(Pointer.CellOnScreen(Num(w[1]), Num(w[2])));
+                    Engine.Run(Num(w[3]));
+                    Pointer.Up();
+                    break;
                 case "swipe":
                     Pointer.Swipe(Pointer.CellOnScreen(Num(w[1]), Num(w[2])), Pointer.CellOnScreen(Num(w[3]), Num(w[4])));
                     break;

@@ -14,6 +14,8 @@ namespace GameHost
         {
             o.WriteLine("--- " + Application.loadedLevelName + "  time " + Time.time.ToString("0.00") + (Time.timeScale != 1 ? "  timeScale " + Time.timeScale : ""));
             if (GameModeManager.instance != null) PrintStage(o);
+            Tutorial tutorial = UnityEngine.Object.FindObjectOfType<Tutorial>();
+            if (tutorial != null) PrintTutorial(o, tutorial);
             if (TitleScreenController.instance != null) PrintTitle(o, TitleScreenController.instance);
             foreach (ChapterButton chapter in UnityEngine.Object.FindObjectsOfType<ChapterButton>())
                 o.WriteLine("chapter " + chapter.landscapeChapterNumber.text + ": " + chapter.landscapeChapterName.text + "  A+ " + chapter.landscapeChapterStats.text
@@ -28,7 +30,7 @@ namespace GameHost
                 o.WriteLine("button " + button.name + (fill >= 1f ? "  ready" : "  cooldown " + (int)(fill * 100) + "%"));
             }
             foreach (TextMeshPro text in UnityEngine.Object.FindObjectsOfType<TextMeshPro>())
-                if (!string.IsNullOrEmpty(text.text)) o.WriteLine("text " + text.name + ": " + text.text.Replace("\n", " / "));
+                if (!string.IsNullOrEmpty(text.text) && text.color.a > 0) o.WriteLine("text " + text.name + ": " + text.text.Replace("\n", " / "));
         }
 
         static void PrintTitle(TextWriter o, TitleScreenController title)
@@ -89,7 +91,15 @@ namespace GameHost
                 foreach (GameObject item in spawner.collectibles) if (item != null && item.activeInHierarchy) codes[item] = "c" + ++n;
             }
 
-            o.WriteLine("grid " + grid.columns + "x" + grid.rows + (grid.loopMode != GameGridLoopMode.Simple ? " " + grid.loopMode : ""));
+            // In Action mode the actors move freely, so the map places each at the cell under it; in
+            // Puzzle mode it shows what each cell holds.
+            var atCell = new Dictionary<Point, string>();
+            if (GameModeManager.instance.gameMode == GameMode.Action)
+                foreach (var pair in codes)
+                    if (pair.Key.activeInHierarchy) atCell[grid.grid.WorldToGridPosition(pair.Key.transform.position)] = pair.Value;
+            Vector3 view = Camera.main != null ? Camera.main.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, 0)) : Vector3.zero;
+            Point viewCell = grid.grid.WorldToGridPosition(view);
+            o.WriteLine("grid " + grid.columns + "x" + grid.rows + (grid.loopMode != GameGridLoopMode.Simple ? " " + grid.loopMode : "") + "  camera on (" + viewCell.x + "," + viewCell.y + ")");
             o.WriteLine("    " + string.Concat(Enumerable.Range(0, grid.columns).Select(c => c.ToString().PadLeft(4))));
             for (int row = 0; row < grid.rows; row++)
             {
@@ -98,7 +108,9 @@ namespace GameHost
                 {
                     GameGridTileData data = grid.GetDataAtGridPosition(new Point(column, row));
                     GameGridObject top = data != null ? data.topObject : null;
-                    string code = top == null ? "." : codes.TryGetValue(top.gameObject, out string c) ? c : top.name.Substring(0, 2);
+                    string code;
+                    if (GameModeManager.instance.gameMode == GameMode.Action) code = atCell.TryGetValue(new Point(column, row), out string a) ? a : ".";
+                    else code = top == null ? "." : codes.TryGetValue(top.gameObject, out string c) ? c : top.name.Substring(0, 2);
                     if (data != null && data.tile != null && data.tile.color == grid.dangerTileColor && code == ".") code = "!";
                     cells += code.PadLeft(4);
                 }
@@ -107,7 +119,7 @@ namespace GameHost
 
             if (GameController.instance != null && GameController.instance.ppGirls != null)
                 foreach (PPGirl girl in GameController.instance.ppGirls)
-                    if (girl != null) o.WriteLine(Describe(girl, girl.characterName.ToString()) + (PPGirlSelector.CurrentlySelectedGirl == girl ? "  selected" : ""));
+                    if (girl != null) o.WriteLine(Describe(girl, girl.characterName.ToString()) + (PPGirlSelector.CurrentlySelectedGirl == girl ? "  selected" : "") + (girl.gameObject.activeInHierarchy ? "" : "  off stage"));
             if (spawner == null) return;
             foreach (GameObject enemy in spawner.enemies)
                 if (enemy != null && codes.ContainsKey(enemy)) o.WriteLine(Describe(enemy.GetComponent<Actor>(), codes[enemy] + " " + enemy.GetComponent<EnemyActor>().enemyType));
@@ -117,6 +129,21 @@ namespace GameHost
                 o.WriteLine(Describe(fist, "fist " + fist.HandName) + (fist.Malfunctioned ? "  malfunctioned" : ""));
             foreach (MojoHealthBar bar in UnityEngine.Object.FindObjectsOfType<MojoHealthBar>())
                 o.WriteLine("boss health bar " + (bar.OnScreen ? "shown" : "hidden") + "  " + bar.notches.Count(n => n.CurrentSprite.name != bar.grayedOutSprite && n.CurrentSprite.name != "") + "/" + bar.notches.Count + " notches lit");
+        }
+
+        /// <summary>The tutorial's step, the professor's hand and the markers it has put on the stage.</summary>
+        static void PrintTutorial(TextWriter o, Tutorial tutorial)
+        {
+            o.WriteLine("tutorial step " + tutorial.currentStep);
+            ProfessorHand hand = GameUI.instance != null ? GameUI.instance.profHand : null;
+            if (hand != null && hand.gameObject.activeInHierarchy) o.WriteLine("professor hand " + hand.animator.currentState + (hand.animator.GetBool("Outro") ? " (outro)" : ""));
+            if (GameGrid.instance == null) return;
+            foreach (ArrowPointer marker in UnityEngine.Object.FindObjectsOfType<ArrowPointer>())
+                o.WriteLine("marker " + marker.name.Replace("(Clone)", "") + " " + Cell(marker.gameObject)
+                    + (marker.transform.parent != null ? " over " + marker.transform.parent.name.Replace("(Clone)", "") : "")
+                    + (marker.animator != null && marker.animator.gameObject.activeInHierarchy && marker.animator.currentState != "" ? "  " + marker.animator.currentState : ""));
+            foreach (CheckMark check in UnityEngine.Object.FindObjectsOfType<CheckMark>())
+                o.WriteLine("marker checkmark " + Cell(check.gameObject) + (check.transform.parent != null ? " over " + check.transform.parent.name.Replace("(Clone)", "") : "") + "  " + check.animator.currentState);
         }
 
         static string Cell(GameObject go)

@@ -194,12 +194,13 @@ public class PPGirlController : MonoBehaviour
 	#region Input
 
 	/// <summary>
-	/// Only the selected heroine takes commands, in Action mode, once the stage has loaded.
+	/// Only the selected heroine takes commands, in Action mode, once the stage has loaded. While
+	/// she holds a countered enemy her input is off but the tap that smashes it still counts.
 	/// </summary>
 	private bool IsControlled()
 	{
 		return PPGirlSelector.CurrentlySelectedGirl == ppGirl
-			&& allowInput
+			&& (allowInput || ppGirl.stateMachine.CurrentBehaviorType == AIBehaviorType.ThrowAttack)
 			&& GameModeManager.instance.gameMode == GameMode.Action
 			&& SpawnerManager.instance.finishedLoading
 			&& !ppGirl.isDead;
