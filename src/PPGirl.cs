@@ -182,6 +182,8 @@ public class PPGirl : Actor
 
 		if (newGameMode == GameMode.Puzzle)
 		{
+			// Back on her cell, wherever Action mode took her.
+			GetComponent<GameGridObject>().ResetPosition();
 			if (isDead)
 			{
 				_puzzleStateMachine.ChangeState(PPGirlAIStateNames.FAINT);
@@ -494,11 +496,17 @@ public class PPGirl : Actor
 			return;
 		}
 
+		// A tap while the ability cools down does nothing.
 		if (targetGameMode == GameMode.Action)
 		{
-			stateMachine.SwitchToBehavior(AIBehavior.GetSpecialAbilityBehavior(abilityButton.specialAbility), true, abilityButton);
+			AIBehaviorType behaviorType = AIBehavior.GetSpecialAbilityBehavior(abilityButton.specialAbility);
+			if (!((AIBehaviorSpecialAbility)stateMachine.GetBehavior(behaviorType)).IsOnCooldown)
+			{
+				stateMachine.SwitchToBehavior(behaviorType, true, abilityButton);
+			}
 		}
-		else if (_puzzleStateMachine.activeStateName == PPGirlAIStateNames.IDLE)
+		else if (_puzzleStateMachine.activeStateName == PPGirlAIStateNames.IDLE
+			&& !((StateSpecialAbility)_puzzleStateMachine.GetState(abilityButton.specialAbility.ToString())).onCooldown)
 		{
 			_puzzleStateMachine.ChangeState(abilityButton.specialAbility.ToString(), abilityButton);
 		}

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Animator holds its current state and parameters; states last a fixed
 // length of time (no clips are here), so a state's normalizedTime runs from 0 to 1 over that length.
+// A prefab's `events` stand in for its clips' animation events.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -19,6 +20,15 @@ namespace UnityEngine
         public float length { get { return stateLength; } }
     }
 
+    /// <summary>An animation event: when the state has played time seconds, functionName is sent to the object's scripts.</summary>
+    [System.Serializable]
+    public class AnimationEvent
+    {
+        public string state;
+        public float time;
+        public string functionName;
+    }
+
     public class Animator : Behaviour
     {
         /// <summary>How long a state plays, since no clips are here.</summary>
@@ -27,6 +37,7 @@ namespace UnityEngine
         public float speed = 1f;
         public AnimatorUpdateMode updateMode;
         public string defaultState = "";
+        public List<AnimationEvent> events = new List<AnimationEvent>();
         [System.NonSerialized] string state;
         [System.NonSerialized] float stateTime;
         [System.NonSerialized] readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
@@ -58,9 +69,20 @@ namespace UnityEngine
 
         public void SetInteger(string name, int value) { parameters[name] = value; }
 
+        /// <summary>As in Unity, an object turned on starts again from its default state.</summary>
+        void OnEnable()
+        {
+            state = null;
+            stateTime = 0f;
+        }
+
         void Update()
         {
+            float before = stateTime;
             stateTime += (updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime) * speed;
+            foreach (AnimationEvent e in events)
+                if (e.state == currentState && before < e.time && stateTime >= e.time)
+                    gameObject.SendMessage(e.functionName, null, SendMessageOptions.DontRequireReceiver);
         }
     }
 }
