@@ -59,6 +59,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Resources.ClearCache();
+            Random.InitState(0);
             Screen.orientation = ScreenOrientation.LandscapeLeft;
         }
 

@@ -15,6 +15,7 @@ namespace Game.Tests
         {
             Engine.Reset();
             DOTween.Clear();
+            SpawnerManager.stageID = Stage.None;
             PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "game-tests-prefs.txt");
             PlayerPrefs.DeleteAll();
             return More(lines);
