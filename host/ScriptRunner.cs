@@ -19,6 +19,17 @@ namespace GameHost
 
         static float Num(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
+        /// <summary>
+        /// What the sticker screen saves when the player puts an ability sticker on a heroine's phone:
+        /// the sticker is collected and placed, so the next stage equips its ability.
+        /// </summary>
+        static void Equip(CharacterName girl, SpecialAbilityType ability)
+        {
+            Player.instance.CollectSticker(DataManager.instance.stickerDatabase.GetStickerAbility(ability));
+            Player.instance.AddStickerForPPGirl(girl, Player.instance.data.collectedStickers[Player.instance.data.collectedStickers.Count - 1], Vector3.zero);
+            Player.Save();
+        }
+
         /// <summary>Runs one command of the script.</summary>
         public void Run(string line)
         {
@@ -67,6 +78,9 @@ namespace GameHost
                     break;
                 case "swipe":
                     Pointer.Swipe(Pointer.CellOnScreen(Num(w[1]), Num(w[2])), Pointer.CellOnScreen(Num(w[3]), Num(w[4])));
+                    break;
+                case "equip":
+                    Equip((CharacterName)Enum.Parse(typeof(CharacterName), w[1]), (SpecialAbilityType)Enum.Parse(typeof(SpecialAbilityType), w[2]));
                     break;
                 case "show":
                     Show.Print(output);

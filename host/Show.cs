@@ -26,7 +26,8 @@ namespace GameHost
             foreach (SpecialAbilityButton button in UnityEngine.Object.FindObjectsOfType<SpecialAbilityButton>())
             {
                 tk2dClippedSprite overlay = button.cooldownOverlay != null ? button.cooldownOverlay.GetComponent<tk2dClippedSprite>() : null;
-                float fill = overlay != null ? overlay.ClipRect.y : 1f;
+                // An overlay clipped to nothing has never covered the button: it is ready.
+                float fill = overlay != null && overlay.ClipRect.width > 0 ? overlay.ClipRect.y : 1f;
                 o.WriteLine("button " + button.name + (fill >= 1f ? "  ready" : "  cooldown " + (int)(fill * 100) + "%"));
             }
             foreach (TextMeshPro text in UnityEngine.Object.FindObjectsOfType<TextMeshPro>())

@@ -61,6 +61,13 @@ public class PPGirlSelector : MonoBehaviour
 		{
 			currentGirl = null;
 		}
+
+		// The stage is gone with its heroines: the next one starts unlocked and visible.
+		if(selectors.Count == 0)
+		{
+			selectorLocked = false;
+			selectorVisible = true;
+		}
 	}
 
 	/// <summary>

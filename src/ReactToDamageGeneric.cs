@@ -9,6 +9,12 @@ public class ReactToDamageGeneric : ReactToDamage
 
 	public override void React(DamageInfo damageInfo)
 	{
+		if(deflectTarget != null && deflectTarget.gameObject.activeInHierarchy && deflectTarget.IsAlive)
+		{
+			deflectTarget.TakeDamage(damageInfo);
+			return;
+		}
+
 		health.TakeDamage(damageInfo);
 	}
 }

@@ -205,6 +205,8 @@ public class SpawnerManager : MonoBehaviour
             Vector3 startPosition = GameGrid.instance.grid.GridToWorldPosition(cell);
 
             GameObject girlObject = (GameObject)Instantiate(Resources.Load(PPGirlPrefabPath + (CharacterName)i), startPosition, Quaternion.identity);
+            // Named after her, as her ability buttons find her by name.
+            girlObject.name = ((CharacterName)i).ToString();
             girlObject.GetComponent<PPGirlController>().startPos = startPosition;
             GameGrid.instance.AddToGrid(girlObject.GetComponent<GameGridObject>(), cell);
 
@@ -212,6 +214,15 @@ public class SpawnerManager : MonoBehaviour
         }
 
         GameController.instance.ppGirls = PPGirlsObjs;
+
+        // The abilities on each heroine's phone, as the sticker screen saved them; the HUD draws
+        // their buttons when it starts.
+        SpecialAbilityEquip.EquipAllCharacters(EquippedAbilities(CharacterName.Blossom), EquippedAbilities(CharacterName.Bubbles), EquippedAbilities(CharacterName.Buttercup));
+    }
+
+    private static CharacterAbilities EquippedAbilities(CharacterName name)
+    {
+        return new CharacterAbilities(name, Player.instance.GetSugarAbilityForPPGirl(name), Player.instance.GetSpiceAbilityForPPGirl(name));
     }
 
     /// <summary>
@@ -471,6 +482,14 @@ public class SpawnerManager : MonoBehaviour
             return null;
         }
 
+        // The freezer takes its aura radii and circuit from its spawner; the Spawner asset holds
+        // no settings per enemy, so it gets SpawnSetUp's own defaults.
+        EnemyBlueFreezerActor blueFreezer = obj.GetComponent<EnemyBlueFreezerActor>();
+        if (blueFreezer != null)
+        {
+            blueFreezer.SpawnSetUp(0f, 0, EnemyBlueFreezerActor.MoveType.None);
+        }
+
         if (addToGrid)
         {
             gameGrid.AddToGrid(obj.GetComponent<GameGridObject>(), cell, true, true);
@@ -574,11 +593,17 @@ public class SpawnerManager : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Giants stay: they leave the stage only by unfusing.
+    /// </summary>
     public void ExitEnemies(List<GameObject> enemiesToExit)
     {
         foreach (GameObject enemy in new List<GameObject>(enemiesToExit))
         {
-            ExitEnemy(enemy.GetComponent<EnemyActor>());
+            if (enemy.GetComponent<GiantEnemyActor>() == null)
+            {
+                ExitEnemy(enemy.GetComponent<EnemyActor>());
+            }
         }
     }
 

@@ -39,6 +39,8 @@ public class SuperShieldSpecialAbility : AIBehaviorSpecialAbility {
 		// before StartCooldown.
 		CooldownDuration = Player.instance.GetAdjustedCooldownTimeForPPGirlAbility ((actor as PPGirl).characterName, SpecialAbilityType.SuperShield);
 		StartCooldown ();
+
+		parentStateMachine.SwitchToBehavior (AIBehaviorType.Idle);
 	}
 
 	protected override void ExitBehavior(){

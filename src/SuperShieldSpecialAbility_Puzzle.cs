@@ -55,6 +55,8 @@ public class SuperShieldSpecialAbility_Puzzle : StateSpecialAbility
 
         cooldownTurns = Player.instance.GetAdjustedCooldownTurnsForPPGirlAbility(ppGirl.characterName, SpecialAbilityType.SuperShieldSugar);
         StartCooldown();
+
+        ChangeState(PPGirlAIStateNames.IDLE);
     }
 
     public override void Exit()

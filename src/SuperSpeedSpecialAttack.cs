@@ -43,6 +43,7 @@ public class SuperSpeedSpecialAttack : StateSpecialAbility
                 }
             }
 
+            cooldownTurns = Player.instance.GetAdjustedCooldownTurnsForPPGirlAbility(ppGirl.characterName, SpecialAbilityType.SuperSpeed);
             StartCooldown();
         }
         else

@@ -16,6 +16,8 @@ namespace Game.Tests
             Engine.Reset();
             DOTween.Clear();
             SpawnerManager.stageID = Stage.None;
+            // A new launch reads the player's data afresh.
+            typeof(Player).GetField("_instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
             PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "game-tests-prefs.txt");
             PlayerPrefs.DeleteAll();
             return More(lines);
