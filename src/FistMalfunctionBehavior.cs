@@ -12,6 +12,7 @@ public class FistMalfunctionBehavior : AIBehavior
 	private MojoFist fistActor;
 	private GameObject tapEffect;
 	private bool tapEffectCreated;
+	private Timer finishTimer;
 	
 	protected override void Start()
 	{
@@ -30,7 +31,7 @@ public class FistMalfunctionBehavior : AIBehavior
 		// A duration of -1 keeps the fist malfunctioning until something else switches its
 		// behavior.
 		if (duration != -1)
-			TimerManager.StartTimer(duration, FinishMalfunction);
+			finishTimer = TimerManager.StartTimer(duration, FinishMalfunction);
 
 		tapEffectCreated = false;
 		CheckForTapEffect();
@@ -85,6 +86,7 @@ public class FistMalfunctionBehavior : AIBehavior
 
 	protected override void ExitBehavior()
 	{
+		TimerManager.StopTimer(finishTimer, false);
 		fistActor.CountDamageToMalfunction = true;
 		
 		if (tapEffect != null)

@@ -126,8 +126,7 @@ public class MojoMechActor : EnemyActor
 		RightFist = Instantiate(rightFistPrefab);
 		LeftFist.mojo = this;
 		RightFist.mojo = this;
-		LeftFist.gameObject.SetActive(false);
-		RightFist.gameObject.SetActive(false);
+		StartCoroutine(HideFistsOnceStarted());
 
 		// The mech's puzzle entrance is its intro, both when it spawns and after a flip.
 		_puzzleStateMachine.RemoveState(PPGirlAIStateNames.SPAWN);
@@ -141,6 +140,8 @@ public class MojoMechActor : EnemyActor
 	{
 		base.Start();
 
+		// The mech stands above the grid: the cell the spawner gave it stays free.
+		gameGridObject.RemoveFromGrid();
 		ScreenOrientationManager.instance.LockedOrientationCheck += HandleLockedOrientationCheck;
 
 		GameObject flipScreenObj = Instantiate(Resources.Load("Prefabs/GUI/MojoFlipScreen")) as GameObject;
@@ -184,6 +185,17 @@ public class MojoMechActor : EnemyActor
 
 	#endregion
 
+	/// <summary>
+	/// The fists stay shown for their first frame, so their behaviours have run Start before an
+	/// attack shows them and drives them in the same frame.
+	/// </summary>
+	private IEnumerator HideFistsOnceStarted()
+	{
+		yield return null;
+		LeftFist.AttachToMojo();
+		RightFist.AttachToMojo();
+	}
+
 	#region Mech
 
 	/// <summary>
@@ -225,7 +237,10 @@ public class MojoMechActor : EnemyActor
 
 		if (IsLandscape(deviceOrientation) != IsLandscape(screenOrientation))
 		{
-			flipScreen.SetActive(true, MojoFlipScreen.FlipScreenType.ResistFlip, HackConversation);
+			if (!flipScreen.gameObject.activeSelf)
+			{
+				flipScreen.SetActive(true, MojoFlipScreen.FlipScreenType.ResistFlip, HackConversation);
+			}
 		}
 		else if (flipScreen.gameObject.activeSelf)
 		{
