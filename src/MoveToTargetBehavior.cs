@@ -44,16 +44,17 @@ public class MoveToTargetBehavior : AIBehavior
 			destination = (Vector3)parameters[1];
 		}
 
-		actor.animationController.Play(runAnimation);
-		actor.FacePosition(destination);
-
 		StartCoroutine(StartMoveTo(destination));
 	}
 
 	private IEnumerator StartMoveTo(Vector3 position)
 	{
-		// Waits for the end of the frame, as every mover does, so the switch settles first.
+		// Waits for the end of the frame, as every mover does, so the switch settles first; an
+		// enemy just made (as the tutorial sends one) has found its actor by then.
 		yield return new WaitForEndOfFrame();
+
+		actor.animationController.Play(runAnimation);
+		actor.FacePosition(position);
 
 		if (actor.GetComponent<PhysicsMove>() == null)
 		{

@@ -232,9 +232,14 @@ public partial class Tutorial : MonoBehaviour
 		SpawnerManager.instance.GetPPGirlNamed(CharacterName.Blossom).gameObject.SetActive(false);
 		SpawnerManager.instance.GetPPGirlNamed(CharacterName.Bubbles).gameObject.SetActive(false);
 
+		// As in the puzzle lessons, the selector is unlocked and shown: the later lessons have the
+		// player tap the other heroines to select them.
+		PPGirlSelector.SetSelectorLocked(false);
+		PPGirlSelector.SetSelectorVisible(true);
 		PPGirlSelector.SetActiveGirl(buttercup);
-		PPGirlSelector.SetSelectorLocked(true);
 
+		// Her input opens for the swipe lesson; the lessons close it again for their scripted parts.
+		SpawnerManager.instance.finishedLoading = true;
 		SetTutorial(Step.part_1_7a);
 	}
 

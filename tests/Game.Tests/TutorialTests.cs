@@ -1,0 +1,193 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class TutorialTests : IDisposable
+    {
+        /// <summary>The input switches the tutorial turns off outlive the scene, as in the game.</summary>
+        public void Dispose()
+        {
+            PPGirlController.allowSwipeMovement = true;
+            PPGirlController.allowChargeAttack = true;
+            PPGirlSelector.SetSelectorLocked(false);
+            PPGirlSelector.SetSelectorVisible(true);
+        }
+
+        static Tutorial.Step Step { get { return UnityEngine.Object.FindObjectOfType<Tutorial>().currentStep; } }
+
+        static string Banner { get { return GameUI.instance.tutorialBanner.activeSelf ? GameUI.instance.tutorialBannerText.text : null; } }
+
+        static string Dialogue { get { return DialogueSystem.Instance != null && DialogueSystem.Instance.gameObject.activeSelf ? DialogueSystem.Instance.dialogueText.text : null; } }
+
+        static Point Cell(Component c) { return GameGrid.instance.grid.WorldToGridPosition(c.transform.position); }
+
+        static string[] Markers()
+        {
+            return UnityEngine.Object.FindObjectsOfType<ArrowPointer>()
+                .Select(m => m.name.Replace("(Clone)", "") + " " + Cell(m).x + "," + Cell(m).y).OrderBy(s => s).ToArray();
+        }
+
+        static PPGirl Girl(CharacterName name) { return SpawnerManager.instance.GetPPGirlNamed(name); }
+
+        /// <summary>Taps through the stage 1-1 intro and Buttercup's greeting, to her swipe lesson.</summary>
+        static void ToTheSwipeLesson()
+        {
+            Play.More("tap 2 2", "wait 0.3", "tap 2 2", "wait 0.3", "tap 2 2", "wait 3", "tap 2 2", "wait 0.3", "tap 2 2", "wait 1");
+        }
+
+        [Fact]
+        public void TheFirstStageTeachesTheSwipeThroughTwoRingsThenRevealsTheEnemy()
+        {
+            Play.Script("scene Game Stage_1-1 ID_01_01", "wait 1.5");
+            Assert.Equal(Tutorial.Step.part_1_1, Step);
+            Assert.Equal("TUTORIAL_INTRO_CHOOSE_MODE_1", Dialogue);
+
+            // Held in landscape when the intro ends: Action. Buttercup flies in alone and greets the player.
+            Play.More("tap 2 2", "wait 0.3", "tap 2 2", "wait 0.3", "tap 2 2", "wait 3");
+            Assert.Equal(Tutorial.Step.part_1_4a, Step);
+            Assert.Equal("TUTORIAL_INTRO_BUTTERCUP_1", Dialogue);
+            Assert.False(Girl(CharacterName.Blossom).gameObject.activeSelf);
+            Assert.False(Girl(CharacterName.Bubbles).gameObject.activeSelf);
+            Assert.Equal((Point)SpawnerManager.instance.spawner.buttercupStartPos, Cell(Girl(CharacterName.Buttercup)));
+
+            // Her swipe lesson: the banner and the professor's swiping hand.
+            Play.More("tap 2 2", "wait 0.3", "tap 2 2", "wait 1");
+            Assert.Equal(Tutorial.Step.part_1_7a, Step);
+            Assert.Equal("SWIPE_TO_DASH_1", Banner);
+            Assert.True(GameUI.instance.profHand.gameObject.activeSelf);
+            Assert.Equal("gui_professorhand_swipe_intro", GameUI.instance.profHand.animator.currentState);
+
+            // A swipe through the ring on (3,1) checks it off; the next ring waits on (3,6).
+            Play.More("swipe 3 4 3 1", "wait 1");
+            Assert.Equal(new[] { "TutorialCheckMark 3,1", "TutorialRing 3,1", "TutorialRing 3,6" }, Markers());
+            Play.More("swipe 3 1 3 6", "wait 1.5");
+            Assert.Equal(Tutorial.Step.part_1_8a, Step);
+            Assert.Contains("TutorialCheckMark 3,6", Markers());
+
+            // The enemy walks onto the grid from beside it, is held still, and Buttercup's line plays.
+            Play.More("wait 7");
+            EnemyActor enemy = SpawnerManager.instance.enemies.Single().GetComponent<EnemyActor>();
+            Assert.InRange(Cell(enemy).y, 0, GameGrid.instance.rows - 1);
+            Assert.Equal(AIBehaviorType.Idle, enemy.stateMachine.CurrentBehaviorType);
+            Assert.Equal("TUTORIAL_INTRO_ACTION_START_1", Dialogue);
+
+            // After it, an arrow over the weakened enemy and the order to dash at it.
+            Play.More("tap 2 5", "wait 0.3", "tap 2 5", "wait 1");
+            Assert.Null(Dialogue);
+            Assert.Equal("SWIPE_TO_SMASH_1", Banner);
+            Assert.Equal(25, enemy.health.CurrentHealth);
+            Assert.Equal(enemy.transform, UnityEngine.Object.FindObjectsOfType<ArrowPointer>().Single().transform.parent);
+            Assert.True(Girl(CharacterName.Blossom).gameObject.activeSelf);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheDialogueWaitsForATapAndTheRingForASwipeThroughIt()
+        {
+            // Untouched, the intro stays on its first line.
+            Play.Script("scene Game Stage_1-1 ID_01_01", "wait 12");
+            Assert.Equal(Tutorial.Step.part_1_1, Step);
+            Assert.Equal("TUTORIAL_INTRO_CHOOSE_MODE_1", Dialogue);
+
+            // Never swiped, the lesson waits with no ring; a tap floats her and still shows none.
+            ToTheSwipeLesson();
+            Play.More("wait 10", "tap 3 3", "wait 2");
+            Assert.Equal(Tutorial.Step.part_1_7a, Step);
+            Assert.Empty(Markers());
+            Assert.Equal("SWIPE_TO_DASH_1", Banner);
+
+            // A dash that passes wide of the second ring leaves it waiting.
+            Play.More("swipe 3 3 3 1", "wait 1.5", "swipe 3 1 5 1", "wait 2");
+            Assert.Equal(Tutorial.Step.part_1_7a, Step);
+            Assert.Contains("TutorialRing 3,6", Markers());
+            Assert.DoesNotContain("TutorialCheckMark 3,6", Markers());
+            Assert.Empty(SpawnerManager.instance.enemies);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TurnedToPortraitDuringTheIntroThePuzzleLessonWaitsForEachSwipeAndTap()
+        {
+            // Turned to portrait before the intro ends: Puzzle, and Blossom comes in alone.
+            Play.Script("scene Game Stage_1-1 ID_01_01", "wait 1.5", "tap 2 2", "wait 0.3", "orient Portrait", "wait 0.3", "tap 2 2", "wait 0.3", "tap 2 2", "wait 3");
+            Assert.Equal(GameMode.Puzzle, GameModeManager.instance.gameMode);
+            Assert.Equal(Tutorial.Step.part_1_4b, Step);
+            Assert.Equal("TUTORIAL_INTRO_BLOSSOM_1", Dialogue);
+            Assert.False(Girl(CharacterName.Buttercup).gameObject.activeSelf);
+
+            // Her lesson: she moves to (2,5), three enemies appear, and she asks for a dash upward.
+            Play.More("tap 2 2", "wait 0.3", "tap 2 2", "wait 3", "tap 2 8", "wait 0.3", "tap 2 8", "wait 2.5");
+            PPGirl blossom = Girl(CharacterName.Blossom);
+            Assert.Equal(Tutorial.Step.part_1_5b, Step);
+            Assert.Equal(new Point(2, 5), blossom.GetComponent<GameGridObject>().gridPosition);
+            Assert.Equal(3, SpawnerManager.instance.enemies.Count);
+            Assert.Equal("SWIPE_BLOSSOM_DASH_PATH", Banner);
+
+            // Left alone, or swiped sideways, she stays where she is.
+            Play.More("wait 5", "swipe 2 5 3 5", "wait 2");
+            Assert.Equal(PPGirlAIStateNames.IDLE, blossom.puzzleStateMachine.activeStateName);
+            Assert.Equal(new Point(2, 5), blossom.GetComponent<GameGridObject>().gridPosition);
+            Assert.Equal("SWIPE_BLOSSOM_DASH_PATH", Banner);
+
+            // Dashed up she grabs the purple, gets her check mark and is asked to throw it.
+            Play.More("swipe 2 5 2 4", "wait 0.5");
+            Assert.Equal("SWIPE_AGAIN_THROW", Banner);
+            Assert.Contains(Markers(), m => m.StartsWith("TutorialCheckMark"));
+            Play.More("wait 6", "swipe 2 2 3 2", "wait 3");
+
+            // The match banner freezes the game until a tap.
+            Assert.Equal("MATCH_3_MONSTERS_SAME_COLOR", Banner);
+            Assert.Equal(0f, Time.timeScale);
+            Play.More("wait 3");
+            Assert.Equal("MATCH_3_MONSTERS_SAME_COLOR", Banner);
+            Play.More("tap 2 8", "wait 3");
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal("TUTORIAL_INTRO_BLOSSOM_3_1", Dialogue);
+            Assert.True(Girl(CharacterName.Buttercup).gameObject.activeSelf);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheSecondStagesFlipPromptWaitsUntilTheDeviceIsTurned()
+        {
+            // Stage 1-2 after an Action start: a practice wave in landscape, then the professor's line.
+            Play.Script("scene Game Stage_1-2-Initial ID_01_02");
+            for (int i = 0; i < 60 && DialogueSystem.currentConversationName != "TUTORIAL_STAGE2_PUZZLE_1"; i++) Play.More("wait 1");
+            Play.More("tap 2 2", "wait 0.3", "tap 2 2", "wait 5");
+            Assert.Equal("FLIP_DEVICE_MODE_CHANGE", Banner);
+            Assert.True(GameUI.instance.rotateDeviceAction.activeSelf || GameUI.instance.rotateDevicePuzzle.activeSelf);
+            Assert.Equal(Tutorial.Step.part_1_1b, Step);
+
+            Play.More("orient Portrait", "wait 3");
+            Assert.Equal(Tutorial.Step.part_1_5b, Step);
+            Assert.Equal("SWIPE_BLOSSOM_DASH_PATH", Banner);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheBigEnemysDodgePromptWaitsForADoubleTapWhereTheHandPoints()
+        {
+            // The first giant ever seen: its cutscene freezes the game under the dodge prompt.
+            Play.Script("scene Game Test_Giant", "wait 3");
+            for (int i = 0; i < 450 && Time.timeScale != 0f; i++) Engine.Step();
+            Assert.Equal("MONSTER_ATTACK_DODGE_GROUPDASH", Banner);
+            Vector3 hand = Camera.main.WorldToScreenPoint(UnityEngine.Object.FindObjectsOfType<ArrowPointer>().Single().transform.position);
+            string Tap(float dx) { return string.Format(CultureInfo.InvariantCulture, "touch {0} {1}", hand.x + dx, hand.y); }
+
+            // A double tap while the prompt is still being read, a single tap, and a double tap
+            // beside the hand all leave it waiting.
+            Play.More(Tap(0), "release", Tap(0), "release", "wait 1.2", Tap(0), "release", "wait 1", Tap(300), "release", Tap(300), "release", "wait 1");
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Equal("MONSTER_ATTACK_DODGE_GROUPDASH", Banner);
+
+            Play.More(Tap(0), "release", "wait 0.1", Tap(0), "release", "wait 1");
+            Assert.Equal(1f, Time.timeScale);
+            Assert.True(PPGirlController.allowSwipeMovement);
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+}
