@@ -997,6 +997,7 @@ public class EnemyAIManager : MonoBehaviour
 
             //Immediately hide and remove it from the enemy spawner spawned list
             PuzzleModeController.instance.RemoveGameGridObject(iceLump);
+            SpawnerManager.RemoveEnemy(obj);
             ObjectPool.PoolObject(obj);
         }
 

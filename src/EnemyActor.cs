@@ -684,12 +684,14 @@ public abstract class EnemyActor : Actor
 	}
 
 	/// <summary>
-	/// A fused enemy stays in the spawner's list, hidden, until the giant falls or unfuses.
+	/// A fused enemy leaves the grid and the spawner's list and is hidden in the pool; the giant
+	/// stands for it until the giant falls or unfuses.
 	/// </summary>
 	private IEnumerator LeaveForFusion(float delay)
 	{
 		yield return new WaitForSeconds(delay);
 		PuzzleModeController.instance.RemoveGameGridObject(gameGridObject);
+		SpawnerManager.RemoveEnemy(gameObject);
 		ObjectPool.PoolObject(gameObject);
 	}
 

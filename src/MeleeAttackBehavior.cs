@@ -198,6 +198,12 @@ public class MeleeAttackBehavior : AIBehavior
 
 		actor.animationController.Play("Idle", true);
 		DisableBehavior();
+
+		// A giant goes straight after its next target, as it does on reaching one.
+		if (actor is GiantEnemyActor)
+		{
+			((GiantEnemyActor)actor).PursueNewTarget();
+		}
 	}
 
 	protected override void ExitBehavior()
