@@ -46,8 +46,6 @@ namespace UnityEngine
 
         public void Play(string stateName) { Play(stateName, -1, 0f); }
 
-        public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
-
         public void Play(string stateName, int layer, float normalizedTime)
         {
             state = stateName;
@@ -62,12 +60,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) { parameters[name] = value; }
 
         public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && (bool)v; }
-
-        public void SetTrigger(string name) { parameters[name] = true; }
-
-        public void SetFloat(string name, float value) { parameters[name] = value; }
-
-        public void SetInteger(string name, int value) { parameters[name] = value; }
 
         /// <summary>As in Unity, an object turned on starts again from its default state.</summary>
         void OnEnable()

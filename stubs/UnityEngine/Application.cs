@@ -9,15 +9,8 @@ namespace UnityEngine
 
         public static string loadedLevelName { get { return Engine.LoadedLevel; } }
 
-        public static int targetFrameRate { get; set; } = 30;
-
-        public static string persistentDataPath { get { return System.IO.Directory.GetCurrentDirectory(); } }
-
         /// <summary>Unloads the scene at the end of this frame and has the host build the named one.</summary>
         public static void LoadLevel(string name) { Engine.RequestLoad(name); }
 
-        public static void Quit() { }
-
-        public static void OpenURL(string url) { }
     }
 }

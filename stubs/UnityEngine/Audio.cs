@@ -29,14 +29,9 @@ namespace UnityEngine
 
         public void UnPause() { playing = true; }
 
-        public void PlayOneShot(AudioClip clip) { }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
     public class AudioListener : Behaviour
     {
-        public static float volume = 1f;
-        public static bool pause;
     }
 }

@@ -52,14 +52,6 @@ namespace UnityEngine
         }
 
         // Points on the faces count as inside.
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            return point.x >= lo.x && point.x <= hi.x
-                && point.y >= lo.y && point.y <= hi.y
-                && point.z >= lo.z && point.z <= hi.z;
-        }
 
         public bool Intersects(Bounds bounds)
         {
@@ -77,23 +69,7 @@ namespace UnityEngine
             SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
         }
 
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds.center - bounds.extents);
-            Encapsulate(bounds.center + bounds.extents);
-        }
-
         // Grows the size (not the extents) by amount on every axis.
-        public void Expand(float amount)
-        {
-            amount *= 0.5f;
-            m_Extents += new Vector3(amount, amount, amount);
-        }
-
-        public void Expand(Vector3 amount)
-        {
-            m_Extents += amount * 0.5f;
-        }
 
         public Vector3 ClosestPoint(Vector3 point)
         {
@@ -103,17 +79,6 @@ namespace UnityEngine
                 Mathf.Clamp(point.x, lo.x, hi.x),
                 Mathf.Clamp(point.y, lo.y, hi.y),
                 Mathf.Clamp(point.z, lo.z, hi.z));
-        }
-
-        public float SqrDistance(Vector3 point)
-        {
-            return (ClosestPoint(point) - point).sqrMagnitude;
-        }
-
-        public bool IntersectRay(Ray ray)
-        {
-            float distance;
-            return IntersectRay(ray, out distance);
         }
 
         // Slab test; distance is where the ray enters the box (0 when it starts inside).
@@ -191,11 +156,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return ToString("F1", CultureInfo.InvariantCulture);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, CultureInfo.InvariantCulture);
         }
 
         public string ToString(string format, IFormatProvider formatProvider)

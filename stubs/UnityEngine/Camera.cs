@@ -3,13 +3,10 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
-        public float fieldOfView = 60f;
         public float depth;
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
-        public Color backgroundColor = Color.black;
         public int cullingMask = -1;
 
         /// <summary>The first enabled camera tagged MainCamera, as Unity finds it.</summary>
@@ -54,10 +51,6 @@ namespace UnityEngine
         {
             return ViewportToWorldPoint(new Vector3(position.x / Screen.width, position.y / Screen.height, position.z));
         }
-
-        public Vector3 ScreenToViewportPoint(Vector3 position) { return new Vector3(position.x / Screen.width, position.y / Screen.height, position.z); }
-
-        public Vector3 ViewportToScreenPoint(Vector3 position) { return new Vector3(position.x * Screen.width, position.y * Screen.height, position.z); }
 
         public Ray ScreenPointToRay(Vector3 position)
         {

@@ -46,11 +46,6 @@ namespace UnityEngine
             }
         }
 
-        public bool OverlapPoint(Vector2 point)
-        {
-            return gameObject != null && Geometry2D.Contains(WorldShape(), point);
-        }
-
         /// <summary>Whether queries and triggers see this collider now: enabled on an active, live object.</summary>
         internal bool Usable { get { return !destroyed && enabled && gameObject != null && gameObject.activeInHierarchy; } }
 

@@ -15,7 +15,6 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitingOn;
         internal float resumeTime;
-        internal bool realtime;
         internal bool finished;
         internal int frameYielded;
         internal long stampYielded;
@@ -25,13 +24,6 @@ namespace UnityEngine
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
@@ -49,14 +41,12 @@ namespace UnityEngine
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting { get { return !predicate(); } }
     }
 
     public sealed class WaitWhile : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting { get { return predicate(); } }
     }
 
@@ -64,9 +54,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get { return true; } }
-        public float progress { get { return 1f; } }
-        public bool allowSceneActivation = true;
-        public int priority;
     }
 
     public class ResourceRequest : AsyncOperation

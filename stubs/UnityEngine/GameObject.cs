@@ -20,11 +20,6 @@ namespace UnityEngine
 
         public GameObject(string name) : this(name, false) { }
 
-        public GameObject(string name, params Type[] components) : this(name, false)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
-
         internal GameObject(string name, bool asAsset)
         {
             this.name = name;
@@ -62,8 +57,6 @@ namespace UnityEngine
             bool nowActive = activeInHierarchy;
             if (wasActive != nowActive) Engine.HierarchyActiveChanged(this, nowActive);
         }
-
-        public bool CompareTag(string t) { return tag == t; }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 

@@ -33,25 +33,16 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; set; }
         public static Vector3 acceleration { get; set; }
         public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.LandscapeLeft;
-        public static bool multiTouchEnabled { get; set; }
 
         public static int touchCount { get { return touchList.Count; } }
-
-        public static Touch[] touches { get { return touchList.ToArray(); } }
 
         public static Touch GetTouch(int index) { return touchList[index]; }
 
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
 
-        public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
-
-        public static bool GetKey(KeyCode key) { return held.Contains(key); }
-
         public static bool GetMouseButtonDown(int button) { return down.Contains(KeyCode.Mouse0 + button); }
 
         public static bool GetMouseButtonUp(int button) { return up.Contains(KeyCode.Mouse0 + button); }
-
-        public static bool GetMouseButton(int button) { return held.Contains(KeyCode.Mouse0 + button); }
 
         /// <summary>The host presses or releases a key (or a mouse button as KeyCode.Mouse0..2) for the coming frame.</summary>
         public static void SetKey(KeyCode key, bool pressed)

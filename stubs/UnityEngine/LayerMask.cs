@@ -48,12 +48,6 @@ namespace UnityEngine
             return -1;
         }
 
-        /// <summary>The layer's name, or an empty string for an unnamed or out-of-range layer.</summary>
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < table.Length ? table[layer] : "";
-        }
-
         /// <summary>A mask of the named layers; unknown names add nothing.</summary>
         public static int GetMask(params string[] layerNames)
         {

@@ -17,8 +17,6 @@ namespace UnityEngine
 
         public string text { get { return ""; } }
 
-        public bool isDone { get { return true; } }
-
         public override bool keepWaiting { get { return false; } }
     }
 

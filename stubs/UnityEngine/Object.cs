@@ -38,8 +38,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj, float t = 0f) { if (obj) Engine.ScheduleDestroy(obj, t); }
 
-        public static void DestroyImmediate(Object obj) { if (obj) Engine.DestroyNow(obj); }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -50,15 +48,9 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Cloner.Instantiate(original, position, rotation, null, false); }
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Cloner.Instantiate(original, position, rotation, parent, false); }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace = false) { return Cloner.Instantiate(original, null, null, parent, instantiateInWorldSpace); }
-
         public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Instantiate(original, null, null, null, false); }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Cloner.Instantiate(original, position, rotation, null, false); }
-
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace = false) where T : Object { return (T)Cloner.Instantiate(original, null, null, parent, instantiateInWorldSpace); }
 
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 

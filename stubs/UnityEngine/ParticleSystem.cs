@@ -12,10 +12,6 @@ namespace UnityEngine
 
         public bool isPlaying { get { return playing && (loop || Time.time - startedAt < duration); } }
 
-        public bool isStopped { get { return !isPlaying; } }
-
-        public void Play() { Play(true); }
-
         public void Play(bool withChildren)
         {
             playing = true;
@@ -31,14 +27,8 @@ namespace UnityEngine
             if (withChildren) foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>()) if (p != this) p.Stop(false);
         }
 
-        public void Pause() { playing = false; }
-
-        public void Clear() { }
-
         /// <summary>Emits the given number of particles at once; there are no particles here.</summary>
         public void Emit(int count) { }
-
-        public MainModule main { get { return new MainModule(this); } }
 
         public struct MainModule
         {
@@ -46,7 +36,6 @@ namespace UnityEngine
             internal MainModule(ParticleSystem system) { this.system = system; }
             public float duration { get { return system.duration; } }
             public bool loop { get { return system.loop; } set { system.loop = value; } }
-            public Color startColor { get { return system.startColor; } set { system.startColor = value; } }
         }
 
         void Awake() { if (playOnAwake) Play(false); }

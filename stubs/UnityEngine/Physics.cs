@@ -31,9 +31,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The world-space axis-aligned box around the shape.</summary>
-        public Bounds bounds { get { return gameObject == null ? new Bounds() : WorldBounds(); } }
-
         internal bool Usable { get { return !destroyed && enabled && gameObject != null && gameObject.activeInHierarchy; } }
 
         internal virtual Bounds WorldBounds() { return new Bounds(transform.position, Vector3.zero); }
@@ -172,7 +169,6 @@ namespace UnityEngine
     /// <summary>A 3D body: it holds its settings and moves nothing; a trigger needs one on either side, as in Unity.</summary>
     public class Rigidbody : Component
     {
-        public float mass = 1f;
         public bool isKinematic;
         public bool useGravity = true;
     }
@@ -193,21 +189,10 @@ namespace UnityEngine
         }
 
         public Vector3 point { get { return m_Point; } set { m_Point = value; } }
-        public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
         public Collider collider { get { return m_Collider; } }
         public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
 
-        /// <summary>The hit body's transform, or the collider's when it has no body.</summary>
-        public Transform transform
-        {
-            get
-            {
-                Rigidbody body = rigidbody;
-                if (body != null) return body.transform;
-                return m_Collider != null ? m_Collider.transform : null;
-            }
-        }
     }
 
     public static class Physics

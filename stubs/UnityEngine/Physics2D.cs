@@ -24,25 +24,9 @@ namespace UnityEngine
             m_Fraction = fraction;
         }
 
-        /// <summary>Where the cast shape's center was at the hit (the point itself for a ray).</summary>
-        public Vector2 centroid { get { return m_Centroid; } set { m_Centroid = value; } }
-        public Vector2 point { get { return m_Point; } set { m_Point = value; } }
-        public Vector2 normal { get { return m_Normal; } set { m_Normal = value; } }
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
-        public float fraction { get { return m_Fraction; } set { m_Fraction = value; } }
         public Collider2D collider { get { return m_Collider; } }
         public Rigidbody2D rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
-
-        /// <summary>The hit body's transform, or the collider's when it has no body.</summary>
-        public Transform transform
-        {
-            get
-            {
-                Rigidbody2D body = rigidbody;
-                if (body != null) return body.transform;
-                return m_Collider != null ? m_Collider.transform : null;
-            }
-        }
 
         public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
@@ -51,7 +35,6 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
         public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
         public static bool queriesHitTriggers { get; set; } = true;
@@ -142,21 +125,6 @@ namespace UnityEngine
         #endregion
 
         #region Layer collision matrix
-
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-        {
-            if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31) return;
-            if (ignore)
-            {
-                ignoredLayers[layer1] |= 1 << layer2;
-                ignoredLayers[layer2] |= 1 << layer1;
-            }
-            else
-            {
-                ignoredLayers[layer1] &= ~(1 << layer2);
-                ignoredLayers[layer2] &= ~(1 << layer1);
-            }
-        }
 
         public static bool GetIgnoreLayerCollision(int layer1, int layer2)
         {

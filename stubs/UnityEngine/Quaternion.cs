@@ -21,40 +21,6 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-        }
-
-        public void Set(float newX, float newY, float newZ, float newW)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-            w = newW;
-        }
-
         public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
 
         // Euler angles in degrees, each in 0..360; reading inverts Euler(x, y, z).
@@ -62,13 +28,6 @@ namespace UnityEngine
         {
             get { return ToEuler(this); }
             set { this = Euler(value); }
-        }
-
-        public Quaternion normalized { get { return Normalize(this); } }
-
-        public void Normalize()
-        {
-            this = Normalize(this);
         }
 
         public static Quaternion Normalize(Quaternion q)
@@ -161,20 +120,6 @@ namespace UnityEngine
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
         }
 
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            if (q.w < 0f)
-                q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-            double w = Math.Min(1.0, (double)q.w);
-            angle = (float)(2.0 * Math.Acos(w) * (180.0 / Math.PI));
-            double s = Math.Sqrt(1.0 - w * w);
-            if (s < 1e-6)
-                axis = Vector3.right;
-            else
-                axis = new Vector3((float)(q.x / s), (float)(q.y / s), (float)(q.z / s));
-        }
-
         public static Quaternion Inverse(Quaternion rotation)
         {
             float sqr = Dot(rotation, rotation);
@@ -191,11 +136,6 @@ namespace UnityEngine
             return (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
         }
 
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            return LerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
         public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             if (Dot(a, b) < 0f)
@@ -206,11 +146,6 @@ namespace UnityEngine
                 a.z + (b.z - a.z) * t,
                 a.w + (b.w - a.w) * t);
             return Normalize(r);
-        }
-
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-        {
-            return SlerpUnclamped(a, b, Mathf.Clamp01(t));
         }
 
         public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
@@ -234,14 +169,6 @@ namespace UnityEngine
                 (float)(a.y * wa + b.y * wb),
                 (float)(a.z * wa + b.z * wb),
                 (float)(a.w * wa + b.w * wb)));
-        }
-
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0f)
-                return to;
-            return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
         }
 
         public static Quaternion LookRotation(Vector3 forward)
@@ -305,16 +232,6 @@ namespace UnityEngine
             return Normalize(new Quaternion((float)qx, (float)qy, (float)qz, (float)qw));
         }
 
-        public void SetLookRotation(Vector3 view)
-        {
-            this = LookRotation(view);
-        }
-
-        public void SetLookRotation(Vector3 view, Vector3 up)
-        {
-            this = LookRotation(view, up);
-        }
-
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {
             Vector3 f = fromDirection.normalized;
@@ -333,11 +250,6 @@ namespace UnityEngine
             }
             Vector3 c = Vector3.Cross(f, t);
             return Normalize(new Quaternion(c.x, c.y, c.z, 1f + d));
-        }
-
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection)
-        {
-            this = FromToRotation(fromDirection, toDirection);
         }
 
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
@@ -389,11 +301,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return ToString("F1", CultureInfo.InvariantCulture);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, CultureInfo.InvariantCulture);
         }
 
         public string ToString(string format, IFormatProvider formatProvider)

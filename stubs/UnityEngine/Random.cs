@@ -14,12 +14,6 @@ namespace UnityEngine
             generator = new System.Random(seed);
         }
 
-        public static int seed
-        {
-            get { return currentSeed; }
-            set { InitState(value); }
-        }
-
         // Uniform in 0..1 with both ends reachable (2^24 + 1 evenly spaced steps).
         public static float value
         {
@@ -47,16 +41,6 @@ namespace UnityEngine
             return generator.Next(minInclusive, maxExclusive);
         }
 
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                double angle = NextDouble() * 2.0 * Math.PI;
-                double radius = Math.Sqrt(NextDouble());
-                return new Vector2((float)(Math.Cos(angle) * radius), (float)(Math.Sin(angle) * radius));
-            }
-        }
-
         public static Vector3 onUnitSphere
         {
             get
@@ -65,16 +49,6 @@ namespace UnityEngine
                 double angle = NextDouble() * 2.0 * Math.PI;
                 double r = Math.Sqrt(Math.Max(0.0, 1.0 - z * z));
                 return new Vector3((float)(r * Math.Cos(angle)), (float)(r * Math.Sin(angle)), (float)z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get
-            {
-                Vector3 dir = onUnitSphere;
-                float radius = (float)Math.Cbrt(NextDouble());
-                return dir * radius;
             }
         }
 
@@ -90,31 +64,6 @@ namespace UnityEngine
                 double b = Math.Sqrt(u1);
                 return new Quaternion((float)(a * Math.Sin(u2)), (float)(a * Math.Cos(u2)), (float)(b * Math.Sin(u3)), (float)(b * Math.Cos(u3)));
             }
-        }
-
-        public static Quaternion rotationUniform
-        {
-            get { return rotation; }
-        }
-
-        public static Color ColorHSV()
-        {
-            return ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
-        }
-
-        public static Color ColorHSV(float hueMin, float hueMax)
-        {
-            return ColorHSV(hueMin, hueMax, 0f, 1f, 0f, 1f, 1f, 1f);
-        }
-
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax)
-        {
-            return ColorHSV(hueMin, hueMax, saturationMin, saturationMax, 0f, 1f, 1f, 1f);
-        }
-
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax)
-        {
-            return ColorHSV(hueMin, hueMax, saturationMin, saturationMax, valueMin, valueMax, 1f, 1f);
         }
 
         public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)

@@ -25,9 +25,6 @@ namespace UnityEngine
 
         [System.NonSerialized] bool ownMaterial;
 
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-
-        public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
     }
 
     public class MeshRenderer : Renderer { }
@@ -38,14 +35,12 @@ namespace UnityEngine
     {
         public float time = 5f;
 
-        public void Clear() { }
     }
 
     public class ParticleSystemRenderer : Renderer { }
 
     public class Shader : Object
     {
-        public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
     public class Material : Object
@@ -66,10 +61,5 @@ namespace UnityEngine
 
         public void SetColor(string propertyName, Color value) { if (propertyName == "_Color") color = value; properties[propertyName] = value; }
 
-        public Color GetColor(string propertyName) { return propertyName == "_Color" ? color : properties.TryGetValue(propertyName, out object v) ? (Color)v : Color.clear; }
-
-        public void SetFloat(string propertyName, float value) { properties[propertyName] = value; }
-
-        public float GetFloat(string propertyName) { return properties.TryGetValue(propertyName, out object v) ? (float)v : 0f; }
     }
 }

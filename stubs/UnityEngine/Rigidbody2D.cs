@@ -51,14 +51,6 @@ namespace UnityEngine
             moveRequested = true;
         }
 
-        /// <summary>A force is applied over the next physics step; an impulse changes the velocity at once.</summary>
-        public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
-        {
-            if (isKinematic) return;
-            if (mode == ForceMode2D.Impulse) velocity += force / (mass > 0f ? mass : 1f);
-            else pendingForce += force;
-        }
-
         /// <summary>
         /// One physics step: a dynamic body gains gravity and pending forces, loses speed to drag, and
         /// moves by its velocity; a kinematic body only follows MovePosition.

@@ -20,16 +20,6 @@ namespace UnityEngine
 
         public static int height { get { return Portrait ? longSide : shortSide; } }
 
-        public static float dpi { get { return 132f; } }
-
-        public static bool autorotateToPortrait, autorotateToPortraitUpsideDown, autorotateToLandscapeLeft, autorotateToLandscapeRight;
-
-        public static int sleepTimeout;
     }
 
-    public static class SleepTimeout
-    {
-        public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
-    }
 }

@@ -21,71 +21,11 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public Vector4(float x, float y, float z)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            w = 0f;
-        }
-
-        public Vector4(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-            z = 0f;
-            w = 0f;
-        }
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
-                }
-            }
-        }
-
-        public void Set(float newX, float newY, float newZ, float newW)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-            w = newW;
-        }
-
         public static Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
-        public static Vector4 one { get { return new Vector4(1f, 1f, 1f, 1f); } }
-        public static Vector4 positiveInfinity { get { return new Vector4(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity); } }
-        public static Vector4 negativeInfinity { get { return new Vector4(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity); } }
 
         public float sqrMagnitude { get { return x * x + y * y + z * z + w * w; } }
 
         public float magnitude { get { return (float)Math.Sqrt(sqrMagnitude); } }
-
-        public Vector4 normalized { get { return Normalize(this); } }
-
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
 
         public static Vector4 Normalize(Vector4 a)
         {
@@ -95,20 +35,9 @@ namespace UnityEngine
             return zero;
         }
 
-        public static float Magnitude(Vector4 a) { return a.magnitude; }
-
-        public static float SqrMagnitude(Vector4 a) { return a.sqrMagnitude; }
-
-        public static float Distance(Vector4 a, Vector4 b) { return (a - b).magnitude; }
-
         public static float Dot(Vector4 a, Vector4 b)
         {
             return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-        }
-
-        public static Vector4 Lerp(Vector4 a, Vector4 b, float t)
-        {
-            return LerpUnclamped(a, b, Mathf.Clamp01(t));
         }
 
         public static Vector4 LerpUnclamped(Vector4 a, Vector4 b, float t)
@@ -118,55 +47,6 @@ namespace UnityEngine
                 a.y + (b.y - a.y) * t,
                 a.z + (b.z - a.z) * t,
                 a.w + (b.w - a.w) * t);
-        }
-
-        public static Vector4 MoveTowards(Vector4 current, Vector4 target, float maxDistanceDelta)
-        {
-            Vector4 toVector = target - current;
-            float sqDist = toVector.sqrMagnitude;
-            if (sqDist == 0f || (maxDistanceDelta >= 0f && sqDist <= maxDistanceDelta * maxDistanceDelta))
-                return target;
-            float dist = (float)Math.Sqrt(sqDist);
-            return current + toVector / dist * maxDistanceDelta;
-        }
-
-        public static Vector4 ClampMagnitude(Vector4 vector, float maxLength)
-        {
-            float sqr = vector.sqrMagnitude;
-            if (sqr > maxLength * maxLength)
-                return vector / (float)Math.Sqrt(sqr) * maxLength;
-            return vector;
-        }
-
-        public static Vector4 Scale(Vector4 a, Vector4 b)
-        {
-            return new Vector4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w);
-        }
-
-        public void Scale(Vector4 scale)
-        {
-            x *= scale.x;
-            y *= scale.y;
-            z *= scale.z;
-            w *= scale.w;
-        }
-
-        public static Vector4 Min(Vector4 lhs, Vector4 rhs)
-        {
-            return new Vector4(Math.Min(lhs.x, rhs.x), Math.Min(lhs.y, rhs.y), Math.Min(lhs.z, rhs.z), Math.Min(lhs.w, rhs.w));
-        }
-
-        public static Vector4 Max(Vector4 lhs, Vector4 rhs)
-        {
-            return new Vector4(Math.Max(lhs.x, rhs.x), Math.Max(lhs.y, rhs.y), Math.Max(lhs.z, rhs.z), Math.Max(lhs.w, rhs.w));
-        }
-
-        public static Vector4 Project(Vector4 a, Vector4 b)
-        {
-            float sqr = Dot(b, b);
-            if (sqr < Mathf.Epsilon)
-                return zero;
-            return b * (Dot(a, b) / sqr);
         }
 
         public static Vector4 operator +(Vector4 a, Vector4 b) { return new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w); }
@@ -213,11 +93,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return ToString("F1", CultureInfo.InvariantCulture);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, CultureInfo.InvariantCulture);
         }
 
         public string ToString(string format, IFormatProvider formatProvider)

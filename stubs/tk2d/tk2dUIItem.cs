@@ -72,12 +72,6 @@ public class tk2dUIItem : MonoBehaviour
         return true;
     }
 
-    /// <summary>A tap on the item, OnDown, OnUp then OnClick. False if the item is off.</summary>
-    public bool SimulateClick()
-    {
-        if (!SimulateDown()) return false;
-        return SimulateUp();
-    }
 }
 
 /// <summary>
