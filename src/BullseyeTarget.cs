@@ -35,6 +35,6 @@ public class BullseyeTarget : MonoBehaviour
 			moveTween = null;
 		}
 
-		ObjectPool.PoolObject(gameObject);
+		Destroy(gameObject);
 	}
 }

@@ -95,10 +95,10 @@ namespace Game.Tests
             Assert.True(shield.GetComponent<Health>().CurrentHealth < shield.GetComponent<Health>().MaxHealth);
 
             // Group hug: Bubbles heals herself and who is near her.
-            bubbles.health.TakeDamage(40);
+            bubbles.health.TakeDamage(2);
             Tap(SpecialAbilityType.GroupHug);
             Play.More("wait 0.2");
-            Assert.Equal(bubbles.health.MaxHealth - 10, bubbles.health.CurrentHealth);
+            Assert.Equal(bubbles.health.MaxHealth, bubbles.health.CurrentHealth);
 
             // Attitude: Buttercup gets her attitude once the activation has played.
             Tap(SpecialAbilityType.Attitude);
@@ -113,17 +113,17 @@ namespace Game.Tests
             StartWith("Test_Abilities", (CharacterName.Bubbles, SpecialAbilityType.GroupHug));
             Play.More("wait 2");
             PPGirl bubbles = Girl(CharacterName.Bubbles);
-            bubbles.health.TakeDamage(40);
+            bubbles.health.TakeDamage(2);
             Tap(SpecialAbilityType.GroupHug);
             float tapped = Time.time;
             Play.More("wait 0.5");
-            Assert.Equal(bubbles.health.MaxHealth - 10, bubbles.health.CurrentHealth);
+            Assert.Equal(bubbles.health.MaxHealth, bubbles.health.CurrentHealth);
 
             // The overlay uncovers as the sticker's 20 seconds pass; a tap meanwhile neither hugs nor restarts it.
             Play.More("wait 5");
             float recharged = Recharged(SpecialAbilityType.GroupHug);
             Assert.Equal((Time.time - tapped) / 20f, recharged, 1);
-            bubbles.health.TakeDamage(40);
+            bubbles.health.TakeDamage(2);
             float hurt = bubbles.health.CurrentHealth;
             Tap(SpecialAbilityType.GroupHug);
             Play.More("wait 0.5");
@@ -185,11 +185,11 @@ namespace Game.Tests
             Assert.Equal(PPGirlAIStateNames.IDLE, Girl(CharacterName.Buttercup).puzzleStateMachine.activeStateName);
 
             // Group hug: Bubbles heals, once she is over her hurt.
-            bubbles.health.TakeDamage(40);
+            bubbles.health.TakeDamage(2);
             Play.More("wait 1.5");
             Tap(SpecialAbilityType.GroupHugSugar);
             Play.More("wait 0.2");
-            Assert.Equal(bubbles.health.MaxHealth - 10, bubbles.health.CurrentHealth);
+            Assert.Equal(bubbles.health.MaxHealth, bubbles.health.CurrentHealth);
             Play.More("wait 1");
 
             // Organizer: the enemies are lined up along the top row, by colour.

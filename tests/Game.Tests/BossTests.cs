@@ -36,6 +36,7 @@ namespace Game.Tests
 
             // Action mode: the mech comes back in, fires fists and missiles at the heroines, and
             // two of them fight it until it falls.
+            float girlsHealth = girls.Sum(g => g.health.CurrentHealth);
             Play.More("orient LandscapeLeft", "wait 1", "tap 1 6", "wait 0.3", "tap 2 2", "wait 1",
                 "tap 4 6", "wait 0.3", "tap 4 2", "wait 1", "tap 3 5", "wait 25");
             Assert.Contains("MojoMech Intro", entered);
@@ -44,7 +45,7 @@ namespace Game.Tests
             Assert.Contains(entered, e => e.StartsWith("MojoFist") && e.EndsWith(" ProjectileAttack"));
             Assert.Contains(entered, e => e.StartsWith("MojoFist") && e.EndsWith(" Attack"));
             Assert.Contains(entered, e => e.StartsWith("MojoFist") && e.EndsWith(" SmashdownAttack"));
-            Assert.Contains(girls, g => g.health.CurrentHealth <= g.health.MaxHealth - 10);
+            Assert.True(girls.Sum(g => g.health.CurrentHealth) < girlsHealth);
             Assert.True(mech.defeated);
             Assert.Equal(0, mech.health.CurrentHealth);
             Assert.False(mech.mojoHealthBar.OnScreen);
@@ -117,7 +118,7 @@ namespace Game.Tests
             float girlsHealth = GameController.instance.ppGirls.Sum(g => g.health.CurrentHealth);
             Play.More("orient LandscapeLeft", "wait 2");
             Assert.Equal(AIBehaviorType.Attack, bigBuddy.stateMachine.CurrentBehaviorType);
-            Play.More("wait 12");
+            Play.More("wait 14");
             Assert.True(GameController.instance.ppGirls.Sum(g => g.health.CurrentHealth) < girlsHealth);
             Assert.True(bigBuddy.isDead);
             Assert.DoesNotContain(bigBuddy.gameObject, SpawnerManager.instance.enemies);

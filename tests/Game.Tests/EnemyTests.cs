@@ -65,7 +65,7 @@ namespace Game.Tests
                 shelled |= turtle.stateMachine.CurrentBehavior is MortarAttackBehavior && turtle.health.isInvincible;
                 slowed |= AnyGirlHas(StatusEffectType.GreenSlow);
                 latched |= AnyGirlHas(StatusEffectType.YellowEnemyLatch) && yellow.stateMachine.CurrentBehavior is LatchOnAttackBehavior;
-                frozen |= AnyGirlHas(StatusEffectType.Frozen) && blue.GetComponentInChildren<FreezeAura>().IsActive;
+                frozen |= AnyGirlHas(StatusEffectType.Frozen) && blue.GetComponentInChildren<FreezeAura>(true).IsActive;
                 return ran && dashed && shot && shelled && slowed && latched && frozen;
             }, 16);
             Assert.True(ran, "the black runs away");
@@ -74,7 +74,7 @@ namespace Game.Tests
             Assert.True(shelled, "the turtle shells up to lob mortars");
             Assert.True(latched, "the yellow latches on");
             Assert.True(frozen, "the freezer freezes a heroine");
-            Assert.True(GameController.instance.ppGirls.Sum(g => g.health.CurrentHealth) < 300);
+            Assert.True(GameController.instance.ppGirls.Sum(g => g.health.CurrentHealth) < 9);
 
             // A flip lays the turtle on its back in Puzzle mode and again in Action mode.
             Play.More("orient Portrait", "wait 2");

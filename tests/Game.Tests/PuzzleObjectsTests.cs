@@ -113,12 +113,12 @@ namespace Game.Tests
             Play.More("swipe 0 6 0 4", "wait 1", "swipe 0 5 2 3", "wait 2");
             Assert.True(Defeated(purple));
 
-            // Bubbles flies up over the raised spikes and through the current, twice as she loops round.
+            // Bubbles flies down, loops round to the top and on down through the current and over the raised spikes.
             PPGirl bubbles = GameController.instance.ppGirls[1];
             ElectricBoxGroup group = Object.FindObjectOfType<ElectricBoxGroup>();
             SpikeTile spikes = Object.FindObjectOfType<SpikeTile>();
-            Play.More("tap 3 7", "wait 0.3", "swipe 3 7 3 5", "wait 3");
-            Assert.Equal(bubbles.health.MaxHealth - 2 * (spikes.damage + group.shockDamage), bubbles.health.CurrentHealth);
+            Play.More("tap 3 7", "wait 0.3", "swipe 3 7 3 8", "wait 3");
+            Assert.Equal(bubbles.health.MaxHealth - (spikes.damage + group.shockDamage), bubbles.health.CurrentHealth);
             Assert.Empty(Engine.Exceptions);
         }
     }

@@ -124,7 +124,7 @@ namespace Game.Tests
             Play.More("wait 2");
             Assert.False(TurnController.isEnemyTurn);
             Assert.True(blossom.health.CurrentHealth < blossom.health.MaxHealth);
-            Assert.Equal(bubbles.health.MaxHealth - 10, bubbles.health.CurrentHealth);
+            Assert.Equal(bubbles.health.MaxHealth - 1, bubbles.health.CurrentHealth);
             Assert.Equal(new Point(4, 1), GameGrid.instance.grid.WorldToGridPosition(enemies[2].transform.position));
             Assert.All(Enemies(), e => Assert.Equal(PPGirlAIStateNames.IDLE, State(e)));
             Assert.Empty(Engine.Exceptions);

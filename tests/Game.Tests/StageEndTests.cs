@@ -27,18 +27,18 @@ namespace Game.Tests
         [Fact]
         public void TheStageIsLostWhenEveryHeroineIsDownAndIsNotWonAfterwards()
         {
-            Play.Script("scene Game Test_StageLost", "wait 3");
+            // The stage's turtles lob their mortars at the idle heroines, a heart a hit.
+            Play.Script("scene Game Test_StageLost");
             PPGirl[] girls = GameController.instance.ppGirls;
 
-            // Each heroine takes a hit worth all her health, as an enemy's hit; with the heroines' present
-            // health (100) the stage's enemies would need minutes to down all three.
             // Two heroines down is not yet a loss.
-            foreach (PPGirl girl in girls.Take(2)) girl.GetComponent<ReactToDamage>().React(new DamageInfo(girl.health.CurrentHealth));
-            Play.More("wait 1");
+            while (girls.Count(g => g.isDead) < 2 && Time.time < 60f) Play.More("wait 0.5");
+            Assert.Equal(2, girls.Count(g => g.isDead));
             Assert.False(GameController.instance.gameOver);
 
-            girls[2].GetComponent<ReactToDamage>().React(new DamageInfo(girls[2].health.CurrentHealth));
+            while (!GameController.instance.gameOver && Time.time < 60f) Play.More("wait 0.5");
             string log = Play.More("wait 1", "show");
+            Assert.All(girls, g => Assert.True(g.isDead));
             Assert.True(GameController.instance.gameOver);
             Assert.All(GameUI.instance.gameOverItems, go => Assert.True(go.activeSelf));
             Assert.All(GameUI.instance.InGameItems, go => Assert.False(go.activeSelf));
