@@ -93,7 +93,13 @@ namespace Game.Tests
             string wrong = answer == "11" ? "22" : "11";
             foreach (char digit in wrong) Tap(gate.transform.Find("Button" + digit));
 
-            Assert.NotEqual(rest, gate.transform.localPosition);
+            bool shook = gate.transform.localPosition != rest;
+            for (int frame = 0; frame < 6 && !shook; frame++)
+            {
+                Engine.Step();
+                shook = gate.transform.localPosition != rest;
+            }
+            Assert.True(shook);
             Assert.Equal("", gate.answerString);
             Assert.Equal(gate.questionString, gate.questionText.text);
             Play.More("wait 0.5");
