@@ -398,6 +398,12 @@ public abstract class EnemyActor : Actor
 		if (health.IsAlive)
 		{
 			DamageTaken(damageInfo);
+			// A hit before the enemy has its puzzle state stops its flip's transition (DamageTaken
+			// stops it for the hurt behavior), so in Puzzle mode the transition starts again.
+			if (GameModeManager.instance.gameMode == GameMode.Puzzle && _puzzleStateMachine.activeStateName == PPGirlAIStateNames.NULL)
+			{
+				HandleGameModeChanged(GameMode.Puzzle);
+			}
 		}
 		else if (this is EnemyYellowActor)
 		{

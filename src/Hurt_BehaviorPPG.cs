@@ -81,6 +81,7 @@ public class Hurt_BehaviorPPG : AIBehavior
 	}
 	protected override void ExitBehavior()
 	{
+		StopAllCoroutines();
 	}	
 	protected override void UpdateBehavior()
 	{

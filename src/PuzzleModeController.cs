@@ -332,11 +332,12 @@ public class PuzzleModeController : MonoBehaviour
 	#region Looping
 	/// <summary>
 	/// Whether one more loop is allowed. In Simple loop mode every edge shares one count; in
-	/// Portal mode each portal keeps its own.
+	/// Portal mode each portal keeps its own. Nothing loops on the mech's stage: a throw off its
+	/// edge goes at the mech.
 	/// </summary>
 	public static bool CanLoop(int portalID = -1)
 	{
-		if (!allowLooping)
+		if (!allowLooping || MojoMechActor.Instance != null)
 		{
 			return false;
 		}

@@ -76,6 +76,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void InPuzzleModeADudMissileCaughtAndThrownUpOffTheGridDetonatesAtTheMech()
+        {
+            // Missiles at any health: two turns after the fists land the volley leaves duds on the
+            // grid, one in the top row; after the laser Bubbles flies up the left column.
+            Play.Script("scene Game Boss_Mojo", "orient Portrait", "wait 2");
+            MojoMechActor mech = MojoMechActor.Instance;
+            mech.healthPercentageToAllowMissiles = 1f;
+            Play.More("wait 22", "swipe 4 6 4 7", "wait 3", "swipe 3 7 2 7", "wait 16", "swipe 0 7 0 6", "wait 5");
+
+            // She dashes along the top row into the dud and holds it; a swipe up throws it off the
+            // grid at the mech, where it goes off.
+            MojoMissileActor dud = Object.FindObjectsOfType<MojoMissileActor>().Single(m => m.GetComponent<GameGridObject>().gridPosition == new Point(2, 0));
+            Play.More("swipe 0 0 1 0", "wait 1");
+            Assert.Equal(PPGirlAIStateNames.CAUGHT, dud.puzzleStateMachine.activeStateName);
+            Play.More("swipe 1 1 1 0", "wait 0.5");
+            Assert.Equal(mech.health.MaxHealth - dud.damageToMojo, mech.health.CurrentHealth);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
         public void TurningTheDeviceDuringTheMechsAttackBringsUpItsHackUntilTurnedBack()
         {
             Play.Script("scene Game Boss_Mojo", "orient Portrait", "wait 12");

@@ -42,6 +42,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFlipDuringAFightEndsWithEveryActorIdleOnItsCell()
+        {
+            // The enemy goes for Buttercup; the device turns while she is still hurt.
+            Play.Script("scene Game Test_OneEnemy", "wait 3");
+            Actor[] actors = Actors();
+            PPGirl buttercup = GameController.instance.ppGirls[2];
+            for (int i = 0; i < 300 && buttercup.stateMachine.CurrentBehaviorType != AIBehaviorType.Hurt; i++) Engine.Step();
+            Assert.Equal(AIBehaviorType.Hurt, buttercup.stateMachine.CurrentBehaviorType);
+
+            // A heroine's blow lands on the enemy after the flip, while its transition is under way.
+            Play.More("orient Portrait");
+            Actor enemy = actors[3];
+            for (int i = 0; i < 30 && enemy.stateMachine.CurrentActiveBehavior != null; i++) Engine.Step();
+            enemy.GetComponent<ReactToDamage>().React(new DamageInfo(10, GameController.instance.ppGirls[0].gameObject));
+            Play.More("wait 3");
+            Assert.All(actors, a => Assert.Equal(PPGirlAIStateNames.IDLE, a.puzzleStateMachine.activeStateName));
+            Assert.All(actors, a => Assert.Equal(a.GetComponent<GameGridObject>().homePosition, a.transform.position));
+            Assert.All(actors, a => Assert.Null(a.stateMachine.CurrentActiveBehavior));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
         public void AFlipWhileTheOrientationIsLockedChangesNothingUntilTheLockIsLifted()
         {
             Play.Script("scene Game Test_Flip", "wait 3.5");
