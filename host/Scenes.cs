@@ -513,7 +513,6 @@ namespace GameHost
             return balloon.gameObject.AddComponent<Animator>();
         }
 
-        /// <summary>Where the grid's cell (column, row) is drawn on the screen.</summary>
         /// <summary>Where the grid's cell (column, row) is drawn on the screen; a fraction reaches between cell centres.</summary>
         public static Vector2 CellOnScreen(float column, float row)
         {

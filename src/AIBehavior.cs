@@ -174,7 +174,7 @@ public abstract class AIBehavior : MonoBehaviour
             // The loop never exits; only DisableBehavior stops it.
             yield return null;
 
-			// Behaviors stay active but frozen outside Main mode; the timers in subclasses that
+			// Behaviors stay active but frozen outside Action mode; the timers in subclasses that
 			// use Time.time still run meanwhile.
 			if (GameModeManager.instance.gameMode == GameMode.Action)
             {

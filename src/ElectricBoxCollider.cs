@@ -17,7 +17,7 @@ public class ElectricBoxCollider : MonoBehaviour {
 			}
 
 		}
-		// Players reach the group only in story mode.
+		// Players reach the group only in Action mode.
 		if(other.gameObject.layer == LayerMask.NameToLayer("Player") 
 			&& GameModeManager.instance.gameMode == GameMode.Action){
 			EnemyActor mob = other.gameObject.GetComponent<EnemyActor>();

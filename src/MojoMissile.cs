@@ -2,7 +2,7 @@ using UnityEngine;
 using DG.Tweening;
 
 /// <summary>
-/// Boss missile: flies to a target, then either explodes, damaging by radius in standard mode or
+/// Boss missile: flies to a target, then either explodes, damaging by radius in Action mode or
 /// the single cell in puzzle mode, or lands as a dud that stays on the grid as an obstacle.
 /// </summary>
 public class MojoMissile : MonoBehaviour, ISortable
@@ -178,7 +178,7 @@ public class MojoMissile : MonoBehaviour, ISortable
                 missileActor.behaviorContainer.SetActive(true);
                 missileActor.stateMachine.DisableAllBehavior();
                 missileActor.stateMachine.SwitchToBehavior(AIBehaviorType.Idle, true);
-                // In standard mode the dud is driven by the action behaviours, so the puzzle
+                // In Action mode the dud is driven by the Action-mode behaviours, so the puzzle
                 // machine is parked in NULL.
                 missileActor.puzzleStateMachine.ChangeState(PPGirlAIStateNames.NULL);
             }

@@ -75,11 +75,6 @@ public class PPGirl : Actor
 	/// </summary>
 	public bool PreviousChargeWasAutoCharge { get; set; }
 
-	/// <summary>
-	/// Raised each time she fires a charge attack.
-	/// </summary>
-	public event System.Action onSpecialAttackUsed;
-
 	#endregion
 
 	/// <summary>
@@ -372,12 +367,11 @@ public class PPGirl : Actor
 		return critChance;
 	}
 
+	/// <summary>
+	/// Called each time she fires a charge attack; nothing here listens for it.
+	/// </summary>
 	public void SpecialAttackUsed()
 	{
-		if (onSpecialAttackUsed != null)
-		{
-			onSpecialAttackUsed();
-		}
 	}
 
 	/// <summary>

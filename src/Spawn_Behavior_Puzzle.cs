@@ -26,8 +26,8 @@ public class Spawn_Behavior_Puzzle : State
 		_actor.CancelChosenToAct();
 
 		// After turn 1 the puddle waits for the next enemy turn before spawning in. On turn 1
-		// outside minigames, forceIdle lets Update finish the spawn straight away. On turn 1 in a
-		// minigame no clip is played.
+		// in Puzzle mode, forceIdle lets Update finish the spawn straight away. On turn 1 in
+		// Action mode no clip is played.
 		if(SpawnerManager.instance.turnNumber > 1)
 		{
 			GFAudioManager.instance.PlayClipFromResources("Audio/Sound/sfx_npc_purple_puddleappear", GFAudioManager.SFX_GROUP);

@@ -38,18 +38,6 @@ namespace UnityEngine
         public void Reset() { }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public override bool keepWaiting { get { return !predicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public override bool keepWaiting { get { return predicate(); } }
-    }
-
     /// <summary>An operation that the stand-in finishes at once; a coroutine waiting on it goes on next frame.</summary>
     public class AsyncOperation : YieldInstruction
     {

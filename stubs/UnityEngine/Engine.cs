@@ -20,9 +20,8 @@ namespace UnityEngine
         static readonly object NextFrame = new object();
         static string pendingLevel;
 
-        /// <summary>Plugins that update every frame hook in here: after the scripts' Update, after LateUpdate, and the physics step.</summary>
+        /// <summary>Plugins that update every frame hook in here: after the scripts' Update, and the physics step.</summary>
         public static event Action Updated;
-        public static event Action LateUpdated;
         public static event Action PhysicsStep;
 
         /// <summary>Builds a scene's root objects by name; the host sets it. Called by Application.LoadLevel.</summary>
@@ -392,7 +391,6 @@ namespace UnityEngine
             // Unity starts what the Update loop made before LateUpdate, so its Start runs this frame.
             StartPass();
             Pass("LateUpdate");
-            LateUpdated?.Invoke();
             // Unity destroys objects after the update loop and before rendering, so before the
             // WaitForEndOfFrame coroutines; what those coroutines destroy goes at the end of the frame.
             RunDestroys();

@@ -16,8 +16,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
 
-        public GameObject() : this("New Game Object", false) { }
-
         public GameObject(string name) : this(name, false) { }
 
         internal GameObject(string name, bool asAsset)
@@ -83,13 +81,6 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-                if (!c.destroyed && c.GetType().Name == type) return c;
-            return null;
-        }
-
         public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
 
         public Component[] GetComponents(Type type) { return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray(); }
@@ -130,24 +121,10 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var found = new List<T>();
-            for (Transform t = xform; t != null; t = t.parent)
-                found.AddRange(t.gameObject.GetComponents<T>());
-            return found.ToArray();
-        }
-
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             foreach (Component c in components.ToArray())
                 if (c is MonoBehaviour mb) Engine.CallMessage(mb, methodName, value);
-        }
-
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            SendMessage(methodName, value, options);
-            foreach (Transform child in transform) child.gameObject.BroadcastMessage(methodName, value, options);
         }
 
         public static GameObject Find(string name)

@@ -6,7 +6,6 @@ namespace UnityEngine
     public struct Mathf
     {
         public const float PI = (float)Math.PI;
-        public const float Infinity = float.PositiveInfinity;
         public const float Deg2Rad = PI * 2f / 360f;
         public const float Rad2Deg = 1f / Deg2Rad;
         public static readonly float Epsilon = float.Epsilon;
@@ -60,20 +59,6 @@ namespace UnityEngine
             return a + (b - a) * Clamp01(t);
         }
 
-        public static float InverseLerp(float a, float b, float value)
-        {
-            if (a != b)
-                return Clamp01((value - a) / (b - a));
-            return 0f;
-        }
-
-        public static float MoveTowards(float current, float target, float maxDelta)
-        {
-            if (Math.Abs(target - current) <= maxDelta)
-                return target;
-            return current + Sign(target - current) * maxDelta;
-        }
-
         // Shortest signed difference from current to target, in -180..180 degrees.
         public static float DeltaAngle(float current, float target)
         {
@@ -84,33 +69,6 @@ namespace UnityEngine
         }
 
         // Critically damped spring towards target; never overshoots it.
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
-            smoothTime = Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float x = omega * deltaTime;
-            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-            float change = current - target;
-            float originalTo = target;
-            float maxChange = maxSpeed * smoothTime;
-            change = Clamp(change, -maxChange, maxChange);
-            target = current - change;
-            float temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * exp;
-            float output = target + (change + temp) * exp;
-            if ((originalTo - current > 0f) == (output > originalTo))
-            {
-                output = originalTo;
-                currentVelocity = deltaTime > 0f ? (output - originalTo) / deltaTime : 0f;
-            }
-            return output;
-        }
-
-        public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
-            target = current + DeltaAngle(current, target);
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, deltaTime);
-        }
 
         // Halves go to the even neighbour, as in Unity (Round(2.5) == 2).
         public static float Round(float f) { return (float)Math.Round(f); }
@@ -125,33 +83,7 @@ namespace UnityEngine
             return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
         }
 
-        public static int NextPowerOfTwo(int value)
-        {
-            if (value <= 0)
-                return 0;
-            value--;
-            value |= value >> 1;
-            value |= value >> 2;
-            value |= value >> 4;
-            value |= value >> 8;
-            value |= value >> 16;
-            return value + 1;
-        }
-
         // The power of two nearest to value (the larger one on a tie).
 
-        public static float GammaToLinearSpace(float value)
-        {
-            if (value <= 0.04045f)
-                return value / 12.92f;
-            return (float)Math.Pow((value + 0.055) / 1.055, 2.4);
-        }
-
-        public static float LinearToGammaSpace(float value)
-        {
-            if (value <= 0.0031308f)
-                return value * 12.92f;
-            return (float)(1.055 * Math.Pow(value, 1.0 / 2.4) - 0.055);
-        }
     }
 }

@@ -30,14 +30,6 @@ namespace UnityEngine
         /// <summary>Emits the given number of particles at once; there are no particles here.</summary>
         public void Emit(int count) { }
 
-        public struct MainModule
-        {
-            readonly ParticleSystem system;
-            internal MainModule(ParticleSystem system) { this.system = system; }
-            public float duration { get { return system.duration; } }
-            public bool loop { get { return system.loop; } set { system.loop = value; } }
-        }
-
         void Awake() { if (playOnAwake) Play(false); }
     }
 }

@@ -37,8 +37,6 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) { string v = Get(key); return v != null && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : defaultValue; }
 
-        public static float GetFloat(string key, float defaultValue = 0f) { string v = Get(key); return v != null && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : defaultValue; }
-
         public static string GetString(string key, string defaultValue = "") { return Get(key) ?? defaultValue; }
 
         public static void SetInt(string key, int value) { Set(key, value.ToString(CultureInfo.InvariantCulture)); }

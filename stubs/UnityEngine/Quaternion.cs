@@ -128,49 +128,6 @@ namespace UnityEngine
             return new Quaternion(-rotation.x / sqr, -rotation.y / sqr, -rotation.z / sqr, rotation.w / sqr);
         }
 
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            if (dot > 1f - kEpsilon)
-                return 0f;
-            return (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
-        }
-
-        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            if (Dot(a, b) < 0f)
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            Quaternion r = new Quaternion(
-                a.x + (b.x - a.x) * t,
-                a.y + (b.y - a.y) * t,
-                a.z + (b.z - a.z) * t,
-                a.w + (b.w - a.w) * t);
-            return Normalize(r);
-        }
-
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            a = Normalize(a);
-            b = Normalize(b);
-            double dot = Dot(a, b);
-            if (dot < 0.0)
-            {
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-                dot = -dot;
-            }
-            if (dot > 0.9995)
-                return LerpUnclamped(a, b, t);
-            double theta = Math.Acos(Math.Min(1.0, dot));
-            double sinTheta = Math.Sin(theta);
-            double wa = Math.Sin((1.0 - t) * theta) / sinTheta;
-            double wb = Math.Sin(t * theta) / sinTheta;
-            return Normalize(new Quaternion(
-                (float)(a.x * wa + b.x * wb),
-                (float)(a.y * wa + b.y * wb),
-                (float)(a.z * wa + b.z * wb),
-                (float)(a.w * wa + b.w * wb)));
-        }
-
         public static Quaternion LookRotation(Vector3 forward)
         {
             return LookRotation(forward, Vector3.up);

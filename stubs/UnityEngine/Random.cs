@@ -53,27 +53,6 @@ namespace UnityEngine
         }
 
         // Uniformly distributed rotation.
-        public static Quaternion rotation
-        {
-            get
-            {
-                double u1 = NextDouble();
-                double u2 = NextDouble() * 2.0 * Math.PI;
-                double u3 = NextDouble() * 2.0 * Math.PI;
-                double a = Math.Sqrt(1.0 - u1);
-                double b = Math.Sqrt(u1);
-                return new Quaternion((float)(a * Math.Sin(u2)), (float)(a * Math.Cos(u2)), (float)(b * Math.Sin(u3)), (float)(b * Math.Cos(u3)));
-            }
-        }
 
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)
-        {
-            float h = Mathf.Lerp(hueMin, hueMax, value);
-            float s = Mathf.Lerp(saturationMin, saturationMax, value);
-            float v = Mathf.Lerp(valueMin, valueMax, value);
-            Color c = Color.HSVToRGB(h, s, v, true);
-            c.a = Mathf.Lerp(alphaMin, alphaMax, value);
-            return c;
-        }
     }
 }

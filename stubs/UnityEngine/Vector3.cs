@@ -117,31 +117,6 @@ namespace UnityEngine
         }
 
         // Spherical interpolation of direction, with the length interpolated linearly.
-        public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
-        {
-            float magA = a.magnitude;
-            float magB = b.magnitude;
-            if (magA < kEpsilon || magB < kEpsilon)
-                return LerpUnclamped(a, b, t);
-            Vector3 dirA = a / magA;
-            Vector3 dirB = b / magB;
-            float dot = Mathf.Clamp(Dot(dirA, dirB), -1f, 1f);
-            float theta = (float)Math.Acos(dot);
-            float length = magA + (magB - magA) * t;
-            if (theta < 1e-5f)
-                return LerpUnclamped(dirA, dirB, t).normalized * length;
-            Vector3 axis;
-            if (dot < -0.99999f)
-            {
-                axis = Cross(dirA, Math.Abs(dirA.x) < 0.9f ? right : up).normalized;
-            }
-            else
-            {
-                axis = Cross(dirA, dirB).normalized;
-            }
-            Vector3 dir = Quaternion.AngleAxis(theta * t * Mathf.Rad2Deg, axis) * dirA;
-            return dir * length;
-        }
 
         public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
         {
@@ -160,15 +135,6 @@ namespace UnityEngine
 
         // Rotates current towards target by at most maxRadiansDelta, and changes its length by at most maxMagnitudeDelta.
 
-        public static float Angle(Vector3 from, Vector3 to)
-        {
-            float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (denominator < kEpsilonNormalSqrt)
-                return 0f;
-            float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
-            return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-        }
-
         public static Vector3 Scale(Vector3 a, Vector3 b)
         {
             return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
@@ -184,26 +150,7 @@ namespace UnityEngine
             return new Vector3(Math.Max(lhs.x, rhs.x), Math.Max(lhs.y, rhs.y), Math.Max(lhs.z, rhs.z));
         }
 
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sqr = Dot(onNormal, onNormal);
-            if (sqr < Mathf.Epsilon)
-                return zero;
-            return onNormal * (Dot(vector, onNormal) / sqr);
-        }
-
         // Each axis is damped on its own, with the speed limit applied per axis.
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
-            float vx = currentVelocity.x;
-            float vy = currentVelocity.y;
-            float vz = currentVelocity.z;
-            float rx = Mathf.SmoothDamp(current.x, target.x, ref vx, smoothTime, maxSpeed, deltaTime);
-            float ry = Mathf.SmoothDamp(current.y, target.y, ref vy, smoothTime, maxSpeed, deltaTime);
-            float rz = Mathf.SmoothDamp(current.z, target.z, ref vz, smoothTime, maxSpeed, deltaTime);
-            currentVelocity = new Vector3(vx, vy, vz);
-            return new Vector3(rx, ry, rz);
-        }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }

@@ -1,6 +1,6 @@
 // Stand-in for the 2D Toolkit plugin: tk2dUIItem, a touchable UI item raising its down, up and click events
 // and sending them by name to its target, as tk2d's UI manager does for the pointer each frame; and
-// tk2dUIScrollableArea, a draggable scroll area.
+// tk2dUIScrollableArea, a scroll area that scrolls nothing.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -58,9 +58,7 @@ public class tk2dUIItem : MonoBehaviour
         return true;
     }
 
-    /// <summary>A release on the item (OnUp, then OnClick as a release over the item is a click).</summary>
-    public bool SimulateUp() { return Release(true); }
-
+    /// <summary>A release on the item (OnUp, then OnClick when the release is over the item).</summary>
     bool Release(bool click)
     {
         if (!isActiveAndEnabled) return false;
@@ -75,17 +73,12 @@ public class tk2dUIItem : MonoBehaviour
 }
 
 /// <summary>
-/// A scrollable tk2dUI area: its content is dragged with the background button. BackgroundButtonRelease
-/// and BackgroundButtonHoverOut end a drag the way letting go or leaving the area does.
+/// A scrollable tk2dUI area. The stand-in scrolls nothing: the game only tells it to let go of its
+/// background button when a sticker is picked up, which here has nothing to end.
 /// </summary>
 public class tk2dUIScrollableArea : MonoBehaviour
 {
-    /// <summary>True while the background is held and dragging the content.</summary>
-    public bool isBackgroundButtonDown;
-    /// <summary>True while the pointer is over the background.</summary>
-    public bool isBackgroundButtonOver;
+    public void BackgroundButtonRelease() { }
 
-    public void BackgroundButtonRelease() { isBackgroundButtonDown = false; }
-
-    public void BackgroundButtonHoverOut() { isBackgroundButtonOver = false; }
+    public void BackgroundButtonHoverOut() { }
 }
