@@ -24,6 +24,7 @@ public class ProjectileAttackPuzzleBehavior : State
 	public override void Enter(params object[] args)
 	{
 		target = (Transform)args[0];
+		finishedAnimation = finishedFiringProjectiles = false;
 		actor.FacePosition(target.position);
 
 		projectileInfo.direction = Vector3.Normalize(target.position - actor.transform.position);
@@ -143,7 +144,7 @@ public class ProjectileAttackPuzzleBehavior : State
 
 	public override void Exit()
 	{
-		// Reset so the next Enter waits for both events again.
+		// Enter resets them too: the clip's end and the fireball's landing can both come after Exit.
 		finishedAnimation = false;
 		finishedFiringProjectiles = false;
 
