@@ -161,6 +161,8 @@ namespace GameHost
             string line = label.PadRight(22) + Cell(actor.gameObject).PadRight(9);
             if (actor.health != null) line += "health " + actor.health.CurrentHealth + "/" + actor.health.MaxHealth + "  ";
             line += what;
+            MatchShield shield = actor.GetComponentInChildren<MatchShield>();
+            if (shield != null) line += "  shield " + shield.health.CurrentHealth + "/" + shield.health.MaxHealth;
             var effects = Enum.GetValues(typeof(StatusEffectType)).Cast<StatusEffectType>().Where(actor.HasStatusEffect).ToList();
             if (effects.Count > 0) line += "  [" + string.Join(", ", effects) + "]";
             return line;

@@ -164,5 +164,31 @@ namespace Game.Tests
             Assert.Equal(4, enemies.Distinct().Count());
             Assert.Empty(Engine.Exceptions);
         }
+
+        [Fact]
+        public void AShieldedPurplesFirstHitsBreakItsShieldBeforeItsHealthDrops()
+        {
+            // Action mode: a tap sends Blossom at the shielded purple; her hits wear its shield down,
+            // and only then its health.
+            Play.Script("scene Game Test_Shield", "wait 3.3");
+            EnemyActor purple = Enemy(EnemyType.PurpleSpikeyShield);
+            Assert.True(purple.HasMatchShield);
+            Play.More("tap 1 2");
+            Assert.True(StepUntil(() => !purple.HasMatchShield, 6));
+            Assert.Equal(purple.health.MaxHealth, purple.health.CurrentHealth);
+            Assert.True(StepUntil(() => purple.health.CurrentHealth < purple.health.MaxHealth, 6));
+            Assert.Empty(Engine.Exceptions);
+
+            // Puzzle mode: Buttercup catches the bomb and throws it up at the shielded purple; the
+            // blast breaks the shield and leaves the purple whole.
+            Play.Script("scene Game Test_Shield", "orient Portrait", "wait 4");
+            purple = Enemy(EnemyType.PurpleSpikeyShield);
+            Assert.True(purple.HasMatchShield);
+            Play.More("tap 4 6", "wait 0.3", "swipe 4 6 4 3", "wait 1", "swipe 4 4 4 1", "wait 1.5");
+            Assert.False(purple.HasMatchShield);
+            Assert.Equal(purple.health.MaxHealth, purple.health.CurrentHealth);
+            Assert.Contains(purple.gameObject, SpawnerManager.instance.enemies);
+            Assert.Empty(Engine.Exceptions);
+        }
     }
 }
