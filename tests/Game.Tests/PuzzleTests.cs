@@ -214,5 +214,29 @@ namespace Game.Tests
             Assert.Equal(bubbles.health.MaxHealth - 2, bubbles.health.CurrentHealth);
             Assert.Empty(Engine.Exceptions);
         }
+    
+        [Fact]
+        public void RobotPiecesFallInMatchThreeOfAColourInALineAndLeaveOnAFlip()
+        {
+            // The pieces fall from above the grid onto their cells.
+            Play.Script("scene Game Test_MojoPieces", "orient Portrait", "wait 1.6");
+            EnemyActor[] pieces = Enemies();
+            Assert.Equal(5, pieces.Length);
+            Assert.All(pieces, p => Assert.Equal(PPGirlAIStateNames.SPAWN, State(p)));
+            Assert.All(pieces, p => Assert.True(Seen(p).y < Cell(p).y));
+            Play.More("wait 1.5");
+            Assert.All(pieces, p => Assert.Equal(Cell(p), Seen(p)));
+
+            // Blossom throws the purple piece above her up under the other two: the three match.
+            Play.More("swipe 1 6 1 5", "wait 0.3", "swipe 1 6 1 5", "wait 4");
+            Assert.All(pieces.Take(3), p => Assert.False(p.gameObject.activeSelf));
+            Assert.Equal(pieces.Skip(3), Enemies());
+
+            // The flip to Action mode takes the yellow and the orange away.
+            Play.More("orient LandscapeLeft", "wait 0.5");
+            Assert.Empty(Enemies());
+            Assert.All(pieces, p => Assert.False(p.gameObject.activeSelf));
+            Assert.Empty(Engine.Exceptions);
+        }
     }
 }
