@@ -198,5 +198,45 @@ namespace Game.Tests
             Assert.Equal(1, SpawnerManager.instance.turnNumber);
             Assert.Empty(Engine.Exceptions);
         }
+
+        [Fact]
+        public void TheOrangeHitsOnEachOfItsPuzzleAttacks()
+        {
+            // Buttercup dashes to and fro along row 8 for four turns: the orange above Bubbles
+            // alerts on the first and third enemy turns and shoots down her column on the second and
+            // fourth, and each shot takes a heart.
+            Play.Script("scene Game Test_PuzzleEnemies", "orient Portrait", "wait 3");
+            PPGirl bubbles = Girl(CharacterName.Bubbles);
+            Play.More("swipe 5 8 4 8", "wait 3", "swipe 0 8 1 8", "wait 3");
+            Assert.Equal(bubbles.health.MaxHealth - 1, bubbles.health.CurrentHealth);
+            Play.More("swipe 5 8 4 8", "wait 3", "swipe 0 8 1 8", "wait 3");
+            Assert.Equal(4, SpawnerManager.instance.turnNumber);
+            Assert.Equal(bubbles.health.MaxHealth - 2, bubbles.health.CurrentHealth);
+            Assert.Empty(Engine.Exceptions);
+        }
+    
+        [Fact]
+        public void RobotPiecesFallInMatchThreeOfAColourInALineAndLeaveOnAFlip()
+        {
+            // The pieces fall from above the grid onto their cells.
+            Play.Script("scene Game Test_MojoPieces", "orient Portrait", "wait 1.6");
+            EnemyActor[] pieces = Enemies();
+            Assert.Equal(5, pieces.Length);
+            Assert.All(pieces, p => Assert.Equal(PPGirlAIStateNames.SPAWN, State(p)));
+            Assert.All(pieces, p => Assert.True(Seen(p).y < Cell(p).y));
+            Play.More("wait 1.5");
+            Assert.All(pieces, p => Assert.Equal(Cell(p), Seen(p)));
+
+            // Blossom throws the purple piece above her up under the other two: the three match.
+            Play.More("swipe 1 6 1 5", "wait 0.3", "swipe 1 6 1 5", "wait 4");
+            Assert.All(pieces.Take(3), p => Assert.False(p.gameObject.activeSelf));
+            Assert.Equal(pieces.Skip(3), Enemies());
+
+            // The flip to Action mode takes the yellow and the orange away.
+            Play.More("orient LandscapeLeft", "wait 0.5");
+            Assert.Empty(Enemies());
+            Assert.All(pieces, p => Assert.False(p.gameObject.activeSelf));
+            Assert.Empty(Engine.Exceptions);
+        }
     }
 }
