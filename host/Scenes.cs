@@ -151,6 +151,25 @@ namespace GameHost
 
             roots.AddRange(new[] { controller, holder, gameController.uiCamera, spawnerRoot });
             foreach (GameObject root in roots) root.SetActive(true);
+            PlaceStageObjects(stage);
+        }
+
+        /// <summary>The objects a stage's scene holds on its grid, as prefab and cell; no spawn makes them.</summary>
+        static readonly Dictionary<string, (string prefab, int column, int row)[]> stageObjects = new Dictionary<string, (string, int, int)[]>
+        {
+            { "Test_Objects_Wall", new[] { ("Prefabs/Tiles/ElectricBoxGroup", 1, 3), ("Prefabs/Tiles/SpikeTile", 3, 6) } },
+        };
+
+        /// <summary>Puts the stage's scene objects where they stand, each grid object on the cell it stands on.</summary>
+        static void PlaceStageObjects(string stage)
+        {
+            if (!stageObjects.TryGetValue(stage, out var placed)) return;
+            foreach (var (prefab, column, row) in placed)
+            {
+                var obj = (GameObject)UnityEngine.Object.Instantiate(Resources.Load(prefab), GameGrid.instance.grid.GridToWorldPosition(new Point(column, row)), Quaternion.identity);
+                foreach (GameGridObject g in obj.GetComponentsInChildren<GameGridObject>())
+                    GameGrid.instance.AddToGrid(g, GameGrid.instance.grid.WorldToGridPosition(g.transform.position));
+            }
         }
 
         /// <summary>The HUD: the UI camera with the GameUI and the widgets it drives.</summary>

@@ -28,15 +28,6 @@ namespace Game.Tests
             return data != null && data.gridObjects.Contains(g);
         }
 
-        /// <summary>Puts a stage object on the grid where it stands, as a stage scene holds it: no spawn path makes these.</summary>
-        static GameObject Place(string path, int column, int row)
-        {
-            GameObject obj = (GameObject)Object.Instantiate(Resources.Load(path), GameGrid.instance.grid.GridToWorldPosition(new Point(column, row)), Quaternion.identity);
-            foreach (GameGridObject g in obj.GetComponentsInChildren<GameGridObject>())
-                GameGrid.instance.AddToGrid(g, GameGrid.instance.grid.WorldToGridPosition(g.transform.position));
-            return obj;
-        }
-
         [Fact]
         public void ACaughtCrateBreaksABombBlastsItsNeighboursAndJelloBouncesAHeroine()
         {
@@ -105,8 +96,6 @@ namespace Game.Tests
         public void ElectricTilesShockAHeroineAndKillAThrownEnemyAndRaisedSpikesHurt()
         {
             Play.Script("scene Game Test_Objects_Wall", "orient Portrait", "wait 4");
-            Place("Prefabs/Tiles/ElectricBoxGroup", 1, 3);
-            Place("Prefabs/Tiles/SpikeTile", 3, 6);
             EnemyActor purple = EnemyAt(0, 4);
 
             // Blossom grabs the enemy and throws it up-right onto the live current.
