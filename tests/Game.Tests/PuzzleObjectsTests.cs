@@ -110,5 +110,25 @@ namespace Game.Tests
             Assert.Equal(bubbles.health.MaxHealth - (spikes.damage + group.shockDamage), bubbles.health.CurrentHealth);
             Assert.Empty(Engine.Exceptions);
         }
+
+        [Fact]
+        public void InActionModeTheCurrentShocksAHeroineComingInAndAnEnemyOnRaisedSpikesIsNotCharged()
+        {
+            // Bubbles flies in to her place through the live current.
+            Play.Script("scene Game Test_Objects_Wall", "wait 2");
+            PPGirl bubbles = GameController.instance.ppGirls[1];
+            Assert.Equal(bubbles.health.MaxHealth - Object.FindObjectOfType<ElectricBoxGroup>().shockDamage, bubbles.health.CurrentHealth);
+
+            // The heroines wait along the bottom; the enemy walks onto the spikes, and once they rise no heroine charges it.
+            Play.Script("scene Game Test_Objects_Wall", "orient Portrait", "wait 4", "orient LandscapeLeft",
+                "tap 3 7", "wait 0.3", "tap 3 8", "wait 0.3", "tap 0 6", "wait 0.3", "tap 0 8", "wait 0.3", "tap 4 6", "wait 0.3", "tap 5 8", "wait 5");
+            EnemyActor purple = SpawnerManager.instance.enemies[0].GetComponent<EnemyActor>();
+            Assert.Equal(new Point(3, 6), GameGrid.instance.grid.WorldToGridPosition(purple.transform.position));
+            float health = purple.health.CurrentHealth;
+            Assert.True(Object.FindObjectOfType<SpikeTile>().SpikesActive);
+            Play.More("wait 1.5");
+            Assert.Equal(health, purple.health.CurrentHealth);
+            Assert.Empty(Engine.Exceptions);
+        }
     }
 }
