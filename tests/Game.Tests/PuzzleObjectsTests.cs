@@ -28,15 +28,6 @@ namespace Game.Tests
             return data != null && data.gridObjects.Contains(g);
         }
 
-        /// <summary>Puts a stage object on the grid where it stands, as a stage scene holds it: no spawn path makes these.</summary>
-        static GameObject Place(string path, int column, int row)
-        {
-            GameObject obj = (GameObject)Object.Instantiate(Resources.Load(path), GameGrid.instance.grid.GridToWorldPosition(new Point(column, row)), Quaternion.identity);
-            foreach (GameGridObject g in obj.GetComponentsInChildren<GameGridObject>())
-                GameGrid.instance.AddToGrid(g, GameGrid.instance.grid.WorldToGridPosition(g.transform.position));
-            return obj;
-        }
-
         [Fact]
         public void ACaughtCrateBreaksABombBlastsItsNeighboursAndJelloBouncesAHeroine()
         {
@@ -105,8 +96,6 @@ namespace Game.Tests
         public void ElectricTilesShockAHeroineAndKillAThrownEnemyAndRaisedSpikesHurt()
         {
             Play.Script("scene Game Test_Objects_Wall", "orient Portrait", "wait 4");
-            Place("Prefabs/Tiles/ElectricBoxGroup", 1, 3);
-            Place("Prefabs/Tiles/SpikeTile", 3, 6);
             EnemyActor purple = EnemyAt(0, 4);
 
             // Blossom grabs the enemy and throws it up-right onto the live current.
@@ -119,6 +108,26 @@ namespace Game.Tests
             SpikeTile spikes = Object.FindObjectOfType<SpikeTile>();
             Play.More("tap 3 7", "wait 0.3", "swipe 3 7 3 8", "wait 3");
             Assert.Equal(bubbles.health.MaxHealth - (spikes.damage + group.shockDamage), bubbles.health.CurrentHealth);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void InActionModeTheCurrentShocksAHeroineComingInAndAnEnemyOnRaisedSpikesIsNotCharged()
+        {
+            // Bubbles flies in to her place through the live current.
+            Play.Script("scene Game Test_Objects_Wall", "wait 2");
+            PPGirl bubbles = GameController.instance.ppGirls[1];
+            Assert.Equal(bubbles.health.MaxHealth - Object.FindObjectOfType<ElectricBoxGroup>().shockDamage, bubbles.health.CurrentHealth);
+
+            // The heroines wait along the bottom; the enemy walks onto the spikes, and once they rise no heroine charges it.
+            Play.Script("scene Game Test_Objects_Wall", "orient Portrait", "wait 4", "orient LandscapeLeft",
+                "tap 3 7", "wait 0.3", "tap 3 8", "wait 0.3", "tap 0 6", "wait 0.3", "tap 0 8", "wait 0.3", "tap 4 6", "wait 0.3", "tap 5 8", "wait 5");
+            EnemyActor purple = SpawnerManager.instance.enemies[0].GetComponent<EnemyActor>();
+            Assert.Equal(new Point(3, 6), GameGrid.instance.grid.WorldToGridPosition(purple.transform.position));
+            float health = purple.health.CurrentHealth;
+            Assert.True(Object.FindObjectOfType<SpikeTile>().SpikesActive);
+            Play.More("wait 1.5");
+            Assert.Equal(health, purple.health.CurrentHealth);
             Assert.Empty(Engine.Exceptions);
         }
     }
