@@ -133,7 +133,7 @@ namespace GameHost
             gameController.minZoom = 0.5f;
             gameController.maxZoom = 1.5f;
 
-            gameController.uiCamera = BuildGameUI();
+            gameController.uiCamera = BuildGameUI(controller);
 
             // The stage: its grid, turns and spawner, with the stage's Spawner asset.
             GameObject spawnerRoot = Obj("SpawnerManager", null, false);
@@ -154,7 +154,7 @@ namespace GameHost
         }
 
         /// <summary>The HUD: the UI camera with the GameUI and the widgets it drives.</summary>
-        static GameObject BuildGameUI()
+        static GameObject BuildGameUI(GameObject controller)
         {
             GameObject uiObj = Obj("GameUI", null, false);
             // The HUD's camera draws the UI layer, one world unit a pixel, in front of the game camera.
@@ -192,9 +192,9 @@ namespace GameHost
             progress.progressBarSprite = Child<tk2dSlicedSprite>("Bar", progress.transform);
             progress.progressBarSpriteFill = Child<tk2dSlicedSprite>("BarFill", progress.transform);
             progress.animator = progress.gameObject.AddComponent<Animator>();
-            progress.blossomIcon = Child<TintCharacter>("BlossomIcon", progress.transform).gameObject;
-            progress.bubblesIcon = Child<TintCharacter>("BubblesIcon", progress.transform).gameObject;
-            progress.buttercupIcon = Child<TintCharacter>("ButtercupIcon", progress.transform).gameObject;
+            progress.blossomIcon = Obj("BlossomIcon", progress.transform, false).AddComponent<TintCharacter>().gameObject;
+            progress.bubblesIcon = Obj("BubblesIcon", progress.transform, false).AddComponent<TintCharacter>().gameObject;
+            progress.buttercupIcon = Obj("ButtercupIcon", progress.transform, false).AddComponent<TintCharacter>().gameObject;
             progress.targetWidthAction = 600;
             progress.targetWidthPuzzle = 400;
 
@@ -205,7 +205,8 @@ namespace GameHost
             combo.particleAttractor.attractDuration = 0.6f;
             combo.comboDuration = 4;
 
-            GameObject pauseButton = Obj("PauseButton", hud.transform);
+            // The pause button, top left on the screen in either orientation, tells the controller's Pause.
+            GameObject pauseButton = Button("PauseButton", hud.transform, new Vector3(-265, 340, 0), new Vector2(40, 40), controller, "OnClickPause").gameObject;
             ui.pauseButtonSprite = pauseButton.AddComponent<tk2dSprite>();
             ui.pauseButtonBackingSprite = Child<tk2dSlicedSprite>("Backing", pauseButton.transform);
 
@@ -233,6 +234,15 @@ namespace GameHost
             ui.gameOverItems = new[] { Obj("GameOverScreen", t, false) };
             ui.musicGroup = Obj("MusicGroup", ui.pausedItems[0].transform);
             ui.sfxGroup = Obj("SfxGroup", ui.pausedItems[0].transform);
+            // The pause screen's buttons and the game-over screen's send their GameUI messages; the sound buttons' sprites are what their groups dim.
+            Button("ResumeButton", ui.pausedItems[0].transform, new Vector3(0, 100, 0), new Vector2(200, 80), uiObj, "OnClickResume");
+            foreach (GameObject screen in new[] { ui.pausedItems[0], ui.gameOverItems[0] })
+            {
+                Button("RetryButton", screen.transform, new Vector3(-120, -20, 0), new Vector2(200, 80), uiObj, "OnClickRetry");
+                Button("ExitButton", screen.transform, new Vector3(120, -20, 0), new Vector2(200, 80), uiObj, "OnClickExit");
+            }
+            Button("MusicButton", ui.musicGroup.transform, new Vector3(-60, -140, 0), new Vector2(80, 80), uiObj, "OnClickMusic").gameObject.AddComponent<tk2dSprite>();
+            Button("SfxButton", ui.sfxGroup.transform, new Vector3(60, -140, 0), new Vector2(80, 80), uiObj, "OnClickSfx").gameObject.AddComponent<tk2dSprite>();
             ui.whiteOverlay = Obj("WhiteOverlay", t, false);
             ui.arrowGUIPointer = Obj("ArrowGUIPointer", t, false);
             ui.rotateDeviceAction = Obj("RotateDeviceAction", t, false);

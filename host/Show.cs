@@ -74,6 +74,10 @@ namespace GameHost
             o.WriteLine(line);
             if (spawner != null && spawner.playedStageClear) o.WriteLine("STAGE WON");
             if (GameController.instance != null && GameController.instance.gameOver) o.WriteLine("GAME OVER");
+            // The pause and game-over screens that are up, with their buttons; a sound button its group has dimmed is off.
+            if (GameUI.instance != null)
+                foreach (GameObject screen in GameUI.instance.pausedItems.Concat(GameUI.instance.gameOverItems))
+                    if (screen.activeInHierarchy) o.WriteLine(screen.name + ": " + string.Join(", ", screen.GetComponentsInChildren<tk2dUIItem>().Select(b => b.name + (b.GetComponent<tk2dSprite>() != null && b.GetComponent<tk2dSprite>().color.r < 1 ? " off" : ""))));
             EverythingNiceBar en = EverythingNiceBar.instance;
             if (en != null && en.gameObject.activeInHierarchy && (en.CurrentEN > 0 || en.readyToActivate || en.ENAttackIsActive))
                 o.WriteLine("everything nice bar " + en.CurrentEN + (en.readyToActivate ? "  ready" : "") + (en.ENAttackIsActive ? "  attacking" : ""));
