@@ -21,13 +21,30 @@ namespace GameHost
 
         /// <summary>
         /// What the sticker screen saves when the player puts an ability sticker on a heroine's phone:
-        /// the sticker is collected and placed, so the next stage equips its ability.
+        /// the sticker is collected and placed, so the next stage equips its ability. What the screen
+        /// refuses is refused with its message key: no room on the phone, another heroine's sticker,
+        /// a second ability of the same mode.
         /// </summary>
-        static void Equip(CharacterName girl, SpecialAbilityType ability)
+        static string Equip(CharacterName girl, SpecialAbilityType ability)
         {
-            Player.instance.CollectSticker(DataManager.instance.stickerDatabase.GetStickerAbility(ability));
+            StickerData sticker = DataManager.instance.stickerDatabase.GetStickerAbility(ability);
+            int size = sticker.size;
+            bool modeTaken = false;
+            foreach (StickerDataObj worn in Player.instance.GetStickersForPPGirl(girl))
+            {
+                StickerData data = DataManager.instance.stickerDatabase.GetSticker(worn.uid);
+                size += data.size;
+                modeTaken |= data.type == StickerType.Ability && data.mode == sticker.mode;
+            }
+            if (size > 100) return "STICKER_MSG1";
+            // STICKER_MSG6, 7 and 8 name Blossom, Bubbles and Buttercup.
+            if (sticker.ppgirlRestriction != StickerPPGirlRestriction.None && sticker.ppgirlRestriction.ToString() != girl.ToString())
+                return "STICKER_MSG" + (5 + (int)sticker.ppgirlRestriction);
+            if (modeTaken) return sticker.mode == StickerGameMode.Spice ? "STICKER_MSG3" : "STICKER_MSG4";
+            Player.instance.CollectSticker(sticker);
             Player.instance.AddStickerForPPGirl(girl, Player.instance.data.collectedStickers[Player.instance.data.collectedStickers.Count - 1], Vector3.zero);
             Player.Save();
+            return null;
         }
 
         /// <summary>Runs one command of the script.</summary>
@@ -80,7 +97,8 @@ namespace GameHost
                     Pointer.Swipe(Pointer.CellOnScreen(Num(w[1]), Num(w[2])), Pointer.CellOnScreen(Num(w[3]), Num(w[4])));
                     break;
                 case "equip":
-                    Equip((CharacterName)Enum.Parse(typeof(CharacterName), w[1]), (SpecialAbilityType)Enum.Parse(typeof(SpecialAbilityType), w[2]));
+                    string refused = Equip((CharacterName)Enum.Parse(typeof(CharacterName), w[1]), (SpecialAbilityType)Enum.Parse(typeof(SpecialAbilityType), w[2]));
+                    if (refused != null) output.WriteLine("refused: " + refused);
                     break;
                 case "show":
                     Show.Print(output);

@@ -54,7 +54,9 @@ namespace GameHost
             StatBar bar = screen.statBar;
             if (screen.currentPPGirl != StickerPPGirlRestriction.None) o.WriteLine("sticker screen " + screen.currentPPGirl + "  hearts " + bar.heartCount.text + "  pow " + bar.powCount.text
                 + "  spice ability " + (bar.spiceAbilityButton.activeSelf ? bar.spiceAbilitySprite.spriteName : "none")
-                + "  sugar ability " + (bar.sugarAbilityButton.activeSelf ? bar.sugarAbilitySprite.spriteName : "none"));
+                + "  sugar ability " + (bar.sugarAbilityButton.activeSelf ? bar.sugarAbilitySprite.spriteName : "none")
+                + "  recharges spice " + new[] { bar.spiceRechargeFill1, bar.spiceRechargeFill2 }.Count(f => f.activeSelf) + " sugar " + new[] { bar.sugarRechargeFill1, bar.sugarRechargeFill2 }.Count(f => f.activeSelf)
+                + "  perks " + string.Join(", ", new[] { bar.skillzIcon1, bar.skillzIcon2 }.Where(i => i.gameObject.activeSelf).Select(i => i.spriteName).DefaultIfEmpty("none")));
             foreach (StickerDataObj collected in Player.instance.data.collectedStickers)
                 o.WriteLine("collected sticker " + collected.collectedUID + " " + DataManager.instance.stickerDatabase.GetSticker(collected.uid).iconSprite
                     + (collected.ppGirlOwner == "" ? "" : "  on " + collected.ppGirlOwner + "'s phone at " + collected.position));

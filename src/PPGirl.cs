@@ -36,7 +36,7 @@ public class PPGirl : Actor
 	public string[] puzzleHitAnimations = new string[0];
 
 	/// <summary>
-	/// The perks she has.
+	/// The perks she has; the perk stickers on her phone add theirs at the stage's start.
 	/// </summary>
 	public List<PerkType> perks = new List<PerkType>();
 
@@ -370,6 +370,27 @@ public class PPGirl : Actor
 			}
 		}
 		return critChance;
+	}
+
+	/// <summary>
+	/// At the stage's start: a heart more for each point of the health stickers on her phone, and
+	/// the perk of each perk sticker there.
+	/// </summary>
+	public void AddPhoneStickers()
+	{
+		foreach (StickerDataObj stickerObj in Player.instance.GetStickersForPPGirl(characterName))
+		{
+			StickerData sticker = DataManager.instance.stickerDatabase.GetSticker(stickerObj.uid);
+			if (sticker.type == StickerType.Health)
+			{
+				health.MaxHealth += sticker.value;
+			}
+			else if (sticker.type == StickerType.Perk)
+			{
+				perks.Add(sticker.perkType);
+			}
+		}
+		health.Revive();
 	}
 
 	public void SpecialAttackUsed()

@@ -211,6 +211,7 @@ public class SpawnerManager : MonoBehaviour
             GameGrid.instance.AddToGrid(girlObject.GetComponent<GameGridObject>(), cell);
 
             PPGirlsObjs[i] = girlObject.GetComponent<PPGirl>();
+            PPGirlsObjs[i].AddPhoneStickers();
         }
 
         GameController.instance.ppGirls = PPGirlsObjs;

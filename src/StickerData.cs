@@ -36,7 +36,8 @@ public enum StickerPPGirlRestriction
 /// <summary>
 /// One sticker of the sticker database. size is its share of the 100 units a phone holds; value is
 /// the hearts, pow or recharge it gives, or for an ability the cooldown (seconds for spice, turns
-/// for sugar); amount is how many copies a player can collect.
+/// for sugar); perkType is the perk a perk sticker gives; amount is how many copies a player can
+/// collect.
 /// </summary>
 [System.Serializable]
 public class StickerData
@@ -46,6 +47,7 @@ public class StickerData
 	public StickerGameMode mode;
 	public StickerPPGirlRestriction ppgirlRestriction;
 	public SpecialAbilityType abilityType;
+	public PerkType perkType;
 	public int value;
 	public int size;
 	public int amount;

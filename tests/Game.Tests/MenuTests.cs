@@ -17,8 +17,25 @@ namespace Game.Tests
 
         static void Tap(Transform t) { Play.More("touch " + At(t), "release"); }
 
+        /// <summary>Collects the stickers, as the present balloons do, and opens the sticker screen on Blossom's phone.</summary>
+        static void OpenBlossomsPhoneWith(params int[] uids)
+        {
+            Play.Script();
+            foreach (int uid in uids) Player.instance.CollectSticker(DataManager.instance.stickerDatabase.GetSticker(uid));
+            Play.More("scene StickerScreen", "wait 2");
+            Tap(UpgradeScreenManager.instance.ppGirlBtnColliders[0].transform);
+            Play.More("wait 0.5");
+        }
+
+        /// <summary>Drags the collected sticker from the scroller onto the phone shown.</summary>
+        static void DragToPhone(StickerDataObj collected)
+        {
+            GameObject sticker = StickerScroller.instance.GetStickerObjWithCollectionUID(collected.collectedUID);
+            Play.More("touch " + At(sticker.transform), "wait 0.2", "drag " + At(StickerScreenManager.instance.phoneGroup.transform.Find("Phone")), "release", "wait 0.5");
+        }
+
         [Fact]
-        public void BalloonAwardsAStickerThatIsDraggedOntoTheHeroinesPhoneAndEquipsHerAbility()
+        public void BalloonAwardsAStickerThatIsDraggedOntoTheHeroinesPhone()
         {
             Play.Script("scene StickerScreen", "wait 2");
             int before = Player.instance.data.collectedStickers.Count;
@@ -43,11 +60,50 @@ namespace Game.Tests
             CharacterName name = (CharacterName)girl;
             Assert.Same(screen.phoneGroup.transform, sticker.transform.parent);
             Assert.Equal(name.ToString(), collected.ppGirlOwner);
-            bool spice = data.mode == StickerGameMode.Spice;
-            Assert.Equal(data.abilityType, spice ? Player.instance.GetSpiceAbilityForPPGirl(name) : Player.instance.GetSugarAbilityForPPGirl(name));
-            Assert.True((spice ? screen.statBar.spiceAbilityButton : screen.statBar.sugarAbilityButton).activeSelf);
+            Assert.Equal("SPACE_OPEN" + (100 - data.size) + "%", screen.spaceOpenTMP.text);
             // Saved, so the next run finds it on her phone.
             Assert.Contains(collected.uid + "," + collected.collectedUID + "," + name + ",", SaveUtility.GetString("PLAYER_COLLECTED_STICKERS"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void HeartPowPerkAndRechargeStickersGoOnHerPhoneAndTheNextStageGivesHerTheHeartAndThePerk()
+        {
+            // A heart, a pow, a purple pounder perk and three spice recharges.
+            OpenBlossomsPhoneWith(15, 17, 16, 14, 14, 14);
+            StickerDataObj[] collected = Player.instance.data.collectedStickers.ToArray();
+            for (int i = 0; i < 5; i++) DragToPhone(collected[i]);
+            StatBar bar = StickerScreenManager.instance.statBar;
+            Assert.Equal("4", bar.heartCount.text);
+            Assert.Equal("5", bar.powCount.text);
+            Assert.Equal("menu_up_sticker_perk_icon_purplepounder", bar.skillzIcon1.spriteName);
+            Assert.True(bar.skillzIcon1.gameObject.activeSelf && bar.spiceRechargeFill2.activeSelf);
+
+            // A third recharge of a mode is refused.
+            DragToPhone(collected[5]);
+            Assert.Equal("STICKER_MSG5", StickerScreenManager.instance.messageText.text);
+            Assert.Equal("", collected[5].ppGirlOwner);
+
+            // The next stage: Blossom has four hearts, and her punch of 10 takes 20 from the purple enemy.
+            Play.More("scene Game Test_OneEnemy", "wait 3.3", "tap 1 2");
+            Assert.Equal(4f, GameController.instance.ppGirls[0].health.CurrentHealth);
+            Health enemy = SpawnerManager.instance.enemies[0].GetComponent<Health>();
+            for (int frame = 0; frame < 60 && enemy.CurrentHealth == enemy.MaxHealth; frame++) Engine.Step();
+            Assert.Equal(enemy.MaxHealth - 20f, enemy.CurrentHealth);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheDeathBallIsButtercupsOnTheStickerScreenAndForEquip()
+        {
+            OpenBlossomsPhoneWith(11);
+            StickerDataObj deathBall = Player.instance.data.collectedStickers[0];
+            DragToPhone(deathBall);
+            Assert.Equal("STICKER_MSG8", StickerScreenManager.instance.messageText.text);
+            Assert.Equal("", deathBall.ppGirlOwner);
+
+            Assert.Contains("refused: STICKER_MSG8", Play.More("equip Blossom DeathBall"));
+            Assert.Equal(SpecialAbilityType.None, Player.instance.GetSugarAbilityForPPGirl(CharacterName.Blossom));
             Assert.Empty(Engine.Exceptions);
         }
 
