@@ -252,11 +252,11 @@ public class BigBuddyActor : EnemyActor
 	}
 
 	/// <summary>
-	/// It can be countered only while it is on the ground.
+	/// None of its behaviours opens a counter window, and it has no Thrown behaviour.
 	/// </summary>
 	public override bool CanBeCountered()
 	{
-		return !isDead && jumpAttackStage <= JumpAttackStage.COROUNDING;
+		return false;
 	}
 
 	public override bool InRangeToAttackPuzzle()

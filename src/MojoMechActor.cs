@@ -454,6 +454,9 @@ public class MojoMechActor : EnemyActor
 
 		SpawnerManager.RemoveEnemy(gameObject);
 		CancelChosenToAct();
+		ScoreCounter.instance.AddToScore(scoreReward, true);
+		GameObject pointDisplay = Instantiate(Resources.Load("Prefabs/GUI/PointDisplay")) as GameObject;
+		pointDisplay.GetComponent<PointDisplay>().PointDisplayAmountAndWorldPos(scoreReward * Mathf.Max(ComboMeter.instance.currentComboAmount, 1), transform.position);
 		mojoHealthBar.HideBarAnimateBackward();
 		RetractFists(() => { });
 

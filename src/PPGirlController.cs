@@ -235,10 +235,10 @@ public class PPGirlController : MonoBehaviour
 
 	private void Tap(Vector3 screenPosition)
 	{
-		// Holding a countered enemy, a tap smashes it down.
+		// Holding a countered enemy, a tap smashes it down; a mech's fist is only thrown by a swipe.
 		if(ppGirl.stateMachine.CurrentBehaviorType == AIBehaviorType.ThrowAttack)
 		{
-			if(CounterThrowBehavior.allowSmashCounter && counterTarget != null && !counterTarget.isDead)
+			if(CounterThrowBehavior.allowSmashCounter && counterTarget != null && !counterTarget.isDead && !(counterTarget is MojoFist))
 			{
 				ppGirl.stateMachine.SwitchToBehavior(AIBehaviorType.SmashdownAttack, true, counterTarget);
 			}
