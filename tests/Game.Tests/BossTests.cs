@@ -145,5 +145,45 @@ namespace Game.Tests
             Assert.True(SpawnerManager.instance.playedStageClear);
             Assert.Empty(Engine.Exceptions);
         }
+
+        [Fact]
+        public void ATapOnAHeldMechFistDoesNotSmashItAndASwipeStillThrowsIt()
+        {
+            // Buttercup counters the malfunctioning fist by a tap and holds it; a second tap does nothing.
+            Play.Script("scene Game Boss_Mojo", "wait 30", "tap 3 8", "wait 1", "tap 2 4", "wait 3");
+            Assert.Equal(AIBehaviorType.ThrowAttack, GameController.instance.ppGirls[2].stateMachine.CurrentBehaviorType);
+            Assert.Empty(Engine.Exceptions);
+            Play.More("swipe 3 7 3 1", "wait 2");
+            Assert.True(MojoMechActor.Instance.RightFist.AlreadyThrown);
+        }
+
+        [Fact]
+        public void TheMechsDefeatPaysItsScore()
+        {
+            Play.Script("scene Game Boss_Mojo", "wait 3", "tap 1 6", "wait 0.3", "tap 2 2", "wait 1",
+                "tap 4 6", "wait 0.3", "tap 4 2", "wait 1", "tap 3 5", "wait 60");
+            Assert.True(MojoMechActor.Instance.defeated);
+            Assert.Equal(5000, ScoreCounter.instance.GetScore());
+        }
+
+        [Fact]
+        public void BigBuddysPuzzleSlamLandsOnItsShadowsCellsAtTheBottomAndItsTurnsGoOn()
+        {
+            // With the heroines on the bottom rows its shadow falls on (3,7).
+            Play.Script("scene Game Boss_BigBuddy", "orient Portrait", "wait 3", "swipe 1 6 1 7", "wait 4", "swipe 4 6 4 7", "wait 4",
+                "swipe 3 7 3 6", "wait 4", "swipe 3 6 3 7", "wait 6", "swipe 3 7 3 6", "wait 4");
+            BigBuddyActor bigBuddy = Object.FindObjectOfType<BigBuddyActor>();
+            foreach (Point cell in new[] { new Point(3, 7), new Point(4, 7), new Point(3, 8), new Point(4, 8) })
+                Assert.Same(bigBuddy, GameGrid.instance.GetObjectAtGridPosition(cell).GetComponentInParent<BigBuddyActor>());
+            Assert.Equal(PPGirlAIStateNames.IDLE, bigBuddy.puzzleStateMachine.activeStateName);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void ATapOnAStandingBigBuddyDoesNotGrabIt()
+        {
+            Play.Script("scene Game Boss_BigBuddy", "wait 3", "tap 2.5 2.5", "wait 2");
+            Assert.NotEqual(AIBehaviorType.ThrowAttack, GameController.instance.ppGirls[0].stateMachine.CurrentBehaviorType);
+        }
     }
 }
