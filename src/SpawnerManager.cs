@@ -457,8 +457,9 @@ public class SpawnerManager : MonoBehaviour
     /// (Prefabs/Enemies/{EnemyType} or Prefabs/Collectibles/{CollectibleType}) and adds it to
     /// enemies or collectibles. With addToGrid it also takes its cell on the grid, standing at its
     /// home there; without, it is only placed at the cell's centre. With checkAvailability
-    /// nothing is made, and null returned, when something already stands on the cell. Null also
-    /// when there is no prefab, and for portals, which are no spawnable objects.
+    /// nothing is made, and null returned, when something already stands on the cell (a heroine
+    /// only in Puzzle mode). Null also when there is no prefab, and for portals, which are no
+    /// spawnable objects.
     /// </summary>
     public static GameObject Create(SpawnObject spawnObject, bool addToGrid = true, bool checkAvailability = true)
     {
@@ -469,7 +470,9 @@ public class SpawnerManager : MonoBehaviour
 
         GameGrid gameGrid = GameGrid.instance;
         Point cell = (Point)spawnObject.location;
-        if (checkAvailability && gameGrid.GetObjectAtGridPosition(cell) != null)
+        GameGridObject occupant = gameGrid.GetObjectAtGridPosition(cell);
+        // A heroine's cell is kept only in Puzzle mode; in Action mode she has flown from it.
+        if (checkAvailability && occupant != null && (occupant.GetComponent<PPGirl>() == null || GameModeManager.instance.gameMode == GameMode.Puzzle))
         {
             return null;
         }

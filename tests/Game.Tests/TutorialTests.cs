@@ -15,6 +15,7 @@ namespace Game.Tests
             PPGirlController.allowChargeAttack = true;
             PPGirlSelector.SetSelectorLocked(false);
             PPGirlSelector.SetSelectorVisible(true);
+            CounterThrowBehavior.allowSmashCounter = true;
         }
 
         static Tutorial.Step Step { get { return UnityEngine.Object.FindObjectOfType<Tutorial>().currentStep; } }
@@ -82,6 +83,75 @@ namespace Game.Tests
             Assert.Equal(25, enemy.health.CurrentHealth);
             Assert.Equal(enemy.transform, UnityEngine.Object.FindObjectsOfType<ArrowPointer>().Single().transform.parent);
             Assert.True(Girl(CharacterName.Blossom).gameObject.activeSelf);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>
+        /// Plays stage 1-1 in Action mode through the swipe, combo, new heroine, move spot and team
+        /// lessons, to the lesson that sends each heroine at her own monster; then sends them so
+        /// that the three monsters fall in the same moment.
+        /// </summary>
+        static void ThroughTheThreeMonstersFallingTogether()
+        {
+            Play.Script("scene Game Stage_1-1 ID_01_01", "wait 1.5");
+            ToTheSwipeLesson();
+            Play.More("swipe 3 4 3 1", "wait 1", "swipe 3 1 3 6", "wait 8.5", "tap 2 5", "wait 0.3", "tap 2 5", "wait 1", "swipe 2 8 2 4", "wait 8",
+                "tap 2 2", "wait 1", "tap 2 2", "wait 1", "tap 2 2", "wait 0.5", "tap 2 2", "wait 1", "tap 2 6", "wait 0.5", "tap 2 8", "wait 1.5",
+                "tap 5 4", "wait 2.5", "tap 2 4", "wait 0.5", "tap 2 0", "wait 2.5", "tap 2 6", "wait 0.5", "tap 2 9", "wait 6",
+                "swipe 2 9 2 5", "wait 0.5", "swipe 5 4 2 5", "wait 0.5", "swipe 2 0 2 5", "wait 6");
+            Assert.Equal(Tutorial.Step.part_1_12a, Step);
+            EnemyActor[] monsters = SpawnerManager.instance.enemies.Select(e => e.GetComponent<EnemyActor>()).ToArray();
+            Assert.Equal(3, monsters.Length);
+            Play.More("swipe 2 4.35 2 1", "wait 0.5", "swipe 1.68 4.35 5 4", "wait 0.5", "swipe 2.32 5.28 2 8");
+            for (int i = 0; i < 300 && !monsters.All(m => m.isDead); i++) Engine.Step();
+        }
+
+        [Fact]
+        public void TheLessonGoesOnWhenTheThreeMonstersFallTogether()
+        {
+            ThroughTheThreeMonstersFallingTogether();
+            Assert.Equal(Tutorial.Step.part_1_13a, Step);
+
+            // A new monster comes at the heroine and the counter prompt freezes the game.
+            Play.More("wait 5");
+            Assert.Equal("ENEMY_GLOWS_RED_TAP", Banner);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Equal(AIBehaviorType.Attack, SpawnerManager.instance.enemies.Single().GetComponent<EnemyActor>().stateMachine.CurrentBehaviorType);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheTapCounterLessonCountersTheFirstOfThreeAndTheStagePlaysToItsEnd()
+        {
+            // The counter and throw lessons, then Bubbles and Buttercup's lines: three monsters come.
+            ThroughTheThreeMonstersFallingTogether();
+            Play.More("wait 5", "tap 2 2", "wait 2", "swipe 2 5 2 1", "wait 4");
+            Assert.Equal(Tutorial.Step.part_1_15a, Step);
+            Play.More("tap 2 2", "wait 0.5", "tap 2 2", "wait 3", "tap 2 2", "wait 0.5");
+            EnemyActor[] enemies = SpawnerManager.instance.enemies.Select(e => e.GetComponent<EnemyActor>()).ToArray();
+            Assert.Equal(3, enemies.Length);
+            PPGirl buttercup = Girl(CharacterName.Buttercup);
+            Assert.True(buttercup.isSelected());
+
+            // The first one attacks Buttercup: the game freezes under the tap prompt until a tap,
+            // which counters it.
+            Play.More("wait 0.5");
+            Assert.Equal("ENEMY_GLOWS_RED_TAP", Banner);
+            Assert.Equal(0f, Time.timeScale);
+            Play.More("tap 3 1", "wait 1");
+            Assert.Equal(AIBehaviorType.ThrowAttack, buttercup.stateMachine.CurrentBehaviorType);
+            Assert.Equal(AIBehaviorType.Dizzy, enemies[0].stateMachine.CurrentBehaviorType);
+
+            // A second tap smashes it down and the three fall; her line follows, then the stage's
+            // own waves, fought to the stage's end, where the heroines line up.
+            Play.More("tap 3 1", "wait 2");
+            Assert.Empty(SpawnerManager.instance.enemies);
+            Assert.Equal("TUTORIAL_INTRO_ACTION_BUTTERCUP_GOTYOURBACK_1", Dialogue);
+            Play.More("tap 3 1", "wait 2", "tap 2 2", "wait 0.5", "tap 2 2", "wait 0.5", "tap 2 2", "wait 40");
+            Assert.True(SpawnerManager.instance.playedStageClear);
+            Assert.Equal(new Point(3, 3), Cell(Girl(CharacterName.Bubbles)));
+            Assert.Equal(new Point(3, 5), Cell(buttercup));
+            Assert.Equal(new Point(3, 7), Cell(Girl(CharacterName.Blossom)));
             Assert.Empty(Engine.Exceptions);
         }
 
