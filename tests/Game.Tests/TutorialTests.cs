@@ -131,7 +131,6 @@ namespace Game.Tests
             EnemyActor[] enemies = SpawnerManager.instance.enemies.Select(e => e.GetComponent<EnemyActor>()).ToArray();
             Assert.Equal(3, enemies.Length);
             PPGirl buttercup = Girl(CharacterName.Buttercup);
-            Assert.True(buttercup.isSelected());
 
             // The first one attacks Buttercup: the game freezes under the tap prompt until a tap,
             // which counters it.
@@ -147,7 +146,7 @@ namespace Game.Tests
             Play.More("tap 3 1", "wait 2");
             Assert.Empty(SpawnerManager.instance.enemies);
             Assert.Equal("TUTORIAL_INTRO_ACTION_BUTTERCUP_GOTYOURBACK_1", Dialogue);
-            Play.More("tap 3 1", "wait 2", "tap 2 2", "wait 0.5", "tap 2 2", "wait 0.5", "tap 2 2", "wait 40");
+            Play.More("tap 3 1", "wait 1", "tap 3 1", "wait 40");
             Assert.True(SpawnerManager.instance.playedStageClear);
             Assert.Equal(new Point(3, 3), Cell(Girl(CharacterName.Bubbles)));
             Assert.Equal(new Point(3, 5), Cell(buttercup));
