@@ -223,10 +223,7 @@ public abstract class EnemyActor : Actor
 	{
 		base.OnEnable();
 
-		if (!health.IsAlive)
-		{
-			health.Revive();
-		}
+		health.Revive();
 
 		stateMachine.SetAbleToChangeState(true);
 		IsChosenToAct = false;

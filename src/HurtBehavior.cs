@@ -3,7 +3,8 @@ using System.Collections;
 
 /// <summary>
 /// An enemy's reaction to a hit it could not counter: it plays its hit clip and, once the clip has
-/// run, goes back to its idle. The knockback itself comes from ReactToDamageEnemy.
+/// run, goes back to its idle, or a giant to its pursuit. The knockback itself comes from
+/// ReactToDamageEnemy.
 /// </summary>
 public class HurtBehavior : AIBehavior
 {
@@ -21,7 +22,15 @@ public class HurtBehavior : AIBehavior
 	private IEnumerator Recover(float delay)
 	{
 		yield return new WaitForSeconds(delay);
-		parentStateMachine.SwitchToBehavior(AIBehaviorType.Idle);
+		// A giant has no idle; it hands back through its pursuit, as its dizzy does.
+		if (actor is GiantEnemyActor)
+		{
+			((GiantEnemyActor)actor).PursueNewTarget(null);
+		}
+		else
+		{
+			parentStateMachine.SwitchToBehavior(AIBehaviorType.Idle);
+		}
 	}
 
 	protected override void ExitBehavior()

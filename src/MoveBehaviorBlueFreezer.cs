@@ -119,9 +119,8 @@ public class MoveBehaviorBlueFreezer : AIBehavior {
 
 			int check = blueActor.moveType == EnemyBlueFreezerActor.MoveType.CircuitCounterClockwise ? -1 : 1;
 
-			// Scans forward from nextIndex, wrapping, until a corner point is found; for
-			// counter-clockwise, i steps by -1 plus the loop's +1, staying in place each pass.
-			for(int i = nextIndex; i < circuitPoints.Count; i++) {
+			// Scans forward from nextIndex, wrapping, until a corner point is found.
+			for(int i = nextIndex; i < circuitPoints.Count; ) {
 				// Find next corner point to move to
 				if(cornerPoints.Contains(circuitPoints[i])) {
 					return GameGrid.instance.grid.GridToWorldPosition(circuitPoints[i]);

@@ -1,5 +1,6 @@
 // J4 and J5: in Action mode each kind of enemy fights the heroines its own way, and enemies of one
 // colour fuse into a giant that attacks and can be knocked dizzy.
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
@@ -163,6 +164,60 @@ namespace Game.Tests
             Assert.All(enemies, e => Assert.Equal(EnemyType.Purple, e.enemyType));
             Assert.Equal(4, enemies.Distinct().Count());
             Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheFreezerSkatesFromCornerToCornerRoundTheBoard()
+        {
+            // Alone on its stage, it casts its aura and skates the edge: from its corner up the left
+            // side, then along the top.
+            Play.Script("scene Game Test_Freezer", "wait 2");
+            EnemyActor blue = Enemy(EnemyType.BlueFreezeGuy);
+            var corners = new List<Point>();
+            StepUntil(() =>
+            {
+                Point p = GameGrid.instance.grid.WorldToGridPosition(blue.transform.position);
+                if (blue.stateMachine.CurrentBehaviorType == AIBehaviorType.Idle && (p.x == 0 || p.x == 5) && (p.y == 0 || p.y == 8) && !corners.Contains(p)) corners.Add(p);
+                return false;
+            }, 28);
+            Assert.Equal(new[] { new Point(0, 8), new Point(0, 0), new Point(5, 0) }, corners);
+        }
+
+        [Fact]
+        public void AGiantHurtByASuperComboFightsAgain()
+        {
+            Play.Script("equip Blossom SuperSpeed");
+            SaveUtility.SetInt("GAME_TUTORIAL_BIG_ENEMY_COMPLETE", 1);
+            Play.More("scene Game Test_Fusion", "wait 2.5", "orient Portrait", "wait 2");
+            SpecialAbilityButton button = Object.FindObjectsOfType<SpecialAbilityButton>().Single(b => b.specialAbility == SpecialAbilityType.SuperSpeed);
+            TapAt(GameUI.instance.GetComponent<Camera>(), button.transform.position);
+            Play.More("wait 3", "orient LandscapeLeft", "wait 1.5");
+
+            // Blossom's super combo sent at the orange giant, and tapped on, hurts it; then it
+            // shoots at the heroines again.
+            EnemyActor orange = Enemy(EnemyType.OrangeBig);
+            bool hurt = false;
+            for (int i = 0; i < 16; i++)
+            {
+                TapAt(Camera.main, orange.transform.position);
+                for (int f = 0; f < 10; f++, Engine.Step()) hurt |= orange.stateMachine.CurrentBehaviorType == AIBehaviorType.Hurt;
+            }
+            Assert.True(hurt);
+            Assert.True(StepUntil(() => orange.stateMachine.CurrentBehavior is ProjectileAttackGiantOrangeBehavior, 10));
+        }
+
+        [Fact]
+        public void AGiantFusedAgainStartsAtFullHealth()
+        {
+            // The heroines wear the giants down; back in Puzzle mode they unfuse, and the next flip
+            // fuses them again.
+            Play.Script();
+            SaveUtility.SetInt("GAME_TUTORIAL_BIG_ENEMY_COMPLETE", 1);
+            Play.More("scene Game Test_Fusion", "wait 2.5", "orient Portrait", "wait 2", "orient LandscapeLeft", "wait 14");
+            Assert.All(Enemies(), g => Assert.True(g.health.CurrentHealth < g.health.MaxHealth));
+            Play.More("orient Portrait", "wait 4", "orient LandscapeLeft", "wait 1.5");
+            Assert.Equal(2, Enemies().Length);
+            Assert.All(Enemies(), g => Assert.Equal(g.health.MaxHealth, g.health.CurrentHealth));
         }
     }
 }
