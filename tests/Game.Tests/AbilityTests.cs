@@ -81,18 +81,21 @@ namespace Game.Tests
             Assert.True(enemies[2].health.CurrentHealth < enemies[2].health.MaxHealth);
             Assert.Empty(Engine.Exceptions);
 
-            StartWith("Test_Abilities", (CharacterName.Blossom, SpecialAbilityType.SuperShield),
-                (CharacterName.Bubbles, SpecialAbilityType.GroupHug), (CharacterName.Buttercup, SpecialAbilityType.Attitude));
+            // Super shield: among the helmeted oranges, the shield takes the hits meant for Blossom.
+            StartWith("Test_StageLost", (CharacterName.Blossom, SpecialAbilityType.SuperShield));
             Play.More("wait 2");
-            PPGirl blossom = Girl(CharacterName.Blossom), bubbles = Girl(CharacterName.Bubbles), buttercup = Girl(CharacterName.Buttercup);
-
-            // Super shield: the shield takes the hits meant for Blossom.
+            PPGirl blossom = Girl(CharacterName.Blossom);
             Tap(SpecialAbilityType.SuperShield);
-            SupersonicShield shield = blossom.GetComponentInChildren<SupersonicShield>();
-            Assert.Same(shield.GetComponent<Health>(), blossom.GetComponent<ReactToDamage>().DeflectTarget);
-            blossom.GetComponent<ReactToDamage>().React(new DamageInfo(10));
+            Health shield = blossom.GetComponentInChildren<SupersonicShield>().GetComponent<Health>();
+            Assert.Same(shield, blossom.GetComponent<ReactToDamage>().DeflectTarget);
+            while (shield.CurrentHealth == shield.MaxHealth && Time.time < 17f) Play.More("wait 0.5");
+            Assert.True(shield.CurrentHealth < shield.MaxHealth);
             Assert.Equal(blossom.health.MaxHealth, blossom.health.CurrentHealth);
-            Assert.True(shield.GetComponent<Health>().CurrentHealth < shield.GetComponent<Health>().MaxHealth);
+            Assert.Empty(Engine.Exceptions);
+
+            StartWith("Test_Abilities", (CharacterName.Bubbles, SpecialAbilityType.GroupHug), (CharacterName.Buttercup, SpecialAbilityType.Attitude));
+            Play.More("wait 2");
+            PPGirl bubbles = Girl(CharacterName.Bubbles), buttercup = Girl(CharacterName.Buttercup);
 
             // Group hug: Bubbles heals herself and who is near her.
             bubbles.health.TakeDamage(2);
@@ -163,12 +166,13 @@ namespace Game.Tests
             Play.More("wait 1.5");
             Assert.All(enemies, e => Assert.Equal(PPGirlAIStateNames.DIZZY, e.puzzleStateMachine.activeStateName));
 
-            // Super shield: the shield takes the hits meant for Blossom, and she is free to move.
+            // Super shield: once the enemies are over their dizziness, the orange moves into
+            // Blossom's row and shoots; the shield takes the hit, and she is free to move.
             Tap(SpecialAbilityType.SuperShieldSugar);
             Health shield = blossom.GetComponentInChildren<SupersonicShield>().GetComponent<Health>();
-            blossom.GetComponent<ReactToDamage>().React(new DamageInfo(10));
-            Assert.Equal(blossom.health.MaxHealth, blossom.health.CurrentHealth);
+            Play.More("swipe 2 7 1 7", "wait 4", "swipe 0 7 1 7", "wait 4", "swipe 5 7 4 7", "wait 4", "swipe 0 7 1 7", "wait 4");
             Assert.True(shield.CurrentHealth < shield.MaxHealth);
+            Assert.Equal(blossom.health.MaxHealth, blossom.health.CurrentHealth);
             Assert.Equal(PPGirlAIStateNames.IDLE, blossom.puzzleStateMachine.activeStateName);
             Assert.Empty(Engine.Exceptions);
 

@@ -78,20 +78,25 @@ namespace Game.Tests
         [Fact]
         public void InPuzzleModeADudMissileCaughtAndThrownUpOffTheGridDetonatesAtTheMech()
         {
-            // Missiles at any health: two turns after the fists land the volley leaves duds on the
-            // grid, one in the top row; after the laser Bubbles flies up the left column.
-            Play.Script("scene Game Boss_Mojo", "orient Portrait", "wait 2");
+            // In Action mode the three fight the mech until it is low enough to fire missiles in
+            // Puzzle mode too.
+            Play.Script("scene Game Boss_Mojo", "wait 2", "tap 1 6", "wait 0.3", "tap 2 2", "wait 1",
+                "tap 4 6", "wait 0.3", "tap 4 2", "wait 1", "tap 3 5", "wait 17", "swipe 3 7 3 1", "wait 3.25");
             MojoMechActor mech = MojoMechActor.Instance;
-            mech.healthPercentageToAllowMissiles = 1f;
-            Play.More("wait 22", "swipe 4 6 4 7", "wait 3", "swipe 3 7 2 7", "wait 16", "swipe 0 7 0 6", "wait 5");
+            Assert.True(mech.health.CurrentHealth <= mech.health.MaxHealth * mech.healthPercentageToAllowMissiles);
 
-            // She dashes along the top row into the dud and holds it; a swipe up throws it off the
-            // grid at the mech, where it goes off.
-            MojoMissileActor dud = Object.FindObjectsOfType<MojoMissileActor>().Single(m => m.GetComponent<GameGridObject>().gridPosition == new Point(2, 0));
-            Play.More("swipe 0 0 1 0", "wait 1");
+            // Turned to Portrait: two turns after the fists land the volley leaves a dud below the
+            // top row, which outlasts the laser; Bubbles has flown up her column, diagonally beside it.
+            Play.More("orient Portrait", "wait 22", "swipe 1 6 1 7", "wait 3", "swipe 3 7 3 6", "wait 12");
+            float health = mech.health.CurrentHealth;
+
+            // She dashes into the dud and holds it; a swipe up throws it off the grid at the mech,
+            // where it goes off.
+            MojoMissileActor dud = Object.FindObjectsOfType<MojoMissileActor>().Single(m => m.GetComponent<GameGridObject>().gridPosition == new Point(2, 1));
+            Play.More("swipe 3 0 2 1", "wait 1");
             Assert.Equal(PPGirlAIStateNames.CAUGHT, dud.puzzleStateMachine.activeStateName);
-            Play.More("swipe 1 1 1 0", "wait 0.5");
-            Assert.Equal(mech.health.MaxHealth - dud.damageToMojo, mech.health.CurrentHealth);
+            Play.More("swipe 3 1 3 0", "wait 0.5");
+            Assert.Equal(health - dud.damageToMojo, mech.health.CurrentHealth);
             Assert.Empty(Engine.Exceptions);
         }
 
