@@ -157,7 +157,7 @@ public class PPGirlController : MonoBehaviour
 			return;
 		}
 
-		if(InputHelper.GetButtonDown(0))
+		if(InputHelper.GetButtonDown(0) && tk2dUIManager.Instance.PressedUIItem == null)
 		{
 			Press(InputHelper.GetPosition(0));
 		}

@@ -108,7 +108,7 @@ public class PPGirlSelector : MonoBehaviour
 			return;
 		}
 
-		if(InputHelper.GetButtonDown(0) && !selectorLocked && CanBeSelected && currentGirl != ppGirl && !ppGirl.isDead
+		if(InputHelper.GetButtonDown(0) && tk2dUIManager.Instance.PressedUIItem == null && !selectorLocked && CanBeSelected && currentGirl != ppGirl && !ppGirl.isDead
 			&& GirlAtScreenPosition(InputHelper.GetPosition(0)) == ppGirl)
 		{
 			SetActiveGirl(ppGirl);

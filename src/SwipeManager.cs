@@ -35,7 +35,7 @@ public class SwipeManager : MonoBehaviour
 
 	void Update()
 	{
-		if(InputHelper.GetButtonDown(0))
+		if(InputHelper.GetButtonDown(0) && tk2dUIManager.Instance.PressedUIItem == null)
 		{
 			tracking = true;
 			startPosition = InputHelper.GetPosition(0);

@@ -17,7 +17,7 @@ public class tk2dUIItem : MonoBehaviour
     public string SendMessageOnUpMethodName = "";
     public string SendMessageOnClickMethodName = "";
 
-    static tk2dUIItem pressed;
+    internal static tk2dUIItem pressed;
 
     static tk2dUIItem() { Engine.Updated += UpdatePointer; }
 
@@ -36,7 +36,7 @@ public class tk2dUIItem : MonoBehaviour
     }
 
     /// <summary>The nearest UI-layer collider under the pointer, through the cameras from the highest depth; its item, if it has one.</summary>
-    static tk2dUIItem ItemUnderPointer()
+    internal static tk2dUIItem ItemUnderPointer()
     {
         foreach (Camera camera in FindObjectsOfType<Camera>().OrderByDescending(c => c.depth))
             if (Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, camera.farClipPlane - camera.nearClipPlane, camera.cullingMask & LayerMask.GetMask("UI")))

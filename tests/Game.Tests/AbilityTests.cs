@@ -123,7 +123,7 @@ namespace Game.Tests
             Play.More("wait 5");
             float recharged = Recharged(SpecialAbilityType.GroupHug);
             Assert.Equal((Time.time - tapped) / 20f, recharged, 1);
-            bubbles.health.TakeDamage(2);
+            bubbles.health.TakeDamage(1);
             float hurt = bubbles.health.CurrentHealth;
             Tap(SpecialAbilityType.GroupHug);
             Play.More("wait 0.5");
@@ -215,6 +215,29 @@ namespace Game.Tests
             Assert.False(blossom.HasStatusEffect(StatusEffectType.SuperSpeed));
             Assert.Equal(1f, Time.timeScale);
             Assert.Equal(0, SpawnerManager.instance.turnNumber);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void APressBegunOnAHudButtonDoesNotReachTheHeroines()
+        {
+            StartWith("Test_Abilities", (CharacterName.Bubbles, SpecialAbilityType.GroupHug), (CharacterName.Blossom, SpecialAbilityType.Organizer));
+            Play.More("wait 3");
+            PPGirl blossom = Girl(CharacterName.Blossom);
+            Vector3 stood = blossom.transform.position;
+
+            // The tap fires the hug, and neither it nor a swipe from the button floats or dashes the selected Blossom.
+            Tap(SpecialAbilityType.GroupHug);
+            Vector3 p = GameUI.instance.GetComponent<Camera>().WorldToScreenPoint(Button(SpecialAbilityType.GroupHug).transform.position);
+            string y = " " + p.y.ToString(CultureInfo.InvariantCulture);
+            Play.More("touch " + p.x.ToString(CultureInfo.InvariantCulture) + y, "drag " + (p.x - 300).ToString(CultureInfo.InvariantCulture) + y, "release", "wait 1.5");
+            Assert.True(Recharged(SpecialAbilityType.GroupHug) < 1f);
+            Assert.Equal(stood, blossom.transform.position);
+
+            // In portrait Blossom stands in the bottom row under her button: a tap there fires it and leaves Bubbles selected.
+            Play.More("orient Portrait", "wait 3", "swipe 0 4 0 5", "wait 4", "tap 2 7", "wait 0.5", "tap 0 8");
+            Assert.Equal("Organizer", blossom.puzzleStateMachine.activeStateName);
+            Assert.Same(Girl(CharacterName.Bubbles), PPGirlSelector.CurrentlySelectedGirl);
             Assert.Empty(Engine.Exceptions);
         }
 

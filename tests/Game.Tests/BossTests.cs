@@ -79,11 +79,12 @@ namespace Game.Tests
         public void InPuzzleModeADudMissileCaughtAndThrownUpOffTheGridDetonatesAtTheMech()
         {
             // Missiles at any health: two turns after the fists land the volley leaves duds on the
-            // grid, one in the top row; after the laser Bubbles flies up the left column.
+            // grid, one in the top row; after the laser Bubbles flies up the left column (pressed left of
+            // the HUD button drawn over her).
             Play.Script("scene Game Boss_Mojo", "orient Portrait", "wait 2");
             MojoMechActor mech = MojoMechActor.Instance;
             mech.healthPercentageToAllowMissiles = 1f;
-            Play.More("wait 22", "swipe 4 6 4 7", "wait 3", "swipe 3 7 2 7", "wait 16", "swipe 0 7 0 6", "wait 5");
+            Play.More("wait 22", "swipe 4 6 4 7", "wait 3", "swipe 3 7 2 7", "wait 16", "swipe -0.25 7 -0.25 6", "wait 5");
 
             // She dashes along the top row into the dud and holds it; a swipe up throws it off the
             // grid at the mech, where it goes off.

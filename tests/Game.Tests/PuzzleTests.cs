@@ -113,8 +113,9 @@ namespace Game.Tests
             Assert.Equal(4, SpawnerManager.instance.enemies.Count);
 
             // On the next turn the purple beside Blossom bites, the orange shoots down its column at
-            // Bubbles and the far purple steps toward the heroines.
-            Play.More("tap 0 8", "swipe 0 8 1 8", "wait 1.2");
+            // Bubbles and the far purple steps toward the heroines. Blossom is pressed left of the HUD
+            // button drawn over her cell.
+            Play.More("tap -0.25 8", "swipe -0.25 8 1 8", "wait 1.2");
             Assert.True(TurnController.isEnemyTurn);
             Assert.Equal(PPGirlAIStateNames.ATTACKING, State(enemies[0]));
             Assert.Equal(PPGirlAIStateNames.ATTACKING, State(enemies[1]));
