@@ -203,14 +203,14 @@ namespace Game.Tests
         [Fact]
         public void TheOrangeHitsOnEachOfItsPuzzleAttacks()
         {
-            // Buttercup dashes to and fro along row 8 for four turns: the orange above Bubbles
-            // alerts on the first and third enemy turns and shoots down her column on the second and
-            // fourth, and each shot takes a heart.
+            // Buttercup dashes to and fro along row 8 for four turns (at (0,8) pressed left of the HUD
+            // button drawn over her): the orange above Bubbles alerts on the first and third enemy
+            // turns and shoots down her column on the second and fourth, and each shot takes a heart.
             Play.Script("scene Game Test_PuzzleEnemies", "orient Portrait", "wait 3");
             PPGirl bubbles = Girl(CharacterName.Bubbles);
-            Play.More("swipe 5 8 4 8", "wait 3", "swipe 0 8 1 8", "wait 3");
+            Play.More("swipe 5 8 4 8", "wait 3", "swipe -0.25 8 1 8", "wait 3");
             Assert.Equal(bubbles.health.MaxHealth - 1, bubbles.health.CurrentHealth);
-            Play.More("swipe 5 8 4 8", "wait 3", "swipe 0 8 1 8", "wait 3");
+            Play.More("swipe 5 8 4 8", "wait 3", "swipe -0.25 8 1 8", "wait 3");
             Assert.Equal(4, SpawnerManager.instance.turnNumber);
             Assert.Equal(bubbles.health.MaxHealth - 2, bubbles.health.CurrentHealth);
             Assert.Empty(Engine.Exceptions);
