@@ -471,10 +471,7 @@ public abstract class EnemyActor : Actor
 			});
 		}
 
-		ScoreCounter.instance.AddToScore(scoreReward, true);
-
-		GameObject pointDisplay = Instantiate(Resources.Load("Prefabs/GUI/PointDisplay")) as GameObject;
-		pointDisplay.GetComponent<PointDisplay>().PointDisplayAmountAndWorldPos(scoreReward * Mathf.Max(ComboMeter.instance.currentComboAmount, 1), transform.position);
+		PayScoreReward();
 
 		LeavePlay();
 
@@ -520,6 +517,17 @@ public abstract class EnemyActor : Actor
 		{
 			overlayObject.SetActive(false);
 		}
+	}
+
+	/// <summary>
+	/// Adds the enemy's score reward and shows it, times the combo, where the enemy fell.
+	/// </summary>
+	protected void PayScoreReward()
+	{
+		ScoreCounter.instance.AddToScore(scoreReward, true);
+
+		GameObject pointDisplay = Instantiate(Resources.Load("Prefabs/GUI/PointDisplay")) as GameObject;
+		pointDisplay.GetComponent<PointDisplay>().PointDisplayAmountAndWorldPos(scoreReward * Mathf.Max(ComboMeter.instance.currentComboAmount, 1), transform.position);
 	}
 
 	/// <summary>

@@ -454,9 +454,7 @@ public class MojoMechActor : EnemyActor
 
 		SpawnerManager.RemoveEnemy(gameObject);
 		CancelChosenToAct();
-		ScoreCounter.instance.AddToScore(scoreReward, true);
-		GameObject pointDisplay = Instantiate(Resources.Load("Prefabs/GUI/PointDisplay")) as GameObject;
-		pointDisplay.GetComponent<PointDisplay>().PointDisplayAmountAndWorldPos(scoreReward * Mathf.Max(ComboMeter.instance.currentComboAmount, 1), transform.position);
+		PayScoreReward();
 		mojoHealthBar.HideBarAnimateBackward();
 		RetractFists(() => { });
 
