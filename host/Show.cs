@@ -130,6 +130,10 @@ namespace GameHost
             if (spawner == null) return;
             foreach (GameObject enemy in spawner.enemies)
                 if (enemy != null && codes.ContainsKey(enemy)) o.WriteLine(Describe(enemy.GetComponent<Actor>(), codes[enemy] + " " + enemy.GetComponent<EnemyActor>().enemyType));
+            // A fallen enemy has left the spawner's list but stays on the screen while its Death clip plays.
+            foreach (EnemyActor fallen in UnityEngine.Object.FindObjectsOfType<EnemyActor>())
+                if (!spawner.enemies.Contains(fallen.gameObject) && fallen.animationController.currentClip.name == "Death")
+                    o.WriteLine((fallen.enemyType + " ").PadRight(22) + Cell(fallen.gameObject).PadRight(9) + "dying");
             foreach (GameObject item in spawner.collectibles)
                 if (item != null && codes.ContainsKey(item)) o.WriteLine(codes[item] + " " + item.name.Replace("(Clone)", "") + " " + Cell(item));
             foreach (MojoFist fist in UnityEngine.Object.FindObjectsOfType<MojoFist>())

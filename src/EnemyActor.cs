@@ -506,6 +506,7 @@ public abstract class EnemyActor : Actor
 		stateMachine.SetAbleToChangeState(false);
 		_puzzleStateMachine.ChangeState(PPGirlAIStateNames.NULL);
 		transform.DOKill(false);
+		StopPhysicsMove();
 
 		targetPPG = null;
 

@@ -89,27 +89,33 @@ namespace Game.Tests
         /// <summary>
         /// Plays stage 1-1 in Action mode through the swipe, combo, new heroine, move spot and team
         /// lessons, to the lesson that sends each heroine at her own monster; then sends them so
-        /// that the three monsters fall in the same moment.
+        /// that the three monsters fall at about the same moment, the last two in the same frame.
         /// </summary>
-        static void ThroughTheThreeMonstersFallingTogether()
+        static EnemyActor[] ThroughTheThreeMonstersFallingTogether()
         {
             Play.Script("scene Game Stage_1-1 ID_01_01", "wait 1.5");
             ToTheSwipeLesson();
             Play.More("swipe 3 4 3 1", "wait 1", "swipe 3 1 3 6", "wait 8.5", "tap 2 5", "wait 0.3", "tap 2 5", "wait 1", "swipe 2 8 2 4", "wait 8",
                 "tap 2 2", "wait 1", "tap 2 2", "wait 1", "tap 2 2", "wait 0.5", "tap 2 2", "wait 1", "tap 2 6", "wait 0.5", "tap 2 8", "wait 1.5",
                 "tap 5 4", "wait 2.5", "tap 2 4", "wait 0.5", "tap 2 0", "wait 2.5", "tap 2 6", "wait 0.5", "tap 2 9", "wait 6",
-                "swipe 2 9 2 5", "wait 0.5", "swipe 5 4 2 5", "wait 0.5", "swipe 2 0 2 5", "wait 6");
+                "swipe 2 0 2 4", "wait 0.5", "swipe 5 4 2.6 5", "wait 0.5", "swipe 2 9 2 6", "wait 6");
             Assert.Equal(Tutorial.Step.part_1_12a, Step);
             EnemyActor[] monsters = SpawnerManager.instance.enemies.Select(e => e.GetComponent<EnemyActor>()).ToArray();
             Assert.Equal(3, monsters.Length);
-            Play.More("swipe 2 4.35 2 1", "wait 0.5", "swipe 1.68 4.35 5 4", "wait 0.5", "swipe 2.32 5.28 2 8");
+            Play.More("swipe 1.68 4.72 1.9 1.5", "wait 0.5", "swipe 2.32 5.65 4.6 4.2", "wait 0.5", "swipe 2 5.65 2 7.6");
             for (int i = 0; i < 300 && !monsters.All(m => m.isDead); i++) Engine.Step();
+            return monsters;
         }
 
         [Fact]
         public void TheLessonGoesOnWhenTheThreeMonstersFallTogether()
         {
-            ThroughTheThreeMonstersFallingTogether();
+            EnemyActor[] monsters = ThroughTheThreeMonstersFallingTogether();
+
+            // The last two fell in this frame, one of them while it still moved: half a second on, all
+            // three are still shown dying.
+            Play.More("wait 0.5");
+            Assert.All(monsters, m => Assert.Equal("Death", m.gameObject.activeInHierarchy ? m.animationController.currentClip.name : null));
             Assert.Equal(Tutorial.Step.part_1_13a, Step);
 
             // A new monster comes at the heroine and the counter prompt freezes the game.
