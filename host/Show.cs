@@ -159,8 +159,10 @@ namespace GameHost
 
         static string Cell(GameObject go)
         {
+            // In Puzzle mode an object on the grid is at its cell; one off it (caught, held) where it is drawn.
             GameGridObject g = go.GetComponent<GameGridObject>();
-            Point p = GameModeManager.instance.gameMode == GameMode.Puzzle && g != null ? g.gridPosition : GameGrid.instance.grid.WorldToGridPosition(go.transform.position);
+            GameGridTileData data = g != null ? GameGrid.instance.GetDataAtGridPosition(g.gridPosition) : null;
+            Point p = GameModeManager.instance.gameMode == GameMode.Puzzle && data != null && data.gridObjects.Contains(g) ? g.gridPosition : GameGrid.instance.grid.WorldToGridPosition(go.transform.position);
             return "(" + p.x + "," + p.y + ")";
         }
 

@@ -181,8 +181,16 @@ public class Move_Behavior_Puzzle : State
 		GameGrid.instance.SwapObjects(_gridObject.gridPosition, data.gridPosition, false);
 	}
 
+	/// <summary>
+	/// A dash that killed her ends in FAINT instead of IDLE, as a bump does.
+	/// </summary>
 	private void Stop()
 	{
+		if (_ppGirl.isDead)
+		{
+			ChangeState(PPGirlAIStateNames.FAINT);
+			return;
+		}
 		_ppGirl.animationController.Play("idle_puzzle", true);
 		ChangeState(PPGirlAIStateNames.IDLE);
 	}

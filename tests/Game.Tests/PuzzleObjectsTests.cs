@@ -112,6 +112,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AHeroineWhoseLastHeartGoesMidDashFaintsWhereTheDashEnds()
+        {
+            // Bubbles dashes up over the raised spikes and the current, loops round and crosses the spikes again.
+            Play.Script("scene Game Test_Objects_Wall", "orient Portrait", "wait 4", "tap 3 7", "swipe 3 7 3 6", "wait 4");
+            PPGirl bubbles = GameController.instance.ppGirls[1];
+            Assert.True(bubbles.isDead);
+            Assert.Equal(PPGirlAIStateNames.FAINT, bubbles.puzzleStateMachine.activeStateName);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
         public void InActionModeTheCurrentShocksAHeroineComingInAndAnEnemyOnRaisedSpikesIsNotCharged()
         {
             // Bubbles flies in to her place through the live current.
