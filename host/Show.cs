@@ -133,7 +133,7 @@ namespace GameHost
             // A fallen enemy has left the spawner's list but stays on the screen while its Death clip plays.
             foreach (EnemyActor fallen in UnityEngine.Object.FindObjectsOfType<EnemyActor>())
                 if (!spawner.enemies.Contains(fallen.gameObject) && fallen.animationController.currentClip.name == "Death")
-                    o.WriteLine((fallen.enemyType + " ").PadRight(22) + Cell(fallen.gameObject).PadRight(9) + "dying");
+                    o.WriteLine(fallen.enemyType.ToString().PadRight(22) + Cell(fallen.gameObject).PadRight(9) + "dying");
             foreach (GameObject item in spawner.collectibles)
                 if (item != null && codes.ContainsKey(item)) o.WriteLine(codes[item] + " " + item.name.Replace("(Clone)", "") + " " + Cell(item));
             foreach (MojoFist fist in UnityEngine.Object.FindObjectsOfType<MojoFist>())
@@ -157,12 +157,18 @@ namespace GameHost
                 o.WriteLine("marker checkmark " + Cell(check.gameObject) + (check.transform.parent != null ? " over " + check.transform.parent.name.Replace("(Clone)", "") : "") + "  " + check.animator.currentState);
         }
 
+        /// <summary>Whether its cell holds the object: one caught, held or broken has left the grid.</summary>
+        public static bool OnGrid(GameGridObject g)
+        {
+            GameGridTileData data = g != null ? GameGrid.instance.GetDataAtGridPosition(g.gridPosition, true) : null;
+            return data != null && data.gridObjects.Contains(g);
+        }
+
         static string Cell(GameObject go)
         {
             // In Puzzle mode an object on the grid is at its cell; one off it (caught, held) where it is drawn.
             GameGridObject g = go.GetComponent<GameGridObject>();
-            GameGridTileData data = g != null ? GameGrid.instance.GetDataAtGridPosition(g.gridPosition) : null;
-            Point p = GameModeManager.instance.gameMode == GameMode.Puzzle && data != null && data.gridObjects.Contains(g) ? g.gridPosition : GameGrid.instance.grid.WorldToGridPosition(go.transform.position);
+            Point p = GameModeManager.instance.gameMode == GameMode.Puzzle && OnGrid(g) ? g.gridPosition : GameGrid.instance.grid.WorldToGridPosition(go.transform.position);
             return "(" + p.x + "," + p.y + ")";
         }
 

@@ -23,9 +23,7 @@ namespace Game.Tests
 
         static bool OnGrid(Component c)
         {
-            GameGridObject g = c.GetComponent<GameGridObject>();
-            GameGridTileData data = GameGrid.instance.GetDataAtGridPosition(g.gridPosition, true);
-            return data != null && data.gridObjects.Contains(g);
+            return GameHost.Show.OnGrid(c.GetComponent<GameGridObject>());
         }
 
         [Fact]
