@@ -112,6 +112,12 @@ public abstract class AIBehavior : MonoBehaviour
             onEnter(behaviorType);
         }
 
+        // A DisableBehavior called during enter leaves the behavior inactive; start nothing then.
+        if (isActive == false)
+        {
+            return;
+        }
+
         // Start the coroutines
         this.updateCoroutine = UpdateCoroutine();
         StartCoroutine(this.updateCoroutine);
