@@ -122,9 +122,10 @@ public class Attacking_Behavior : AIBehavior
 					{
 						object[] colliderObject = new object[ 1 ];
 						colliderObject[ 0 ] = target;
-						// The switch to ThrowAttack happens here, but the rest of this method
-						// still runs afterwards.
+						// The switch to ThrowAttack happens here, and the rest of this method
+						// is skipped.
 						parentStateMachine.SwitchToBehavior( AIBehaviorType.ThrowAttack, true, colliderObject );
+						return;
 					}
 				}
 			}
