@@ -75,6 +75,8 @@ public float damageToEnemies = 40.0f;
     private IEnumerator StartAttack()
     {
         bbActor.jumpAttackStage = BigBuddyActor.JumpAttackStage.ReadyingJump;
+        // A new attack starts on the ground, even when the last one was cut short in the air.
+        bbActor.transform.position = new Vector3(bbActor.transform.position.x, bbActor.transform.position.y, 0);
 
         bbActor.animationController.Play("JumpIntroAction");
         bbActor.animationController.AddToQueue("JumpIntroLoopAction");
@@ -307,6 +309,12 @@ public float damageToEnemies = 40.0f;
         // next attack starts clean.
         GameCamera.instance.AddActionCameraTarget(bbActor.gameObject);
         StopAllCoroutines();
+        bbActor.transform.DOKill();
+        // A landing cut short ends on the ground; a boss still going up stays in the air for the other mode.
+        if (bbActor.jumpAttackStage > BigBuddyActor.JumpAttackStage.HoldingAtTop)
+        {
+            bbActor.transform.position = new Vector3(bbActor.transform.position.x, bbActor.transform.position.y, 0);
+        }
         bbActor.TimesStunned = 0;
         bbActor.jumpAttackStage = BigBuddyActor.JumpAttackStage.None;
         bbActor.SetTargetingColliderActive(true);
