@@ -223,6 +223,10 @@ public class BigBuddyJumpAttackBehavior_Puzzle : State {
 		// Lands one tile height below the shadow position, flipped with orientation.
 		bbActor.transform.DOMove(shadowObj.transform.position + new Vector3(0f, -GameGrid.instance.tileSize.y * mult, 0f), jumpSpeed).
 			SetSpeedBased().SetEase(Ease.Linear).OnComplete(() => {
+				// A slam cut short by Exit still lands, but without the stomp.
+				if (bbActor.jumpAttackStage != BigBuddyActor.JumpAttackStage.FallingDown) {
+					return;
+				}
 				bbActor.animationController.Play();
 				bbActor.animationController.AddToQueue("IdlePuzzle");
 				bbActor.animationController.animator.EnterFrame += HandleStompEnterFrame;
@@ -356,6 +360,8 @@ public class BigBuddyJumpAttackBehavior_Puzzle : State {
 		// Clears every hook so an attack cut short leaves no busy flag, listener or shadow behind.
 		PuzzleModeController.RemoveNonIdleState(this);
 		TurnController.instance.onEnemyTurn -= HandleOnEnemyTurnInAir;
+		bbActor.animationController.animator.EnterFrame -= HandleJumpEnterFrame;
+		bbActor.animationController.animator.EnterFrame -= HandleStompEnterFrame;
 		bbActor.jumpAttackStage = BigBuddyActor.JumpAttackStage.None;
 		bbActor.SetTargetingColliderActive(true);
 		bbActor.SetCounterColliderActive(true);
