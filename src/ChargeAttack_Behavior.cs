@@ -32,6 +32,8 @@ public class ChargeAttack_Behavior : AIBehavior {
 
 	int chargeVo = 1;
 
+	int delayId = 0;										// changes on every exit so a pending Delay from an earlier entry does nothing
+
 	#endregion
 
 	/////////////////////////////// INITIALIZATION ///////////////////////////////
@@ -206,12 +208,14 @@ public class ChargeAttack_Behavior : AIBehavior {
 	/// </summary>
 	IEnumerator Delay()										
 	{
+		int id = delayId;
 		
 		yield return new WaitForSeconds(.1f);
 		
 		yield return new WaitForSeconds(.9f);
 		
-		CancelAttack();
+		if (id == delayId)
+			CancelAttack();
 	}
 	
 	void DealDamageToAllNearbyTargets()						// check ranges and behaviors, then deal damage
@@ -269,5 +273,6 @@ public class ChargeAttack_Behavior : AIBehavior {
 	
 	protected override void ExitBehavior() {
 		elapsedChargeTime = 0;
+		delayId++;
 	}
 }
