@@ -361,7 +361,10 @@ public class Charge_Behavior : AIBehavior {
 		// Reached when no handoff returned; a pending super combo still gets control before the
 		// idle fallback.
 		if (actor.HasStatusEffect(StatusEffectType.SuperComboAttack))
+		{
 			ExitToSuperComboAttack();
+			return;
+		}
 		
 		_ppGirl.animationController.Play("stop_action", true);
 		
