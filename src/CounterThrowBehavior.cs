@@ -246,7 +246,9 @@ public class CounterThrowBehavior : AIBehavior
 		SwipeManager.instance.SwipeOccurred -= HandleSwipeOccurred;
 
 		// Setting this flag here stops Update from slowing time any further after the swipe, and
-		// time is restored to normal right away.
+		// time is restored to normal right away. The timeout restarts from the swipe, so it does
+		// not cut off the attack animation that ends the throw.
+		slowDownTimer = Time.unscaledTime + slowdownDuration;
 		targetTimeScaleReached = true;
 		Time.timeScale = 1.0f;
 		SpeedLines.instance.DeactivateSpeedLines (true);

@@ -88,5 +88,25 @@ namespace Game.Tests
             Assert.True(ScoreCounter.instance.GetScore() >= enemy.scoreReward);
             Assert.Empty(Engine.Exceptions);
         }
+
+        [Fact]
+        public void ASwipeInTheCounterThrowsTheEnemyWithHerWholeUppercutEarlyOrLate()
+        {
+            // Swiped at once, before time has slowed, or with a few frames of the slowed window left:
+            // she holds her throw and plays her uppercut on; the slowdown's end does not cut it off.
+            foreach (string late in new[] { "wait 0", "wait 2.05" })
+            {
+                Play.Script("scene Game Test_OneEnemy", "wait 3.3");
+                EnemyActor enemy = Enemy();
+                StepUntil(() => enemy.CanBeCountered(), 8);
+                TapAt(enemy.transform.position);
+                PPGirl blossom = GameController.instance.ppGirls[0];
+                StepUntil(() => blossom.stateMachine.CurrentBehaviorType == AIBehaviorType.ThrowAttack, 1);
+                Play.More(late, "swipe 4 5 4 2", "wait 0.2");
+                Assert.Equal(AIBehaviorType.ThrowAttack, blossom.stateMachine.CurrentBehaviorType);
+                Assert.Equal("uppercut", blossom.animationController.currentClip.name);
+            }
+            Assert.Empty(Engine.Exceptions);
+        }
     }
 }
