@@ -268,7 +268,8 @@ public class EnemyBlueFreezerActor : EnemyActor {
 		
 		// Returns to idle unless a stun or throw state has already taken over.
 		if (GameModeManager.instance.gameMode == GameMode.Action) {
-			if (stateMachine.CurrentBehaviorType != AIBehaviorType.Dizzy) {
+			if (stateMachine.CurrentBehaviorType != AIBehaviorType.Dizzy
+			 && stateMachine.CurrentBehaviorType != AIBehaviorType.Thrown) {
 				stateMachine.DisableAllBehavior();
 				stateMachine.SwitchToBehavior(AIBehaviorType.Idle, true, true);
 			}
