@@ -214,9 +214,10 @@ public class EnemyTurtleActor : EnemyActor {
                 // to 4.
                 Point randomTarget = new Point( UnityEngine.Random.Range( 0 , GameGrid.instance.initialColumns - 1 ) , UnityEngine.Random.Range( 0 , GameGrid.instance.initialRows - 1 ) );
                
-                // The loop retries only when the tile is occupied and the point is also in both
-                // lists; any other case is accepted.
-                while (GameGrid.instance.GetObjectAtGridPosition(randomTarget) != null && (puzzleMortarTargetPositions.Contains( randomTarget ) && puzzleAllMortarTargetPositions.Contains(randomTarget) )) {
+                // The loop retries while the point is already in this turtle's list. The shared list
+                // is not checked: a turtle that dies or is stunned before firing never takes its
+                // points out of it, so they pile up and could leave no point free.
+                while (puzzleMortarTargetPositions.Contains( randomTarget )) {
                     randomTarget = new Point( UnityEngine.Random.Range( 0 , GameGrid.instance.initialColumns - 1 ) , UnityEngine.Random.Range( 0 , GameGrid.instance.initialRows - 1 ) );
                 }
 
