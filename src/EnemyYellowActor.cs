@@ -444,6 +444,9 @@ public class EnemyYellowActor : EnemyActor
 
         if (tileData != null)
         {
+            checkPoint += directionToTarget;
+            tileData = GameGrid.instance.GetDataAtGridPosition(checkPoint);
+
             while (tileData != null
                 && (tileData.topObject == null || !(tileData.topObject.isStatic || tileData.topObject.tag.Equals("Enemy"))))
             {

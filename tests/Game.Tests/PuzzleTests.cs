@@ -132,6 +132,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheYellowSlidesAlongTheDiagonalTowardTheHeroines()
+        {
+            Play.Script("scene Game Test_Yellow", "orient Portrait", "wait 3");
+            EnemyActor yellow = Enemies().Single();
+
+            // Blossom's dash up ends the turn and the yellow alerts; on the next turn it moves.
+            Play.More("swipe 1 6 1 5", "wait 2");
+            Assert.Equal(PPGirlAIStateNames.ALERT, State(yellow));
+            Play.More("swipe 1 0 1 1", "wait 3");
+
+            // From (2,2) it slides down-left along the diagonal, toward the heroines below, to the edge.
+            Assert.Equal(new Point(0, 4), Cell(yellow));
+            Assert.Equal(new Point(0, 4), Seen(yellow));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
         public void OnlyThreeOfOneColourInALineMatchAndADiagonalMayNotCutACorner()
         {
             // Blossom, with a purple above and an orange to her left, may not dash up-left between
