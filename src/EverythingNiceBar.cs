@@ -212,8 +212,11 @@ public class EverythingNiceBar : MonoBehaviour
 		}
 
 		yield return new WaitForSeconds(3);
+		enAttackIsActive = false;
 		ObjectPool.PoolObject(enAttack);
 		ObjectPool.PoolObject(enAttackBorder);
+		enAttack = null;
+		enAttackBorder = null;
 		// The bar hides itself when the attack is over; a later ShowBar or PlayCollect activates
 		// it again.
 		gameObject.SetActive(false);
