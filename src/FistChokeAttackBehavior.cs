@@ -99,6 +99,7 @@ public class FistChokeAttackBehavior : AIBehavior
 
 		checkedFistDistance = false;
 		checkingFistDistToMojo = true;
+		onlyOneGirlAlive = false;
 		
 		targetActor.GetComponent<PPGirlSelector>().CanBeSelected = false;
 		
@@ -260,7 +261,7 @@ public class FistChokeAttackBehavior : AIBehavior
 		if (checkingFistDistToMojo && actor.GetComponent<PhysicsMove>() != null)
 		{
 			// Closer than 175 units to the body pushes the fist 175 down; the check stops once
-			// that move completes.
+			// that move completes, or at once if the fist is already far enough.
 			if (Vector3.Distance(fistActor.transform.position, fistActor.mojo.transform.position) < 175)
 			{
 				System.Action<bool> endDistCheck = (hitStageCollider) =>
@@ -271,6 +272,10 @@ public class FistChokeAttackBehavior : AIBehavior
 				
 				Vector3 chokeAttackMoveTarget = fistActor.transform.position + new Vector3(0, -175, 0);
 				fistActor.StartMoveTo(chokeAttackMoveTarget, correctionSpeed, endDistCheck, false, true, false, true);
+			}
+			else
+			{
+				checkingFistDistToMojo = false;
 			}
 		}
 

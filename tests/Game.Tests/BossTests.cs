@@ -81,22 +81,22 @@ namespace Game.Tests
             // In Action mode the three fight the mech until it is low enough to fire missiles in
             // Puzzle mode too.
             Play.Script("scene Game Boss_Mojo", "wait 2", "tap 1 6", "wait 0.3", "tap 2 2", "wait 1",
-                "tap 4 6", "wait 0.3", "tap 4 2", "wait 1", "tap 3 5", "wait 17", "swipe 3 7 3 1", "wait 3.25");
+                "tap 4 6", "wait 0.3", "tap 4 2", "wait 1", "tap 3 5", "wait 17", "swipe 3 7 3 1", "wait 3.25", "swipe 3 7 3 1", "wait 3.25");
             MojoMechActor mech = MojoMechActor.Instance;
             Assert.True(mech.health.CurrentHealth <= mech.health.MaxHealth * mech.healthPercentageToAllowMissiles);
 
             // Turned to Portrait: two turns after the fists land the volley leaves a dud below the
-            // top row, which outlasts the laser; Bubbles has flown up her column, diagonally beside it.
-            Play.More("orient Portrait", "wait 22", "swipe 1 6 1 7", "wait 3", "swipe 3 7 3 6", "wait 12");
+            // top row, which outlasts the laser; Blossom has stepped into its column, below it.
+            Play.More("orient Portrait", "wait 22", "swipe 1 6 2 6", "wait 3", "swipe 3 7 3 8", "wait 12");
             float health = mech.health.CurrentHealth;
 
-            // She dashes into the dud and holds it; a swipe up throws it off the grid at the mech,
-            // where it goes off.
-            MojoMissileActor dud = Object.FindObjectsOfType<MojoMissileActor>().Single(m => m.GetComponent<GameGridObject>().gridPosition == new Point(2, 1));
-            Play.More("swipe 3 0 2 1", "wait 1");
+            // She dashes up into the dud and holds it; a swipe up throws it off the grid at the mech,
+            // where it goes off in the top row and sets off the dud beside it there: both hurt the mech.
+            MojoMissileActor dud = Object.FindObjectsOfType<MojoMissileActor>().Single(m => m.GetComponent<GameGridObject>().gridPosition == new Point(3, 2));
+            Play.More("swipe 3 6 3 5", "wait 1");
             Assert.Equal(PPGirlAIStateNames.CAUGHT, dud.puzzleStateMachine.activeStateName);
-            Play.More("swipe 3 1 3 0", "wait 0.5");
-            Assert.Equal(health - dud.damageToMojo, mech.health.CurrentHealth);
+            Play.More("swipe 3 3 3 2", "wait 0.5");
+            Assert.Equal(health - 2 * dud.damageToMojo, mech.health.CurrentHealth);
             Assert.Empty(Engine.Exceptions);
         }
 
@@ -166,7 +166,7 @@ namespace Game.Tests
         public void TheMechsDefeatPaysItsScore()
         {
             Play.Script("scene Game Boss_Mojo", "wait 3", "tap 1 6", "wait 0.3", "tap 2 2", "wait 1",
-                "tap 4 6", "wait 0.3", "tap 4 2", "wait 1", "tap 3 5", "wait 60");
+                "tap 4 6", "wait 0.3", "tap 4 2", "wait 1", "tap 3 5", "wait 60", "swipe 3 7 3 1", "wait 5");
             Assert.True(MojoMechActor.Instance.defeated);
             Assert.Equal(5000, ScoreCounter.instance.GetScore());
         }
