@@ -123,7 +123,7 @@ public class FistIdleBehavior : AIBehavior
 						{
 							Vector3 dirOffset = new Vector3(distTarget * Mathf.Cos(dir * Mathf.Deg2Rad), distTarget * Mathf.Sin(dir*Mathf.Deg2Rad), 0);
 							rightFistMoveTargetPos = fistActor.mojo.RightFist.transform.position + dirOffset;
-							if (GameGrid.instance.IsGridPositionInBounds(GameGrid.instance.grid.WorldToGridPosition(rightFistMoveTargetPos)) && Vector3.Distance(rightFistMoveTargetPos, fistActor.mojo.transform.position) >= 175 && Vector3.Distance(fistActor.mojo.LeftFist.transform.position, fistActor.mojo.RightFist.transform.position) >= distTarget)
+							if (GameGrid.instance.IsGridPositionInBounds(GameGrid.instance.grid.WorldToGridPosition(rightFistMoveTargetPos)) && Vector3.Distance(rightFistMoveTargetPos, fistActor.mojo.transform.position) >= 175 && Mathf.Round(Vector3.Distance(rightFistMoveTargetPos, fistActor.mojo.RightFist.transform.position)) >= distTarget)
 								break;
 						}
 						
@@ -132,6 +132,8 @@ public class FistIdleBehavior : AIBehavior
 							finishedAllMovementChecks = true;
 						}, false, true, false, false, true);
 					}
+					else
+						finishedAllMovementChecks = true;
 					
 					checkingFistDistToOtherFist = false;
 				}
