@@ -58,6 +58,8 @@ public class FlipBonus : MonoBehaviour {
             textMeshes[0].color = Color.white;
             textMeshes[1].color = Color.white;
             transform.localScale = Vector3.one;
+            textMeshes[0].transform.localScale = Vector3.one;
+            textMeshes[1].transform.localScale = Vector3.one;
         });
         DOTween.ToAlpha( () => textMeshes[1].color, x => textMeshes[1].color = x, 0f, time ).SetEase(Ease.OutQuad);
     }
