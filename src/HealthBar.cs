@@ -48,9 +48,8 @@ public class HealthBar : MonoBehaviour {
 
 	protected virtual void UpdateBarFill () {
 		Vector2 dimensions = Vector2.one;
-		// Width is the health ratio times full width. The clamp's upper bound is MaxHealth, not
-		// the full width, so for example max health 50 caps a 100-wide bar at 50.
-		dimensions.x = Mathf.Clamp( targetHealth.CurrentHealth / targetHealth.MaxHealth * maxDimensions.x, 0, targetHealth.MaxHealth );
+		// Width is the health ratio times full width, clamped between zero and the full width.
+		dimensions.x = Mathf.Clamp( targetHealth.CurrentHealth / targetHealth.MaxHealth * maxDimensions.x, 0, maxDimensions.x );
 		dimensions.y = maxDimensions.y;
 		barFill.dimensions = dimensions;
 	}
@@ -150,7 +149,10 @@ public class HealthBar : MonoBehaviour {
 
 	private IEnumerator DelayThenFadeOutBar () {
 		yield return new WaitForSeconds(10f);
-		StartCoroutine(FadeHealthBar(false));
+		IEnumerator fade = FadeHealthBar(false);
+		while (fade.MoveNext()) {
+			yield return fade.Current;
+		}
 	}
 
 	private IEnumerator SortingOrderResetDelay () {
