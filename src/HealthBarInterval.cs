@@ -60,8 +60,8 @@ public class HealthBarInterval : HealthBar {
 	protected override void UpdateBarFill () {
 		Vector2 dimensions = Vector2.one;
         // Full width means healthIntervalMax, even in Action mode. The clamp's upper bound is
-        // healthIntervalMax, not the full width.
-        dimensions.x = Mathf.Clamp(currentHealthInterval / healthIntervalMax * maxDimensions.x, 0, healthIntervalMax);
+        // the full width.
+        dimensions.x = Mathf.Clamp(currentHealthInterval / healthIntervalMax * maxDimensions.x, 0, maxDimensions.x);
 		dimensions.y = maxDimensions.y;
 		barFill.dimensions = dimensions;
 
