@@ -161,7 +161,7 @@ public class HitCollider : MonoBehaviour {
             if(calculatedCritChance > 0 && target.GetComponentInParent<EnemyActor>().enemyType != EnemyType.White && UnityEngine.Random.value <= calculatedCritChance)
             {
                 damage = damage * critDamageMultiplier;
-                StartCoroutine(CreateExclamationEffect(target.GetComponentInParent<EnemyActor>(), hitter.GetComponent<Actor>()));
+                hitter.GetComponent<Actor>().StartCoroutine(CreateExclamationEffect(target.GetComponentInParent<EnemyActor>(), hitter.GetComponent<Actor>()));
             }
 
             if (hitter.GetComponent<PPGirl>() != null)
