@@ -216,9 +216,8 @@ public class LaserProjectile : MonoBehaviour, ISortable
 					if(reactScript != null && reactScript is ReactToDamageElectricBox)
 					{
 						reactScript.React(new DamageInfo(damage, additionalForce, facing, knockbackSpeed, null, DamageType.Laser));
-						// Returns rather than continuing, so hitting an electric box ends this
-						// tick's damage for every remaining collider.
-						return;
+						// Continues to the next collider once the electric box has reacted.
+						continue;
 					}
 					
 					Health healthScript = col.GetComponent<Health>();
@@ -240,8 +239,8 @@ public class LaserProjectile : MonoBehaviour, ISortable
 		
 		Point gridToCheck = gridPuzzle.WorldToGridPosition(transform.position);
 		
-		// Degrees to radians: a beam rotated 90 degrees gives the unit vector (0, 1).
-		Vector2 centerPos = new Vector2(Mathf.Cos((transform.eulerAngles.z / 360) * 2 * Mathf.PI), Mathf.Sin((transform.eulerAngles.z / 360) * 2 * Mathf.PI));
+		// Degrees to radians: a right-facing beam rotated 90 degrees gives the unit vector (0, 1).
+		Vector2 centerPos = new Vector2(Mathf.Cos((transform.eulerAngles.z / 360) * 2 * Mathf.PI), Mathf.Sin((transform.eulerAngles.z / 360) * 2 * Mathf.PI)) * direction;
 		
 		// Grid cell at the beam's tip, using its current width as the length.
 		Point dirPoint = gridPuzzle.WorldToGridPosition(transform.position + (Vector3)centerPos * sprite.dimensions.x);
