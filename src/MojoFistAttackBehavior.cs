@@ -49,15 +49,14 @@ public class MojoFistAttackBehavior : AIBehavior {
 		for(int index = ppgs.Count - 1; index >= 0; index--) {
 			if(ppgs[index].isDead) {
 				ppgs.RemoveAt(index);
-				break;
 			}
 		}
 
 		PPGirl randomPPG1 = ppgs[Random.Range(0, ppgs.Count)];
 		ppgs.Remove(randomPPG1);
 		// The second pick comes from the list with the first hero removed, so the two targets
-		// differ whenever more than one hero is in the list.
-		PPGirl randomPPG2 = ppgs[Random.Range(0, ppgs.Count)];
+		// differ whenever more than one hero is alive; a last hero standing is aimed at by both.
+		PPGirl randomPPG2 = ppgs.Count > 0 ? ppgs[Random.Range(0, ppgs.Count)] : randomPPG1;
 
 		GameObject fistBullseye1 = ObjectPool.GetObjectFromResource("Prefabs/GUI/MojoFistBullseye");
 		GameObject fistBullseye2 = ObjectPool.GetObjectFromResource("Prefabs/GUI/MojoFistBullseye");
