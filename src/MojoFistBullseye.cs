@@ -31,6 +31,7 @@ public class MojoFistBullseye : MonoBehaviour
         // The animator stays off until FlashTarget so it cannot override the sprite alpha set by
         // the tweens.
         animator.enabled = false;
+        isTrackingTarget = false;
         StartCoroutine(DelayedOnEnable());
         GameModeManager.instance.GameModeChanged += HandleGameModeChanged;
     }
