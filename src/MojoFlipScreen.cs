@@ -49,6 +49,8 @@ public class MojoFlipScreen : MonoBehaviour
         // The effect values here are undone in OnDisable; keep both lists in step when adding a
         // setting.
         EnableGlitchEffect();
+        analogTVEffect.enabled = true;
+        tvVigEffect.enabled = true;
 
         analogTVEffect.NoiseIntensity = 0.33f;
         analogTVEffect.ScanlinesIntensity = 2.5f;
