@@ -65,6 +65,16 @@ public class MojoMissileActor : EnemyActor, ISortable
         StopDelayedBehaviorSwitch();
     }
 
+    protected override void OnDisable()
+    {
+        base.OnDisable();
+        // A pooled missile is out of the fight; the mojo setter subscribes it again on reuse.
+        if (_mojo != null)
+        {
+            _mojo.BossFightEnded -= HandleBossFightEnded;
+        }
+    }
+
     IEnumerator StartDelay()
     {
         // Waits one frame so the base setup is finished before entering IDLE.
