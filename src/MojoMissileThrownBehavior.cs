@@ -89,8 +89,12 @@ public class MojoMissileThrownBehavior : ThrownBehavior
 					col.GetComponent<ReactToDamage>().React(mojoDamageInfo);
 					base.actor.stateMachine.SwitchToBehavior(base.exitToBehavior, true);
 				}
-				// This runs for every non-null collider in the circle, whatever it matched.
-				missile.Die(false);
+				// Only a stage wall or the boss ends the missile's flight.
+				if (col.gameObject.layer == LayerMask.NameToLayer("StageCollider") || col.gameObject == missile.mojo.gameObject)
+				{
+					missile.Die(false);
+					return;
+				}
 			}
 		}
 	}
