@@ -82,8 +82,7 @@ public class Moving_Behavior : AIBehavior
 					
 					if(deathDash)
 					{
-						// Cleared per dash, although hits are not recorded in this list when
-						// dealing damage.
+						// Cleared per dash; hits are recorded in this list when dealing damage.
 						previousHits.Clear();
 						
 						moveSpeed = jelloDeathDashMoveSpeed;
@@ -159,14 +158,15 @@ public class Moving_Behavior : AIBehavior
 		//	jelloDeathDash
 		if(!floatMoving && deathDash)
 		{
-			// Applied every frame with no repeat-hit check, so a target inside the radius is
-			// damaged on every frame of the dash.
+			// Checked every frame, but each target inside the radius is damaged only once per
+			// dash.
 			Collider2D[] hitSomeEnemies = Physics2D.OverlapCircleAll(_ppGirl.transform.position, jelloDeathDashDamageRadius, LayerMask.GetMask(new string[] {"Enemy", "Attackable"}));
 
 			for(int i = 0; i < hitSomeEnemies.Length; i++)
 			{
-				if(hitSomeEnemies[i] != null)
+				if(hitSomeEnemies[i] != null && !previousHits.Contains(hitSomeEnemies[i]))
 				{
+					previousHits.Add(hitSomeEnemies[i]);
 					// Prefers ReactToDamage and falls back to Health; an object never receives
 					// both.
 					ReactToDamage reactScript = hitSomeEnemies[i].GetComponent<ReactToDamage>();
