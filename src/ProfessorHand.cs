@@ -28,7 +28,9 @@ public class ProfessorHand : MonoBehaviour {
 		gameObject.transform.localEulerAngles = new Vector3(0f, 0f, 90f);
 		gameObject.GetComponent<tk2dCameraAnchor>().AnchorPoint = tk2dBaseSprite.Anchor.UpperCenter;
 		gameObject.GetComponent<tk2dCameraAnchor>().AnchorOffsetPixels = new Vector2(25f, -188f);
+		StopCoroutine("DelayDeActivate");
 		gameObject.SetActive(true);
+		animator.SetBool("Outro", false);
 		animator.Play("gui_professorhand_point_loop");
 	}
 
@@ -36,7 +38,9 @@ public class ProfessorHand : MonoBehaviour {
 		gameObject.transform.localEulerAngles = new Vector3(0f, 0f, -90f);
 		gameObject.GetComponent<tk2dCameraAnchor>().AnchorPoint = tk2dBaseSprite.Anchor.UpperCenter;
 		gameObject.GetComponent<tk2dCameraAnchor>().AnchorOffsetPixels = new Vector2(-50f, -145f);
+		StopCoroutine("DelayDeActivate");
 		gameObject.SetActive(true);
+		animator.SetBool("Outro", false);
 		animator.Play("gui_professorhand_point_loop");
 	}
 
@@ -44,7 +48,9 @@ public class ProfessorHand : MonoBehaviour {
 		gameObject.transform.localEulerAngles = new Vector3(0f, 0f, -90f);
 		gameObject.GetComponent<tk2dCameraAnchor>().AnchorPoint = tk2dBaseSprite.Anchor.UpperRight;
 		gameObject.GetComponent<tk2dCameraAnchor>().AnchorOffsetPixels = new Vector2(-80f, -160f);
+		StopCoroutine("DelayDeActivate");
 		gameObject.SetActive(true);
+		animator.SetBool("Outro", false);
 		animator.Play("gui_professorhand_point_loop");
 	}
 
@@ -53,7 +59,9 @@ public class ProfessorHand : MonoBehaviour {
 		gameObject.transform.localScale = new Vector3(0.7f, 0.7f, 1f);
 		gameObject.GetComponent<tk2dCameraAnchor>().AnchorPoint = tk2dBaseSprite.Anchor.UpperRight;
 		gameObject.GetComponent<tk2dCameraAnchor>().AnchorOffsetPixels = new Vector2(-60f, -130f);
+		StopCoroutine("DelayDeActivate");
 		gameObject.SetActive(true);
+		animator.SetBool("Outro", false);
 		animator.Play("gui_professorhand_point_loop");
 	}
 
@@ -149,6 +157,7 @@ public class ProfessorHand : MonoBehaviour {
 		gameObject.GetComponent<tk2dCameraAnchor>().AnchorPoint = tk2dBaseSprite.Anchor.LowerRight;
 		gameObject.GetComponent<tk2dCameraAnchor>().AnchorOffsetPixels = new Vector2(-100f, 160f);
 
+		animator.SetBool("Outro", false);
 		animator.Play("gui_professorhand_combotap_loop");
 	}
 }
