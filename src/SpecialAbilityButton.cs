@@ -51,8 +51,11 @@ public class SpecialAbilityButton : MonoBehaviour
         // OnDisable unsubscribe.
         yield return new WaitForEndOfFrame();
 
-        GameModeManager.instance.GameModeChanged += HandleGameModeChanged;
-        registeredGameModeChange = true;
+        if (!registeredGameModeChange)
+        {
+            GameModeManager.instance.GameModeChanged += HandleGameModeChanged;
+            registeredGameModeChange = true;
+        }
 
         HandleGameModeChanged(GameModeManager.instance.gameMode);
     }
