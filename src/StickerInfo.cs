@@ -117,6 +117,7 @@ public class StickerInfo : MonoBehaviour
 
 	public void UpdateWithStickerData(StickerData data)
 	{
+		stickerIcon.gameObject.SetActive(true);
 		stickerIcon.SetSprite(data.iconSprite);
 		if (!string.IsNullOrEmpty(data.stickerNameKey))
 		{
