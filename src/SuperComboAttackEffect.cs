@@ -579,7 +579,7 @@ public class SuperComboAttackEffect : StatusEffect
 
         // A game mode change mid combo finishes the combo; otherwise the effect is swapped for
         // SuperSpeed.
-        if (wasInSuperComboMode)
+        if (inSuperComboMode || wasInSuperComboMode)
         {
             FinishEffect(true);
             RemoveThisEffect();

@@ -233,6 +233,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TurningTheDeviceMidSuperComboInTheMechFightEndsTheComboAndItsSlowMotion()
+        {
+            // The mech leaves the device free to turn once its fists have landed; Blossom's super
+            // speed, carried into Action mode, becomes a super combo.
+            Play.Script("equip Blossom SuperSpeed");
+            SaveUtility.SetInt("GAME_TUTORIAL_BIG_ENEMY_COMPLETE", 1);
+            Play.More("scene Game Boss_Mojo", "orient Portrait", "wait 21");
+            SpecialAbilityButton button = Object.FindObjectsOfType<SpecialAbilityButton>().Single(b => b.specialAbility == SpecialAbilityType.SuperSpeed);
+            TapAt(GameUI.instance.GetComponent<Camera>(), button.transform.position);
+            Play.More("wait 3", "orient LandscapeLeft", "wait 8");
+
+            // Sent at the mech after its entrance, she strikes in slow motion; the mech fight does
+            // not lock the screen, and the device is turned mid-combo.
+            PPGirl blossom = Girl(CharacterName.Blossom);
+            TapAt(Camera.main, MojoMechActor.Instance.transform.position);
+            Play.More("wait 1");
+            Assert.Equal(AIBehaviorType.SuperComboAttack, blossom.stateMachine.CurrentBehaviorType);
+            Assert.Equal(0.1f, Time.timeScale);
+            Play.More("orient Portrait", "wait 1");
+
+            // The flip ends the combo: time runs at full speed again and she can be hurt again.
+            Assert.Equal(GameMode.Puzzle, GameModeManager.instance.gameMode);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(blossom.health.isPermanentInvincible);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
         public void AGiantFusedAgainStartsAtFullHealth()
         {
             // The heroines wear the giants down; back in Puzzle mode they unfuse, and the next flip
