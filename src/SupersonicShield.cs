@@ -65,11 +65,12 @@ public class SupersonicShield : MonoBehaviour {
 		backAnimator.Play("intro");
 		backAnimator.AddToQueue("loop");
 		
-		// The death handler is hooked once; Disable and HandleonDeath remove it.
+		// The death handler is hooked on each activation; Disable and HandleonDeath remove it.
 		if(this.health == null) {
 			this.health = this.GetComponent<Health>();
-			this.health.onDeath += HandleonDeath;
 		}
+		this.health.onDeath -= HandleonDeath;
+		this.health.onDeath += HandleonDeath;
 		
 		health.Revive();
 		StartCountdown();
