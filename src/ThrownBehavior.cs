@@ -186,15 +186,16 @@ public class ThrownBehavior : AIBehavior
                             }
                         }
 
-                        // Kept outside the previouslyHit check, so Big Buddy can be hit again on
-                        // every overlapping frame.
-                        if (collidedActor is BigBuddyActor)
+                        // Uses previouslyHit as well, so Big Buddy is hit only once per thrown overlap.
+                        if (collidedActor is BigBuddyActor && !previouslyHit.Contains(hit))
                         {
                             BigBuddyActor bigBuddy = (BigBuddyActor)collidedActor;
 
                             // Bounce back and stun objects which can hurt Big Buddy
                             if (bigBuddy.stateMachine.CurrentBehaviorType != AIBehaviorType.Attack || bigBuddy.jumpAttackStage <= BigBuddyActor.JumpAttackStage.COROUNDING)
                             {
+                                previouslyHit.Add(hit);
+
                                 // Pop the enemy "towards" the camera, ie attempt to avoid overlap with Big Buddy once the true seperation direction is calculated by the Repulsed state
                                 Vector3 normalizedDirection = (hit.transform.position - actor.transform.position).normalized;
                                 // The y sign flip sends the enemy away in y along the opposite

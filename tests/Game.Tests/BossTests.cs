@@ -190,5 +190,23 @@ namespace Game.Tests
             Play.Script("scene Game Boss_BigBuddy", "wait 3", "tap 2.5 2.5", "wait 2");
             Assert.NotEqual(AIBehaviorType.ThrowAttack, GameController.instance.ppGirls[0].stateMachine.CurrentBehaviorType);
         }
+
+        [Fact]
+        public void AnEnemyThrownIntoBigBuddyHitsItOnlyOnce()
+        {
+            // In Action mode one of the enemies it called in is thrown into it from its left, as a
+            // heroine's counter throws one: it takes one throw's damage and is knocked dizzy.
+            Play.Script("scene Game Boss_BigBuddy", "orient Portrait", "wait 3", "swipe 3 7 3 6", "wait 0.5", "swipe 3 5 3 3", "wait 4",
+                "orient LandscapeLeft", "wait 2");
+            BigBuddyActor bigBuddy = Object.FindObjectOfType<BigBuddyActor>();
+            EnemyActor enemy = SpawnerManager.instance.enemies.Select(e => e.GetComponent<EnemyActor>()).First(e => e != bigBuddy);
+            float health = bigBuddy.health.CurrentHealth;
+            enemy.transform.position = bigBuddy.transform.position + new Vector3(-150f, 0f, 0f);
+            enemy.stateMachine.SwitchToBehavior(AIBehaviorType.Thrown, true, Vector3.right, 400f);
+            Play.More("wait 0.5");
+            Assert.Equal(health - bigBuddy.damageTakenByThrownEnemy, bigBuddy.health.CurrentHealth);
+            Assert.Equal(AIBehaviorType.Dizzy, bigBuddy.stateMachine.CurrentBehaviorType);
+            Assert.Empty(Engine.Exceptions);
+        }
     }
 }
