@@ -47,6 +47,7 @@ public class TurtleFlipBehavior : AIBehavior {
     protected override void ExitBehavior() {
         // Stops the timer and the outro so a state left early does not switch back to Idle later.
         StopAllCoroutines();
+        actor.animationController.timeScale = 1;
     }
 
     protected override void UpdateBehavior() {
