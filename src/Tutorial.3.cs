@@ -103,7 +103,7 @@ public partial class Tutorial : MonoBehaviour
         yield return new WaitForEndOfFrame();
 
         //--reposition the enemy adjacent to the girl--//------
-        enemyActor.transform.position = new Vector3(girlWithTarget.transform.position.x, girlPosition.y + (-girlWithTarget.FacingDirection * 2), enemyActor.transform.position.z);
+        enemyActor.transform.position = new Vector3(girlWithTarget.transform.position.x, GameGrid.instance.grid.GridToWorldPosition(spawnPosition).y, enemyActor.transform.position.z);
 
         // The spawn-phase loop below reads stateMachine, which this reset only runs for enemies
         // with an animation controller.
