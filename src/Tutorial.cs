@@ -472,14 +472,14 @@ public partial class Tutorial : MonoBehaviour
         checkMarkButtercup.SetActive(false);
       }
 
-      // The dash hint is shown on the first frame any girl is in position. On every later frame
-      // the banner is hidden.
+      // The dash hint is shown on the first frame any girl is in position. The banner is hidden
+      // once all three are in position.
       if((blossomInPosition || bubblesInPosition || buttercupInPosition) && !dashMessageShown)
       {
         dashMessageShown = true;
         GameUI.instance.ShowTutorialBannerWithText("you can also swipe unselected girls to dash instantly!");
       }
-      else if(dashMessageShown)
+      else if(dashMessageShown && blossomInPosition && bubblesInPosition && buttercupInPosition)
       {
         GameUI.instance.HideTutorialBanner();
       }
