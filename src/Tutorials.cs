@@ -342,6 +342,7 @@
 				SpawnerManager.instance.KillAllEnemies();
 				blossom.ppGirlController.allowInput = true;
 				blossom.ignoreAutoAttack = false;
+				EnemyAIManager.instance.allowActionModeUpdate = true;
 				yield return new WaitForSeconds(1);
 
 			}
