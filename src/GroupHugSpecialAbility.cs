@@ -30,7 +30,7 @@ public class GroupHugSpecialAbility : AIBehaviorSpecialAbility
 		CooldownDuration = Player.instance.GetAdjustedCooldownTimeForPPGirlAbility(((PPGirl)actor).characterName, SpecialAbilityType.GroupHug);
 		StartCooldown();
 
-		StartCoroutine(DelayExit());
+		StartCoroutine("DelayExit");
 	}
 
 	private IEnumerator DelayExit()
@@ -59,6 +59,9 @@ public class GroupHugSpecialAbility : AIBehaviorSpecialAbility
 	}
 	protected override void ExitBehavior()
 	{
+		StopCoroutine("DelayExit");
+		actor.stateMachine.SetAbleToChangeState(true);
+		actor.animationController.timeScale = 1;
 	}
 	protected override void LateUpdateBehavior()
 	{

@@ -46,6 +46,7 @@ public class UnicornHornSpecialAttack : AIBehaviorSpecialAbility {
 	}
 
 	protected override void ExitBehavior(){
+		StopCoroutine ("DelayStart");
 	}
 
 	protected override void UpdateBehavior(){
