@@ -31,9 +31,9 @@ public class WanderBehavior : AIBehavior {
 
     void StartMove() {
         // Random.Range(-1, 1) on ints gives only -1 or 0, and Mathf.Sign(0) is 1, so each axis is
-        // flipped half of the time. The flip is around the world origin, not the enemy.
-        movePosition = new Vector3(Random.Range(transform.position.x + minWanderRange, transform.position.x + maxWanderRange) * Mathf.Sign(Random.Range(-1, 1)),
-                                   Random.Range(transform.position.y + minWanderRange, transform.position.y + maxWanderRange) * Mathf.Sign(Random.Range(-1, 1)),
+        // flipped half of the time. The flip is around the enemy, not the world origin.
+        movePosition = new Vector3(transform.position.x + Random.Range(minWanderRange, maxWanderRange) * Mathf.Sign(Random.Range(-1, 1)),
+                                   transform.position.y + Random.Range(minWanderRange, maxWanderRange) * Mathf.Sign(Random.Range(-1, 1)),
                                    transform.position.z);
 
         // Keeps the target inside the grid: x from the origin to origin plus width, y from origin
