@@ -52,59 +52,59 @@ namespace GameHost
         {
             int hash = line.IndexOf('#');
             if (hash >= 0) line = line.Substring(0, hash);
-            string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-            if (w.Length == 0) return;
-            output.WriteLine("> " + string.Join(" ", w));
-            switch (w[0])
+            string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) return;
+            output.WriteLine("> " + string.Join(" ", words));
+            switch (words[0])
             {
                 case "scene":
-                    Scenes.Arguments = w;
-                    Engine.LoadScene(w[1]);
+                    Scenes.Arguments = words;
+                    Engine.LoadScene(words[1]);
                     Engine.Step();
                     break;
                 case "wait":
-                    Engine.Run(Num(w[1]));
+                    Engine.Run(Num(words[1]));
                     break;
                 case "orient":
-                    Input.deviceOrientation = (DeviceOrientation)Enum.Parse(typeof(DeviceOrientation), w[1]);
+                    Input.deviceOrientation = (DeviceOrientation)Enum.Parse(typeof(DeviceOrientation), words[1]);
                     Engine.Step();
                     break;
                 case "key":
-                    KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), w[1]);
+                    KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1]);
                     Input.SetKey(key, true);
                     Engine.Step();
                     Input.SetKey(key, false);
                     Engine.Step();
                     break;
                 case "touch":
-                    Pointer.Down(new Vector2(Num(w[1]), Num(w[2])));
+                    Pointer.Down(new Vector2(Num(words[1]), Num(words[2])));
                     break;
                 case "drag":
-                    Pointer.Drag(new Vector2(Num(w[1]), Num(w[2])));
+                    Pointer.Drag(new Vector2(Num(words[1]), Num(words[2])));
                     break;
                 case "release":
                     Pointer.Up();
                     break;
                 case "tap":
-                    Pointer.Tap(Pointer.CellOnScreen(Num(w[1]), Num(w[2])));
+                    Pointer.Tap(Pointer.CellOnScreen(Num(words[1]), Num(words[2])));
                     break;
                 case "hold":
-                    Pointer.Down(Pointer.CellOnScreen(Num(w[1]), Num(w[2])));
-                    Engine.Run(Num(w[3]));
+                    Pointer.Down(Pointer.CellOnScreen(Num(words[1]), Num(words[2])));
+                    Engine.Run(Num(words[3]));
                     Pointer.Up();
                     break;
                 case "swipe":
-                    Pointer.Swipe(Pointer.CellOnScreen(Num(w[1]), Num(w[2])), Pointer.CellOnScreen(Num(w[3]), Num(w[4])));
+                    Pointer.Swipe(Pointer.CellOnScreen(Num(words[1]), Num(words[2])), Pointer.CellOnScreen(Num(words[3]), Num(words[4])));
                     break;
                 case "equip":
-                    string refused = Equip((CharacterName)Enum.Parse(typeof(CharacterName), w[1]), (SpecialAbilityType)Enum.Parse(typeof(SpecialAbilityType), w[2]));
+                    string refused = Equip((CharacterName)Enum.Parse(typeof(CharacterName), words[1]), (SpecialAbilityType)Enum.Parse(typeof(SpecialAbilityType), words[2]));
                     if (refused != null) output.WriteLine("refused: " + refused);
                     break;
                 case "show":
                     Show.Print(output);
                     break;
                 default:
-                    output.WriteLine("unknown command: " + w[0]);
+                    output.WriteLine("unknown command: " + words[0]);
                     break;
             }
         }

@@ -28,8 +28,8 @@ public class Counter_Behavior : AIBehavior
 
 		// The fly animation plays only if the target is at least ten frames of movement away. A
 		// nearer target is reached without it.
-		var moveSpeed = _ppGirl.ppGirlController.moveSpeed * Time.deltaTime*10f;
-		if (Vector3.Distance (_ppGirl.transform.position , targetTransform.position)>=moveSpeed) {
+		var tenFramesDistance = _ppGirl.ppGirlController.moveSpeed * Time.deltaTime*10f;
+		if (Vector3.Distance (_ppGirl.transform.position , targetTransform.position)>=tenFramesDistance) {
 			_ppGirl.animationController.Play("fly_side");
 			Debug.Log("Playing flying animation");
 			isFlying = true;

@@ -188,19 +188,19 @@ public class Crate_State_Thrown : State {
 
 	public override void Update() {
 		// Movement
-		float deltaTime = throwSpeed * Time.deltaTime;
+		float distanceToTravel = throwSpeed * Time.deltaTime;
 
 		if(StatusEffectsManager.AnyCharacterHasEffect(StatusEffectType.SuperSpeed)) {
-			deltaTime = throwSpeed * Time.unscaledDeltaTime;
+			distanceToTravel = throwSpeed * Time.unscaledDeltaTime;
 		}
 
 		// The crate snaps onto the destination once this frame's step would reach it, then plans
 		// the next tile. SuperSpeed uses unscaled time.
-		if(deltaTime >= Vector3.Distance(actor.transform.position, destination)) {
+		if(distanceToTravel >= Vector3.Distance(actor.transform.position, destination)) {
 			actor.transform.position = destination;
 			Move(direction);
 		} else {
-			actor.transform.position += worldDirection * deltaTime;
+			actor.transform.position += worldDirection * distanceToTravel;
 		}
 	}
 

@@ -23,7 +23,7 @@ public class IdleBehaviorBlueEnemy : AIBehavior
 	protected override void EnterBehavior(params object[] parameters)
 	{
 		actor.StopPhysicsMove();
-		Point p = GameGrid.instance.grid.WorldToGridPosition(((Component)actor).transform.position);
+		Point p = GameGrid.instance.grid.WorldToGridPosition(actor.transform.position);
 		// Off-grid when any coordinate lies outside 0..columns-1 or 0..rows-1.
 		if (p.x < 0 || p.x > GameGrid.instance.columns - 1 || p.y < 0 || p.y > GameGrid.instance.rows - 1)
 		{
@@ -60,14 +60,14 @@ public class IdleBehaviorBlueEnemy : AIBehavior
 		}
 		else
 		{
-			bool flag = false;
+			bool afterFreezeAura = false;
 			// Optional first parameter is a bool; true selects the longer
 			// freezeAuraEndedMoveDelay.
 			if (parameters.Length > 0)
 			{
-				flag = (bool)parameters[0];
+				afterFreezeAura = (bool)parameters[0];
 			}
-			float delay = (!flag) ? switchToMoveDelay : freezeAuraEndedMoveDelay;
+			float delay = (!afterFreezeAura) ? switchToMoveDelay : freezeAuraEndedMoveDelay;
 			if (!blueActor.FreezeAura.IsActive)
 			{
 				actor.animationController.Play(idleAnimation);

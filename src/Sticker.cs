@@ -92,7 +92,7 @@ public class Sticker : MonoBehaviour
 	{
 		// Captures whether a real drag happened before the flags reset; a quick tap skips the drop
 		// logic and the return sound.
-		bool flag = pickedUp;
+		bool wasPickedUp = pickedUp;
 		pressed = false;
 		pickedUp = false;
 		StickerScroller.instance.pickupBlocker.enabled = true;
@@ -124,7 +124,7 @@ public class Sticker : MonoBehaviour
 			collider.size = defaultColliderSize;
 			collider.center = new Vector3(collider.center.x, collider.center.y, (0f - collider.size.z) / 2f);
 			scaleTween = base.transform.DOScale(new Vector3(scrollerScale, scrollerScale, scrollerScale), 0.06f);
-			if (flag)
+			if (wasPickedUp)
 			{
 				GFAudioManager.instance.PlayClipFromResources("Audio/Sound/sfx_menus_stickerscreen_returnstickertoinventory", GFAudioManager.SFX_GROUP);
 			}
@@ -143,7 +143,7 @@ public class Sticker : MonoBehaviour
 			{
 				Vector3 vector = base.transform.localPosition;
 				tk2dSprite component = GetComponent<tk2dSprite>();
-				if (flag)
+				if (wasPickedUp)
 				{
 					float z = StickerScreenManager.instance.phoneGroup.transform.position.z;
 					RaycastHit hitInfo;
@@ -156,8 +156,8 @@ public class Sticker : MonoBehaviour
 							// The phone is turned about y, so the hit point's x distance from the
 							// phone center times tan(360 - yaw) gives the depth offset at that
 							// spot; at yaw 340 this is about 0.36 per unit of x.
-							float num = Mathf.Tan(Mathf.PI / 180f * (360f - StickerScreenManager.instance.phoneGroup.transform.localEulerAngles.y)) * (StickerScreenManager.instance.phoneGroup.transform.position.x - hitInfo.point.x);
-							z -= num;
+							float depthOffset = Mathf.Tan(Mathf.Deg2Rad * (360f - StickerScreenManager.instance.phoneGroup.transform.localEulerAngles.y)) * (StickerScreenManager.instance.phoneGroup.transform.position.x - hitInfo.point.x);
+							z -= depthOffset;
 						}
 					}
 					base.transform.localPosition = new Vector3(base.transform.localPosition.x, base.transform.localPosition.y, z);
@@ -176,25 +176,25 @@ public class Sticker : MonoBehaviour
 					// Phone-local screen limits: x from -100 to 100, y from -125 to 148. The
 					// sticker's bounds are clamped inside; one wider than the range ends up
 					// against the right or top edge, since those checks run last.
-					float num2 = -100f;
-					float num3 = 100f;
-					float num4 = 148f;
-					float num5 = -125f;
-					if (vector.x - bounds.size.x / 2f < num2)
+					float minX = -100f;
+					float maxX = 100f;
+					float maxY = 148f;
+					float minY = -125f;
+					if (vector.x - bounds.size.x / 2f < minX)
 					{
-						vector.x = num2 + bounds.size.x / 2f;
+						vector.x = minX + bounds.size.x / 2f;
 					}
-					if (vector.x + bounds.size.x / 2f > num3)
+					if (vector.x + bounds.size.x / 2f > maxX)
 					{
-						vector.x = num3 - bounds.size.x / 2f;
+						vector.x = maxX - bounds.size.x / 2f;
 					}
-					if (vector.y - bounds.size.y / 2f < num5)
+					if (vector.y - bounds.size.y / 2f < minY)
 					{
-						vector.y = num5 + bounds.size.y / 2f;
+						vector.y = minY + bounds.size.y / 2f;
 					}
-					if (vector.y + bounds.size.y / 2f > num4)
+					if (vector.y + bounds.size.y / 2f > maxY)
 					{
-						vector.y = num4 - bounds.size.y / 2f;
+						vector.y = maxY - bounds.size.y / 2f;
 					}
 					vector.z = 0f;
 					moveTween = base.transform.DOLocalMove(vector, 0.15f);

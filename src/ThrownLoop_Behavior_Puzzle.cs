@@ -119,19 +119,19 @@ public class ThrownLoop_Behavior_Puzzle : State
         else if (dataAtGridPosition.topObject == null)
         {
             // Empty tile: the object is placed on it and control returns to the normal thrown
-            // state. The final argument is named hasLoopsRemaining, but it holds true only when
-            // CanLoop reports false. In portal mode with no portal ID it stays false.
+            // state, told to reset the loop count when no loop is left (CanLoop false). In portal
+            // mode with no portal ID it stays false.
             GameGrid.instance.SwapObjects(_gridObject.gridPosition, dataAtGridPosition.gridPosition, false);
-            bool hasLoopsRemaining = false;
+            bool resetLoopCount = false;
             if(GameGrid.instance.loopMode == GameGridLoopMode.Simple)
             {
-                hasLoopsRemaining = !PuzzleModeController.CanLoop();
+                resetLoopCount = !PuzzleModeController.CanLoop();
             }
             else
             {
                 if(portalIDFrom != -1)
                 {
-                    hasLoopsRemaining = !PuzzleModeController.CanLoop(portalIDFrom);
+                    resetLoopCount = !PuzzleModeController.CanLoop(portalIDFrom);
                 }
             }
             ChangeState(PPGirlAIStateNames.THROWN, new object[]
@@ -141,7 +141,7 @@ public class ThrownLoop_Behavior_Puzzle : State
                         0,
                         false,
                         Point.zero,
-                        hasLoopsRemaining
+                        resetLoopCount
             });
         }
         else if (dataAtGridPosition.topObject.tag.Equals("Interactable"))
@@ -152,10 +152,10 @@ public class ThrownLoop_Behavior_Puzzle : State
                 // Bump chains are handled from the far end back to the thrower. Only the last
                 // enemy can catch a living player on the end tile, and each bump is delayed by
                 // bumpDelay times its index, so the far end moves last.
-                int num = bump.enemies.Count - 1;
-                for (int i = num; i >= 0; i--)
+                int lastIndex = bump.enemies.Count - 1;
+                for (int i = lastIndex; i >= 0; i--)
                 {
-                    if (i == num && bump.lastTileObject != null && bump.lastTileObject.tag.Equals("Player") &&
+                    if (i == lastIndex && bump.lastTileObject != null && bump.lastTileObject.tag.Equals("Player") &&
                         !bump.lastTileObject.GetComponent<PPGirl>().isDead)
                     {
                         // attack the last puzzle girl as it is a danger tile
@@ -222,10 +222,10 @@ public class ThrownLoop_Behavior_Puzzle : State
             BumpCheckResult bump = BumpChecker.GetBump(_gridObject, data.topObject, direction);
             if (bump.enemies.Count > 0)
             {
-                int num = bump.enemies.Count - 1;
-                for (int i = num; i >= 0; i--)
+                int lastIndex = bump.enemies.Count - 1;
+                for (int i = lastIndex; i >= 0; i--)
                 {
-                    if (i == num && bump.lastTileObject != null && bump.lastTileObject.tag.Equals("Player") &&
+                    if (i == lastIndex && bump.lastTileObject != null && bump.lastTileObject.tag.Equals("Player") &&
                         !bump.lastTileObject.GetComponent<PPGirl>().isDead)
                     {
                         // attack the last puzzle girl as it is a danger tile
@@ -249,17 +249,17 @@ public class ThrownLoop_Behavior_Puzzle : State
         }
         else if (data.topObject.tag.Equals("Enemy"))
         {
-            EnemyActor component = data.topObject.GetComponent<EnemyActor>();
+            EnemyActor enemy = data.topObject.GetComponent<EnemyActor>();
             // An enemy that is still spawning does not block; the thrower moves onto its tile,
             // taking it off the grid and adding it again instead of swapping.
-            if (component.puzzleStateMachine.activeStateName.Equals(PPGirlAIStateNames.SPAWN))
+            if (enemy.puzzleStateMachine.activeStateName.Equals(PPGirlAIStateNames.SPAWN))
             {
                 destination = GameGrid.instance.grid.GridToWorldPosition(data.gridPosition) + new Vector3(_gridObject.positionOffset.x * GameGrid.instance.offsetMultiplier.x, _gridObject.positionOffset.y * GameGrid.instance.offsetMultiplier.y);
                 worldDirection = (destination - _actor.transform.position).normalized;
                 _gridObject.RemoveFromGrid();
                 GameGrid.instance.AddToGrid(_gridObject, data.gridPosition, false, false);
             }
-            else if (!GameSettings.instance.bumpBeforeMatch && component.colorType.Equals(_actor.colorType) && MatchChecker.IsMatch(_gridObject))
+            else if (!GameSettings.instance.bumpBeforeMatch && enemy.colorType.Equals(_actor.colorType) && MatchChecker.IsMatch(_gridObject))
             {
                 _actor.animationController.Play("Idle");
                 CameraShake.instance.SetPositionIntensity(7f, 7f, 0);
@@ -277,10 +277,10 @@ public class ThrownLoop_Behavior_Puzzle : State
                     BumpCheckResult bump = BumpChecker.GetBump(_gridObject, data.topObject, direction);
                     if (bump.enemies.Count > 0)
                     {
-                        int num = bump.enemies.Count - 1;
-                        for (int i = num; i >= 0; i--)
+                        int lastIndex = bump.enemies.Count - 1;
+                        for (int i = lastIndex; i >= 0; i--)
                         {
-                            if (i == num && bump.lastTileObject != null && bump.lastTileObject.tag.Equals("Player") &&
+                            if (i == lastIndex && bump.lastTileObject != null && bump.lastTileObject.tag.Equals("Player") &&
                                 !bump.lastTileObject.GetComponent<PPGirl>().isDead && !bump.enemies[i].isDead)
                             {
                                 // attack the last puzzle girl as it is a danger tile
@@ -326,16 +326,16 @@ public class ThrownLoop_Behavior_Puzzle : State
             worldDirection = (destination - _actor.transform.position).normalized;
             GameGrid.instance.SwapObjects(_gridObject.gridPosition, data.gridPosition, false);
             // do the thrown state
-            bool hasLoopsRemaining = false;
+            bool resetLoopCount = false;
             if(GameGrid.instance.loopMode == GameGridLoopMode.Simple)
             {
-                hasLoopsRemaining = !PuzzleModeController.CanLoop();
+                resetLoopCount = !PuzzleModeController.CanLoop();
             }
             else
             {
                 if(portalIDFrom != -1)
                 {
-                    hasLoopsRemaining = !PuzzleModeController.CanLoop(portalIDFrom);
+                    resetLoopCount = !PuzzleModeController.CanLoop(portalIDFrom);
                 }
             }
             ChangeState(PPGirlAIStateNames.THROWN, new object[]
@@ -345,7 +345,7 @@ public class ThrownLoop_Behavior_Puzzle : State
 				0,
 				false,
 				Point.zero,
-                hasLoopsRemaining
+                resetLoopCount
 			});
         }
         else if (data.topObject.tag.Equals("TileEffector"))
@@ -355,22 +355,22 @@ public class ThrownLoop_Behavior_Puzzle : State
             worldDirection = (destination - _actor.transform.position).normalized;
             _gridObject.RemoveFromGrid();
             GameGrid.instance.AddToGrid(_gridObject, data.gridPosition, false, false);
-            TileEffector component = data.topObject.GetComponent<TileEffector>();
-            if (component != null)
+            TileEffector tileEffector = data.topObject.GetComponent<TileEffector>();
+            if (tileEffector != null)
             {
-                component.AffectActor(_actor);
+                tileEffector.AffectActor(_actor);
             }
             // do the thrown state
-            bool hasLoopsRemaining = false;
+            bool resetLoopCount = false;
             if(GameGrid.instance.loopMode == GameGridLoopMode.Simple)
             {
-                hasLoopsRemaining = !PuzzleModeController.CanLoop();
+                resetLoopCount = !PuzzleModeController.CanLoop();
             }
             else
             {
                 if(portalIDFrom != -1)
                 {
-                    hasLoopsRemaining = !PuzzleModeController.CanLoop(portalIDFrom);
+                    resetLoopCount = !PuzzleModeController.CanLoop(portalIDFrom);
                 }
             }
             ChangeState(PPGirlAIStateNames.THROWN, new object[]
@@ -380,7 +380,7 @@ public class ThrownLoop_Behavior_Puzzle : State
 				0,
 				false,
 				Point.zero,
-                hasLoopsRemaining
+                resetLoopCount
 			});
         }
         else if (data.topObject.transform.parent != null && data.topObject.transform.parent.tag.Equals("Enemy"))
@@ -408,21 +408,21 @@ public class ThrownLoop_Behavior_Puzzle : State
     {
         // SuperSpeed on any character makes the speed ignore time scale, so thrown movement keeps
         // full speed when the game is slowed.
-        float num = throwSpeed * Time.deltaTime;
+        float distanceToTravel = throwSpeed * Time.deltaTime;
         if(StatusEffectsManager.AnyCharacterHasEffect(StatusEffectType.SuperSpeed))
         {
-            num = throwSpeed * Time.unscaledDeltaTime;
+            distanceToTravel = throwSpeed * Time.unscaledDeltaTime;
         }
         // If this frame's step would reach or pass the destination, snap to it and pick the next
         // tile; this prevents overshooting at high speed or large delta.
-        if (num >= Vector3.Distance(_actor.transform.position, destination))
+        if (distanceToTravel >= Vector3.Distance(_actor.transform.position, destination))
         {
             _actor.transform.position = destination;
             Move(direction);
         }
         else
         {
-            _actor.transform.position += worldDirection * num;
+            _actor.transform.position += worldDirection * distanceToTravel;
         }
     }
 

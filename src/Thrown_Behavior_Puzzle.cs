@@ -103,20 +103,20 @@ public class Thrown_Behavior_Puzzle : State
             {
                 GFAudioManager.instance.PlayClipFromResources("Audio/Sound/sfx_npc_bump", GFAudioManager.SFX_GROUP, string.Empty, 1f);
                 bounceCount++;
-                Point v = _gridObject.gridPosition + direction;
-                bool flag3 = false;
-                bool flag4 = false;
-                if (v.x < 0 || v.x >= GameController.instance.gameGrid.columns)
+                Point nextCell = _gridObject.gridPosition + direction;
+                bool outsideColumns = false;
+                bool outsideRows = false;
+                if (nextCell.x < 0 || nextCell.x >= GameController.instance.gameGrid.columns)
                 {
-                    flag3 = true;
+                    outsideColumns = true;
                 }
-                if (v.y < 0 || v.y >= GameController.instance.gameGrid.rows)
+                if (nextCell.y < 0 || nextCell.y >= GameController.instance.gameGrid.rows)
                 {
-                    flag4 = true;
+                    outsideRows = true;
                 }
                 // Going out on both axes means a corner, and a corner stops the throw instead of
                 // bouncing back.
-                if (flag3 && flag4)
+                if (outsideColumns && outsideRows)
                 {
                     CheckSurroundingTilesToMagnetize();
                     PlayImpact(direction, true);
@@ -131,7 +131,7 @@ public class Thrown_Behavior_Puzzle : State
                     }
                     return;
                 }
-                else if (flag3)
+                else if (outsideColumns)
                 {
                     direction.x = -direction.x;
                 }
@@ -212,10 +212,10 @@ public class Thrown_Behavior_Puzzle : State
 			BumpCheckResult bump = BumpChecker.GetBump(_gridObject, dataAtGridPosition.topObject, direction);
 			if (bump.enemies.Count > 0)
 			{
-				int num = bump.enemies.Count - 1;
-				for (int i = num; i >= 0; i--)
+				int lastIndex = bump.enemies.Count - 1;
+				for (int i = lastIndex; i >= 0; i--)
 				{
-					if (i == num && bump.lastTileObject != null && bump.lastTileObject.tag.Equals("Player") &&
+					if (i == lastIndex && bump.lastTileObject != null && bump.lastTileObject.tag.Equals("Player") &&
                         !bump.lastTileObject.GetComponent<PPGirl>().isDead)
 					{
 						// attack the last puzzle girl as it is a danger tile
@@ -271,15 +271,15 @@ public class Thrown_Behavior_Puzzle : State
 		}
 		else if (dataAtGridPosition.topObject.tag.Equals("Enemy"))
 		{
-			EnemyActor component = dataAtGridPosition.topObject.GetComponent<EnemyActor>();
-            if (component.puzzleStateMachine.activeStateName.Equals(PPGirlAIStateNames.SPAWN))
+			EnemyActor enemy = dataAtGridPosition.topObject.GetComponent<EnemyActor>();
+            if (enemy.puzzleStateMachine.activeStateName.Equals(PPGirlAIStateNames.SPAWN))
 			{
 				destination = _gridObject.gameGrid.grid.GridToWorldPosition(dataAtGridPosition.gridPosition) + new Vector3(_gridObject.positionOffset.x * _gridObject.gameGrid.offsetMultiplier.x, _gridObject.positionOffset.y * _gridObject.gameGrid.offsetMultiplier.y);
 				worldDirection = (destination - _actor.transform.position).normalized;
 				_gridObject.RemoveFromGrid();
 				GameGrid.instance.AddToGrid(_gridObject, dataAtGridPosition.gridPosition, false, false);
 			}
-			else if (!GameSettings.instance.bumpBeforeMatch && component.colorType.Equals(_actor.colorType)
+			else if (!GameSettings.instance.bumpBeforeMatch && enemy.colorType.Equals(_actor.colorType)
                 && MatchChecker.IsMatch(_gridObject))
             {
                 if (!_actor.HasStatusEffect(StatusEffectType.TurtleFlip))
@@ -304,10 +304,10 @@ public class Thrown_Behavior_Puzzle : State
 				BumpCheckResult bump2 = BumpChecker.GetBump(_gridObject, dataAtGridPosition.topObject, direction);
 				if (bump2.enemies.Count > 0)
 				{
-					int num2 = bump2.enemies.Count - 1;
-					for (int j = num2; j >= 0; j--)
+					int lastIndex = bump2.enemies.Count - 1;
+					for (int j = lastIndex; j >= 0; j--)
 					{
-						if (j == num2 && bump2.lastTileObject != null && bump2.lastTileObject.tag.Equals("Player") &&
+						if (j == lastIndex && bump2.lastTileObject != null && bump2.lastTileObject.tag.Equals("Player") &&
                             !bump2.lastTileObject.GetComponent<PPGirl>().isDead)
 						{
 							// attack the last puzzle girl as it is a danger tile
@@ -352,11 +352,11 @@ public class Thrown_Behavior_Puzzle : State
 			{
                 // A static EnemyBlackActor is told to attack back toward the thrower. The
                 // direction is thrower minus target, so it points from the target to the thrower.
-                if (component is EnemyBlackActor)
+                if (enemy is EnemyBlackActor)
                 {
                     Debug.Log("Static Object was a spikey");
                     Point impactDirection = _gridObject.gridPosition - dataAtGridPosition.topObject.gridPosition;
-                    component.puzzleStateMachine.ChangeState(PPGirlAIStateNames.ATTACKING, new object[]
+                    enemy.puzzleStateMachine.ChangeState(PPGirlAIStateNames.ATTACKING, new object[]
                     {
                         impactDirection
                     });
@@ -385,31 +385,31 @@ public class Thrown_Behavior_Puzzle : State
         else if (dataAtGridPosition.topObject.tag.Equals("TileEffector"))
 		{
 			bool changeState = true;
-			TileEffector component2 = dataAtGridPosition.topObject.GetComponent<TileEffector>();
+			TileEffector tileEffector = dataAtGridPosition.topObject.GetComponent<TileEffector>();
             // A jello tile redirects the slide: the next Move uses its direction. Active spikes
             // kill the thrower, and so does an electric tile that is not on cooldown; in those
             // cases the thrower is not placed on the tile. AffectActor still runs in every case.
-            if (component2 is JelloBounceTile)
+            if (tileEffector is JelloBounceTile)
             {
-                this.direction = ((JelloBounceTile)component2).MoveDirection;
+                this.direction = ((JelloBounceTile)tileEffector).MoveDirection;
             }
-            else if (component2 is SpikeTile)
+            else if (tileEffector is SpikeTile)
 			{
-				if (((SpikeTile)component2).SpikesActive)
+				if (((SpikeTile)tileEffector).SpikesActive)
 				{
 					changeState = false;
 					_actor.Die(true);
 				}
 			}
-            else if (component2 is ElectricTile)
+            else if (tileEffector is ElectricTile)
             {
-                if (((ElectricTile)component2).boxParent.IsOnCooldown == false)
+                if (((ElectricTile)tileEffector).boxParent.IsOnCooldown == false)
                 {
                     changeState = false;
                     _actor.Die(true);
                 }
             }
-			component2.AffectActor(_actor);
+			tileEffector.AffectActor(_actor);
 			if (changeState)
 			{
 				destination = _gridObject.gameGrid.grid.GridToWorldPosition(dataAtGridPosition.gridPosition) + new Vector3(_gridObject.positionOffset.x * _gridObject.gameGrid.offsetMultiplier.x, _gridObject.positionOffset.y * _gridObject.gameGrid.offsetMultiplier.y);
@@ -444,8 +444,8 @@ public class Thrown_Behavior_Puzzle : State
             destination = _gridObject.gameGrid.grid.GridToWorldPosition(forceGridPos);
             worldDirection = (destination - _actor.transform.position).normalized;
             Point gridPosition = _gridObject.gameGrid.grid.WorldToGridPosition(_actor.transform.position);
-            float num = throwSpeed * Time.deltaTime;
-            if (num >= Vector3.Distance(_actor.transform.position, destination) || gridPosition.Equals(forceGridPos))
+            float distanceToTravel = throwSpeed * Time.deltaTime;
+            if (distanceToTravel >= Vector3.Distance(_actor.transform.position, destination) || gridPosition.Equals(forceGridPos))
             {
                 _actor.transform.position = destination;
                 _actor.transform.position += new Vector3(_gridObject.positionOffset.x * GameGrid.instance.offsetMultiplier.x, _gridObject.positionOffset.y * GameGrid.instance.offsetMultiplier.y);
@@ -459,24 +459,24 @@ public class Thrown_Behavior_Puzzle : State
                 // Casting the normalized vector to int truncates, so only an exact axis component
                 // of 1 or -1 survives; most diagonals become (0,0).
                 direction = new Point((int)v.x, (int)v.y);
-                _actor.transform.position += worldDirection * num;
+                _actor.transform.position += worldDirection * distanceToTravel;
             }
         }
         else
         {
-            float num = throwSpeed * Time.deltaTime;
+            float distanceToTravel = throwSpeed * Time.deltaTime;
             if(StatusEffectsManager.AnyCharacterHasEffect(StatusEffectType.SuperSpeed))
             {
-                num = throwSpeed * Time.unscaledDeltaTime;
+                distanceToTravel = throwSpeed * Time.unscaledDeltaTime;
             }
-            if (num >= Vector3.Distance(_actor.transform.position, destination))
+            if (distanceToTravel >= Vector3.Distance(_actor.transform.position, destination))
             {
                 _actor.transform.position = destination;
                 Move(direction, false);
             }
             else
             {
-                _actor.transform.position += worldDirection * num;
+                _actor.transform.position += worldDirection * distanceToTravel;
             }
         }
     }
@@ -495,7 +495,7 @@ public class Thrown_Behavior_Puzzle : State
     /// </summary>
     private void PlayImpact(Vector2 direction, bool canShake)
     {
-        Vector3 vector = new Vector3();
+        Vector3 shakeIntensity = new Vector3();
         string impactAnimationName = string.Empty;
         if (direction.y == 0f)
         {
@@ -507,12 +507,12 @@ public class Thrown_Behavior_Puzzle : State
             {
                 impactAnimationName = ((!_actor.animationController.isFlipped) ? "ImpactBack" : "ImpactFront");
             }
-            vector.x = 14f;
+            shakeIntensity.x = 14f;
         }
         else if (direction.x == 0f)
         {
             impactAnimationName = ((direction.y > 0f) ? "ImpactDown" : "ImpactUp");
-            vector.y = 14f;
+            shakeIntensity.y = 14f;
         }
         else
         {
@@ -530,11 +530,11 @@ public class Thrown_Behavior_Puzzle : State
                 }
                 if (dataAtGridPosition == null)
                 {
-                    float xy = vector.y = (vector.x = 14f);
+                    shakeIntensity.x = shakeIntensity.y = 14f;
                 }
                 else
                 {
-                    float xy = vector.y = (vector.x = 7f);
+                    shakeIntensity.x = shakeIntensity.y = 7f;
                 }
             }
             else
@@ -551,17 +551,17 @@ public class Thrown_Behavior_Puzzle : State
                 }
                 if (dataAtGridPosition == null)
                 {
-                    float xy = vector.y = (vector.x = 14f);
+                    shakeIntensity.x = shakeIntensity.y = 14f;
                 }
                 else
                 {
-                    float xy = vector.y = (vector.x = 7f);
+                    shakeIntensity.x = shakeIntensity.y = 7f;
                 }
             }
         }
         if(canShake)
         {
-            CameraShake.instance.SetPositionIntensity(vector);
+            CameraShake.instance.SetPositionIntensity(shakeIntensity);
         }
 
         // don't update animations during turn flip
