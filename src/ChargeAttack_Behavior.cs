@@ -158,7 +158,7 @@ public class ChargeAttack_Behavior : AIBehavior {
 		
 		DealDamageToAllNearbyTargets();
 		
-		GameObject g = Instantiate( auraPrefab ) as GameObject;
+		GameObject g = Instantiate( auraPrefab );
 		g.transform.parent = gameObject.transform.parent;
 		g.transform.localPosition = Vector3.zero;
 		g.transform.localRotation = Quaternion.Euler( new Vector3( 325, 0, 0 ) );

@@ -207,8 +207,8 @@ public class Charge_Behavior : AIBehavior {
 		//so that the push backs work - WITHOUT this first frame the pushback events will try to run into a null reference issue...
 		yield return new WaitForEndOfFrame();							// wait one frame to make sure all Distributed force perisits in fixed update (Physics2D.IgnoreLayerCollision causes one cycle to be skipped)
 		
-		if( ((Component)base.transform.parent).gameObject.GetComponent<PhysicsMove>() == null )
-			((Component)base.transform.parent).gameObject.AddComponent<PhysicsMove>();
+		if( transform.parent.gameObject.GetComponent<PhysicsMove>() == null )
+			transform.parent.gameObject.AddComponent<PhysicsMove>();
 
 #region Pathfinding
 		bool usePathing = false;
@@ -232,7 +232,7 @@ public class Charge_Behavior : AIBehavior {
 		}
 #endregion
 
-		((Component)base.transform.parent).gameObject.GetComponent<PhysicsMove>().MoveToPosition(targetPosition, _ppGirl.ppGirlController.moveSpeed, callback, usePathing, makeTrigger, false, useAcceleration, false);
+		transform.parent.gameObject.GetComponent<PhysicsMove>().MoveToPosition(targetPosition, _ppGirl.ppGirlController.moveSpeed, callback, usePathing, makeTrigger, false, useAcceleration, false);
 		
 		_ppGirl.CreateTempCircleColliderAtPos( targetPosition );
 	}

@@ -46,7 +46,7 @@ public class Crate_State_Break : State
 
         GameObject brokenCrate = UnityEngine.Object.Instantiate(this.actor.brokenCrateObj, 
                                                                 this.actor.transform.position, 
-                                                                this.actor.transform.rotation) as GameObject;
+                                                                this.actor.transform.rotation);
 	    // Debris keeps the crate's y and z rotation, but x is forced to 270 however the crate was
 	    // turned.
 	    brokenCrate.transform.rotation = Quaternion.Euler(new Vector3(270, this.actor.transform.eulerAngles.y, this.actor.transform.eulerAngles.z));

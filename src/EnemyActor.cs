@@ -589,7 +589,7 @@ public abstract class EnemyActor : Actor
 			return;
 		}
 
-		GameObject shieldObj = Instantiate(matchShieldPrefab) as GameObject;
+		GameObject shieldObj = Instantiate(matchShieldPrefab);
 		shieldObj.transform.parent = transform;
 		shieldObj.transform.localPosition = Vector3.zero;
 		matchShield = shieldObj.GetComponent<MatchShield>();

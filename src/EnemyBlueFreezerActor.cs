@@ -59,7 +59,7 @@ public class EnemyBlueFreezerActor : EnemyActor {
 		
 		// The prefab reference is replaced by its instance; Start must run only once or a second
 		// aura would be spawned from the instance.
-		freezeAuraObj = Instantiate(freezeAuraObj, transform.position, Quaternion.Euler(Vector3.zero)) as GameObject;
+		freezeAuraObj = Instantiate(freezeAuraObj, transform.position, Quaternion.Euler(Vector3.zero));
 		freezeAuraObj.SetActive(false);
 		// Parented after instantiation so the aura follows the enemy and is destroyed with it.
 		freezeAuraObj.transform.parent = transform;

@@ -67,7 +67,7 @@ public class EverythingNice : Collectible, ISortable
 			}
 			
 			// If the actor is not null, and the actor is the ppGirl...
-			if(actor != null && actor == (Actor)ppGirl)
+			if(actor != null && actor == ppGirl)
 			{
 				pickupPPGirl = ppGirl;
 				

@@ -36,7 +36,7 @@ public class FrozenEffect : StatusEffect
 		// The ice block draws her frozen, so her own sprite is hidden meanwhile.
 		actor.animationController.gameObject.SetActive(false);
 
-		GameObject iceObj = Instantiate(frozenPPGPrefab, actor.transform.position, Quaternion.identity) as GameObject;
+		GameObject iceObj = Instantiate(frozenPPGPrefab, actor.transform.position, Quaternion.identity);
 		iceObj.transform.parent = actor.transform;
 		iceBlock = iceObj.GetComponent<FrozenPPGActor>();
 		iceBlock.SetTargetPPG(ppGirl);

@@ -128,7 +128,7 @@ public class GameGrid : MonoBehaviour
                     continue;
                 }
 
-                GameObject tileObject = (GameObject)Instantiate(tilePrefab, _grid.GridToWorldPosition(point), Quaternion.identity);
+                GameObject tileObject = Instantiate(tilePrefab, _grid.GridToWorldPosition(point), Quaternion.identity);
                 tileObject.name = "Tile " + x + "," + y;
                 tileObject.transform.parent = transform;
                 GameGridTile tile = tileObject.GetComponent<GameGridTile>();

@@ -21,7 +21,7 @@ public class IdleBehaviorGreenEnemy : AIBehavior
 		actor.StopPhysicsMove();
 		// Clears any earlier timer so an off-grid entry cannot fire a stale ChargeAttack.
 		moveTimer = null;
-		Point p = GameGrid.instance.grid.WorldToGridPosition(((Component)actor).transform.position);
+		Point p = GameGrid.instance.grid.WorldToGridPosition(actor.transform.position);
 		if (p.x < 0 || p.x > GameGrid.instance.columns - 1 || p.y < 0 || p.y > GameGrid.instance.rows - 1)
 		{
 			// When both coordinates are out of range, neither branch runs and the target remains

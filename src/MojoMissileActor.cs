@@ -122,7 +122,7 @@ public class MojoMissileActor : EnemyActor, ISortable
         {
             if (mojo != null)
             {
-                mojo.health.TakeDamage(new DamageInfo((float)damageToMojo, null, DamageType.MojoFistThrown));
+                mojo.health.TakeDamage(new DamageInfo(damageToMojo, null, DamageType.MojoFistThrown));
             }
         }
     }

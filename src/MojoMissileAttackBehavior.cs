@@ -85,7 +85,7 @@ public class MojoMissileAttackBehavior : AIBehavior {
 
 			// Launches are staggered 0.05s apart: with 8 missiles, 0.05s, 0.10s, up to 0.40s.
 			missile.GetComponent<MojoMissile>().InitializeProjectile(targetPosition, projectileInfo, isDudMissile, 0.05f * (i+1), mojo);
-			missile.GetComponent<MojoMissileActor>().mojo = (MojoMechActor) mojo;
+			missile.GetComponent<MojoMissileActor>().mojo = mojo;
 		}
 
 		//Recover bullseys

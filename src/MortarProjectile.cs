@@ -122,7 +122,7 @@ public class MortarProjectile : MonoBehaviour, ISortable
 
 				// Action mode damages every Player or Attackable collider within damageRadius; other
 				// modes hit only the object on the target tile.
-				if ((int)GameModeManager.instance.gameMode == ((int)GameMode.Action))
+				if (GameModeManager.instance.gameMode == GameMode.Action)
 				{
 						DebugExtension.DebugCircle(transform.position, Vector3.back, Color.cyan, damageRadius, 1f, true);
 						Collider2D[] results = Physics2D.OverlapCircleAll(transform.position,damageRadius,LayerMask.GetMask("Player", "Attackable"));

@@ -60,7 +60,7 @@ public class ObjectPool : MonoBehaviour
                 Debug.LogError("ObjectPool: no prefab at Resources/" + path);
                 return null;
             }
-            obj = (GameObject)Instantiate(prefab, position, prefab.transform.rotation);
+            obj = Instantiate(prefab, position, prefab.transform.rotation);
             obj.name = prefab.name;
             resourcePaths[obj] = path;
         }

@@ -225,7 +225,7 @@ public class PresentBalloons : MonoBehaviour {
 	/// It is not parented and is not destroyed here.
 	/// </summary>
 	void CreateBalloonPopAtPosition(Vector3 position) {
-		GameObject balloonPopFX = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/GUI/balloon_pop_prefab") as GameObject);
+		GameObject balloonPopFX = GameObject.Instantiate(Resources.Load("Prefabs/GUI/balloon_pop_prefab") as GameObject);
 		balloonPopFX.transform.position = position + new Vector3(0f, 75f, 0f);
 	}
 
@@ -362,7 +362,7 @@ public class PresentBalloons : MonoBehaviour {
 			newStickerText.transform.DOLocalMove(newStickerPosition, 0.3f, false).SetEase(Ease.OutSine);
 
 			//add thank you note
-			GameObject thankYouNote = GameObject.Instantiate(Resources.Load("Prefabs/GUI/ThankYouNote") as GameObject) as GameObject;
+			GameObject thankYouNote = GameObject.Instantiate(Resources.Load("Prefabs/GUI/ThankYouNote") as GameObject);
 
 			// The note is parented to the sticker sprite and rises from 700 below to local
 			// (0,0,-9). The sprite's renderer is then hidden so only the note shows.

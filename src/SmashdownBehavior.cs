@@ -130,7 +130,7 @@ public class SmashdownBehavior : AIBehavior {
 		CameraShake.instance.SetPositionIntensity (shakeStrength, shakeDecay, Vector3.zero);
 
 		// Particle
-		GameObject auraObj = Instantiate (auraPrefab) as GameObject;
+		GameObject auraObj = Instantiate (auraPrefab);
 		auraObj.transform.parent = this.gameObject.transform.parent;
 		auraObj.transform.position = target.transform.position;
 		auraObj.transform.localRotation = Quaternion.Euler (new Vector3 (325, 0, 0));

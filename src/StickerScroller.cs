@@ -58,7 +58,7 @@ public class StickerScroller : MonoBehaviour
 		{
 			StickerData data = DataManager.instance.stickerDatabase.GetSticker(dataObjs[i].uid);
 
-			GameObject stickerObj = Instantiate(stickerPrefab) as GameObject;
+			GameObject stickerObj = Instantiate(stickerPrefab);
 			stickerObj.name = "Sticker_" + dataObjs[i].collectedUID;
 
 			tk2dSprite sprite = stickerObj.GetComponent<tk2dSprite>();

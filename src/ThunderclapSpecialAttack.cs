@@ -139,9 +139,7 @@ public class ThunderclapSpecialAttack : StateSpecialAbility
                             }
                             else if (nextEnemy is MojoFist)
                             {
-                                ReactToDamage react = nextEnemy.GetComponent<ReactToDamage>();
-
-                                react.GetComponent<ReactToDamage>().React(new DamageInfo(((MojoFist)nextEnemy).damageTakenByMatchBeams));
+                                nextEnemy.GetComponent<ReactToDamage>().React(new DamageInfo(((MojoFist)nextEnemy).damageTakenByMatchBeams));
                             }
                         }
                     }
@@ -201,9 +199,7 @@ public class ThunderclapSpecialAttack : StateSpecialAbility
                     // the top, where the mech is hit on these two stages.
                     if (nextPoint.y < 1 && nextPoint.x >= 0 && nextPoint.x <= GameGrid.instance.columns - 1 && MojoMechActor.Instance != null)
                     {
-                        ReactToDamage react = MojoMechActor.Instance.GetComponent<ReactToDamage>();
-
-                        react.GetComponent<ReactToDamage>().React(new DamageInfo(MojoMechActor.Instance.damageTakenByMatchBeams));
+                        MojoMechActor.Instance.GetComponent<ReactToDamage>().React(new DamageInfo(MojoMechActor.Instance.damageTakenByMatchBeams));
                     }
                 }
             }

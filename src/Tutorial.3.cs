@@ -247,7 +247,7 @@ public partial class Tutorial : MonoBehaviour
         counteredEnemyPoint = GameGrid.instance.grid.WorldToGridPosition(enemyObject.transform.position);
         otherEnemyPoint = GameGrid.instance.grid.WorldToGridPosition(originalEnemy.position);
 
-        GameObject checkmarkEnemy1 = Instantiate(Resources.Load("Prefabs/GUI/checkmark") as GameObject) as GameObject;
+        GameObject checkmarkEnemy1 = Instantiate(Resources.Load("Prefabs/GUI/checkmark") as GameObject);
         checkmarkEnemy1.transform.parent = enemyObject.transform;
         checkmarkEnemy1.transform.localPosition = new Vector3(0, 100, 10);
         checkmarkEnemy1.transform.localScale = new Vector3(1, 1, 1);
