@@ -374,7 +374,7 @@ namespace GameHost
             ChapterSelectController controller = screen.AddComponent<ChapterSelectController>();
             controller.buttonEnableInterval = 0.15f;
             controller.chapterButtons = new ChapterButton[4];
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < controller.chapterButtons.Length; i++)
             {
                 ChapterButton button = controller.chapterButtons[i] = Child<ChapterButton>("ChapterButton" + (i + 1), screen.transform);
                 button.transform.localPosition = new Vector3(-360 + 240 * i, 0, 0);
@@ -454,7 +454,7 @@ namespace GameHost
             upgrade.ppGirlBtnColliders = new Collider[3];
             upgrade.ppGirlTapArrows = new GameObject[3];
             string[] girls = { "Blossom", "Bubbles", "Buttercup" };
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < girls.Length; i++)
             {
                 tk2dUIItem girl = Button(girls[i] + "Button", upgrade.transform, new Vector3(-420, 250 - 100 * i, 0), new Vector2(120, 80), upgrade.gameObject, "OnClick" + girls[i]);
                 upgrade.ppGirlBtnColliders[i] = girl.GetComponent<Collider>();

@@ -28,7 +28,7 @@ public class FistIdleBehavior : AIBehavior
 		actor.animationController.Play("IdleAction" + fistActor.HandName, true);
 
 		// Fight chapter 0 uses smashDelay; every other chapter uses smashDelayChap3.
-		float timeBetweenSmashAttacks = (int)fistActor.mojo.fightChapter == 0 ? smashDelay : smashDelayChap3;
+		float timeBetweenSmashAttacks = fistActor.mojo.fightChapter == MojoMechActor.FightChapter.Chapter1 ? smashDelay : smashDelayChap3;
 		
 		// A retracting fist starts no smash timer.
 		if (!fistActor.IsRetracting)

@@ -21,7 +21,7 @@ public class MojoMissileThrownBehavior : ThrownBehavior
 		Vector3 rotationAxis = new Vector3(base.throwDirection.y, base.throwDirection.x, base.throwDirection.z);
 		rotationAxis.y *= ((ScreenOrientationManager.instance.curOrientation == DeviceOrientation.LandscapeLeft) ? 1 : (-1));
 		rotationAxis.x *= -1f;
-		float angle = Mathf.Atan2(rotationAxis.y, rotationAxis.x) * 57.29578f;
+		float angle = Mathf.Atan2(rotationAxis.y, rotationAxis.x) * Mathf.Rad2Deg;
 		base.actor.ResetAnimationControllerRotation();
 		base.actor.animationController.Play("Idle");
 	}

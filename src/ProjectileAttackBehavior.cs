@@ -240,7 +240,7 @@ public class ProjectileAttackBehavior : AIBehavior
 		this.actor.animationController.animator.EnterFrame -= AttackAlertOnEnterFrame;
 		this.actor.animationController.Play("Idle");
 
-		if((int)GameModeManager.instance.gameMode == 0)
+		if(GameModeManager.instance.gameMode == GameMode.Action)
 		{
 			this.actor.gameObject.GetComponent<Rigidbody2D>().isKinematic = false;
 		}

@@ -167,7 +167,7 @@ public class SuperSpeedEffect : StatusEffect
         PPGirlSelector.SetSelectorLocked(true);
 
         //lock orientation for pro stages
-        if (MojoMechActor.Instance == null && ((int)SpawnerManager.stageID >= 3 || (int)SpawnerManager.stageID == 0))
+        if (MojoMechActor.Instance == null && (SpawnerManager.stageID >= Stage.ID_01_01 || SpawnerManager.stageID == Stage.None))
         {
             ScreenOrientationManager.instance.lockOrientation = true;
         }
@@ -360,9 +360,7 @@ public class SuperSpeedEffect : StatusEffect
             spawnBonusObj.transform.localScale = Vector3.zero;
 
             spawnBonusObj.transform.DOScale(Vector3.one, 0.25f).SetEase(Ease.OutBack);
-            var tmp = spawnBonusObj.GetComponentsInChildren<TMPro.TextMeshPro>();
-            
-            foreach( var t in tmp)
+            foreach( var t in spawnBonusObj.GetComponentsInChildren<TMPro.TextMeshPro>())
                 t.fontSize = 600.0f;
             
             int score = 0;
@@ -501,7 +499,7 @@ public class SuperSpeedEffect : StatusEffect
         CameraShake.instance.UseUnscaledTime = false;
         PPGirlSelector.SetSelectorLocked(false);
 
-        if (MojoMechActor.Instance == null && ((int)SpawnerManager.stageID >= 3 || (int)SpawnerManager.stageID == 0))
+        if (MojoMechActor.Instance == null && (SpawnerManager.stageID >= Stage.ID_01_01 || SpawnerManager.stageID == Stage.None))
         {
             ScreenOrientationManager.instance.lockOrientation = false;
         }
