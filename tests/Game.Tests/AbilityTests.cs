@@ -1,4 +1,4 @@
-// J10 and J11: the heroines' special abilities, fired from their HUD buttons in Action and Puzzle mode.
+// The heroines' special abilities, fired from their HUD buttons in Action and Puzzle mode.
 using System.Globalization;
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// J4 and J5: in Action mode each kind of enemy fights the heroines its own way, and enemies of one
+// In Action mode each kind of enemy fights the heroines its own way, and enemies of one
 // colour fuse into a giant that attacks and can be knocked dizzy.
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,4 @@
-// J16 and J17, the screens outside the stages: the sticker screen, the title with its age gate, the chapter select.
+// The screens outside the stages: the sticker screen, the title with its age gate, the chapter select.
 using System.Globalization;
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// J19, the pause menu and the game-over buttons, tapped where README.md says they are drawn in landscape.
+// The pause menu and the game-over buttons, tapped where README.md says they are drawn in landscape.
 using System.Linq;
 using UnityEngine;
 using Xunit;
