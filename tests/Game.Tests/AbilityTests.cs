@@ -37,13 +37,13 @@ namespace Game.Tests
             return SpawnerManager.instance.enemies.Select(e => e.GetComponent<EnemyActor>()).ToArray();
         }
 
-        static SpecialAbilityButton Button(SpecialAbilityType ability)
+        internal static SpecialAbilityButton Button(SpecialAbilityType ability)
         {
             return Object.FindObjectsOfType<SpecialAbilityButton>().Single(b => b.specialAbility == ability);
         }
 
         /// <summary>Touches the button where the HUD camera draws it, and lifts.</summary>
-        static void Tap(SpecialAbilityType ability)
+        internal static void Tap(SpecialAbilityType ability)
         {
             Vector3 p = GameUI.instance.GetComponent<Camera>().WorldToScreenPoint(Button(ability).transform.position);
             Play.More("touch " + p.x.ToString(CultureInfo.InvariantCulture) + " " + p.y.ToString(CultureInfo.InvariantCulture), "release");

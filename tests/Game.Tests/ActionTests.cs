@@ -12,7 +12,7 @@ namespace Game.Tests
         }
 
         /// <summary>Touches the screen where the world point is drawn now, and lifts.</summary>
-        static void TapAt(Vector3 world)
+        internal static void TapAt(Vector3 world)
         {
             Vector3 p = Camera.main.WorldToScreenPoint(world);
             Play.More(string.Format(CultureInfo.InvariantCulture, "touch {0} {1}", p.x, p.y), "release");

@@ -1,7 +1,6 @@
 // In Action mode each kind of enemy fights the heroines its own way, and enemies of one
 // colour fuse into a giant that attacks and can be knocked dizzy.
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -35,13 +34,6 @@ namespace Game.Tests
         {
             for (int i = 0; i < seconds * 30 && !done(); i++) Engine.Step();
             return done();
-        }
-
-        /// <summary>Touches the screen where a camera draws the point, and lifts.</summary>
-        static void TapAt(Camera camera, Vector3 world)
-        {
-            Vector3 p = camera.WorldToScreenPoint(world);
-            Play.More(string.Format(CultureInfo.InvariantCulture, "touch {0} {1}", p.x, p.y), "release");
         }
 
         [Fact]
@@ -99,8 +91,7 @@ namespace Game.Tests
             EnemyActor[] small = Enemies();
 
             // Her super speed, carried into Action mode, becomes a super combo.
-            SpecialAbilityButton button = Object.FindObjectsOfType<SpecialAbilityButton>().Single(b => b.specialAbility == SpecialAbilityType.SuperSpeed);
-            TapAt(GameUI.instance.GetComponent<Camera>(), button.transform.position);
+            AbilityTests.Tap(SpecialAbilityType.SuperSpeed);
             Play.More("wait 3", "orient LandscapeLeft", "wait 1.5");
             PPGirl blossom = Girl(CharacterName.Blossom);
             Assert.True(blossom.HasStatusEffect(StatusEffectType.SuperComboAttack));
@@ -117,7 +108,7 @@ namespace Game.Tests
             Assert.True(StepUntil(() => GameController.instance.ppGirls.Any(g => g.health.CurrentHealth < g.health.MaxHealth), 4));
 
             // Sent at the giant, Blossom's super combo leaves it dizzy.
-            TapAt(Camera.main, purple.transform.position);
+            ActionTests.TapAt(purple.transform.position);
             Assert.True(StepUntil(() => purple.stateMachine.CurrentBehavior is DizzyGiantBehavior, 3));
 
             // Back in Puzzle mode, once her combo is over, the giants unfuse into six small enemies.
@@ -146,9 +137,9 @@ namespace Game.Tests
             Assert.True(StepUntil(() => Time.timeScale == 0f, 15));
             Play.More("wait 1.2");
             Vector3 hand = Object.FindObjectOfType<ArrowPointer>().transform.position;
-            TapAt(Camera.main, hand);
+            ActionTests.TapAt(hand);
             Play.More("wait 0.1");
-            TapAt(Camera.main, hand);
+            ActionTests.TapAt(hand);
             Play.More("wait 1");
             Assert.Equal(1f, Time.timeScale);
             Assert.True(PPGirlController.allowSwipeMovement);
@@ -215,8 +206,7 @@ namespace Game.Tests
             Play.Script("equip Blossom SuperSpeed");
             SaveUtility.SetInt("GAME_TUTORIAL_BIG_ENEMY_COMPLETE", 1);
             Play.More("scene Game Test_Fusion", "wait 2.5", "orient Portrait", "wait 2");
-            SpecialAbilityButton button = Object.FindObjectsOfType<SpecialAbilityButton>().Single(b => b.specialAbility == SpecialAbilityType.SuperSpeed);
-            TapAt(GameUI.instance.GetComponent<Camera>(), button.transform.position);
+            AbilityTests.Tap(SpecialAbilityType.SuperSpeed);
             Play.More("wait 3", "orient LandscapeLeft", "wait 1.5");
 
             // Blossom's super combo sent at the orange giant, and tapped on, hurts it; then it
@@ -225,7 +215,7 @@ namespace Game.Tests
             bool hurt = false;
             for (int i = 0; i < 16; i++)
             {
-                TapAt(Camera.main, orange.transform.position);
+                ActionTests.TapAt(orange.transform.position);
                 for (int f = 0; f < 10; f++, Engine.Step()) hurt |= orange.stateMachine.CurrentBehaviorType == AIBehaviorType.Hurt;
             }
             Assert.True(hurt);
@@ -240,14 +230,13 @@ namespace Game.Tests
             Play.Script("equip Blossom SuperSpeed");
             SaveUtility.SetInt("GAME_TUTORIAL_BIG_ENEMY_COMPLETE", 1);
             Play.More("scene Game Boss_Mojo", "orient Portrait", "wait 21");
-            SpecialAbilityButton button = Object.FindObjectsOfType<SpecialAbilityButton>().Single(b => b.specialAbility == SpecialAbilityType.SuperSpeed);
-            TapAt(GameUI.instance.GetComponent<Camera>(), button.transform.position);
+            AbilityTests.Tap(SpecialAbilityType.SuperSpeed);
             Play.More("wait 3", "orient LandscapeLeft", "wait 8");
 
             // Sent at the mech after its entrance, she strikes in slow motion; the mech fight does
             // not lock the screen, and the device is turned mid-combo.
             PPGirl blossom = Girl(CharacterName.Blossom);
-            TapAt(Camera.main, MojoMechActor.Instance.transform.position);
+            ActionTests.TapAt(MojoMechActor.Instance.transform.position);
             Play.More("wait 1");
             Assert.Equal(AIBehaviorType.SuperComboAttack, blossom.stateMachine.CurrentBehaviorType);
             Assert.Equal(0.1f, Time.timeScale);

@@ -246,13 +246,16 @@ namespace Game.Tests
         [Fact]
         public void ThePowersLessonBegunInLandscapeAndEndedInPortraitLeavesTheEnemiesFightingInLandscape()
         {
-            // Stage 1-4 in landscape: Blossom fires her laser eyes (touch 791 64), then the banner asks for the flip.
+            // Stage 1-4 in landscape: Blossom fires her laser eyes, then the banner asks for the flip.
             Play.Script("scene Game Stage_1-3 ID_01_04", "wait 3", "tap 3 3", "wait 1", "tap 3 3", "wait 1", "tap 3 3", "wait 1",
-                "tap 1 6", "wait 1", "touch 791 64", "release", "wait 5", "tap 3 3", "wait 1");
+                "tap 1 6", "wait 1");
+            AbilityTests.Tap(SpecialAbilityType.LaserEyes);
+            Play.More("wait 5", "tap 3 3", "wait 1");
             Assert.Equal("FLIP_DEVICE_MODE_CHANGE", Banner);
 
-            // In portrait Buttercup's thunderclap (touch 555 72) ends the lesson; the puzzle's enemies wait their turn.
-            Play.More("orient Portrait", "wait 2", "tap 3 3", "wait 1", "tap 3 3", "wait 1", "tap 4 6", "wait 1", "touch 555 72", "release");
+            // In portrait Buttercup's thunderclap ends the lesson; the puzzle's enemies wait their turn.
+            Play.More("orient Portrait", "wait 2", "tap 3 3", "wait 1", "tap 3 3", "wait 1", "tap 4 6", "wait 1");
+            AbilityTests.Tap(SpecialAbilityType.Thunderclap);
             bool chosen = false, fought = false;
             for (int i = 0; i < 300; i++, Engine.Step()) chosen |= SpawnerManager.instance.enemies.Any(e => e.GetComponent<EnemyActor>().IsChosenToAct);
             Assert.False(chosen);
