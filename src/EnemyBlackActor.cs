@@ -86,9 +86,6 @@ public class EnemyBlackActor : EnemyActor {
 			}
 		}
 
-		// A hit cancels any pending mode transition so it does not override the hurt behavior
-		// started below.
-		StopCoroutine("DelayedGameModeChanged");
 		CancelChosenToAct();
 
 		// Hurt is only entered once total damage passes damageToCancelRun; smaller hits still drop
@@ -96,6 +93,8 @@ public class EnemyBlackActor : EnemyActor {
 		if (stateMachine.CurrentBehaviorType != AIBehaviorType.Dizzy 
 		 && stateMachine.CurrentBehaviorType != AIBehaviorType.Thrown
 		 && tooMuchDamageTaken && !CanBeCountered()) {
+			// The hurt behavior cancels any pending mode transition so it is not overridden.
+			StopCoroutine("DelayedGameModeChanged");
 			StopPhysicsMove();
 			stateMachine.SwitchToBehavior(AIBehaviorType.Hurt, true, damageInfo);
 		}

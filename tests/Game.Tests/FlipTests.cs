@@ -64,6 +64,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ABlackEnemyHitLightlyWhileTurningBackToActionModeTakesUpItsBehaviours()
+        {
+            // Blossom fights the black; a blow of hers lands during its transition back to Action mode.
+            Play.Script("scene Game Test_Enemies", "wait 3.5", "orient Portrait", "wait 3", "orient LandscapeLeft");
+            EnemyActor black = SpawnerManager.instance.enemies.Select(e => e.GetComponent<EnemyActor>()).Single(e => e.enemyType == EnemyType.Black);
+            float health = black.health.CurrentHealth;
+            Play.More("wait 1.5");
+            Assert.True(black.health.CurrentHealth < health);
+            Assert.NotNull(black.stateMachine.CurrentActiveBehavior);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
         public void AFlipWhileTheOrientationIsLockedChangesNothingUntilTheLockIsLifted()
         {
             Play.Script("scene Game Test_Flip", "wait 3.5");
