@@ -315,10 +315,8 @@ public class StickerScreenManager : MonoBehaviour {
                     stickerObj.transform.localPosition = dataObj.position;
                     stickerObj.transform.localScale = Vector3.one;
                     stickerObj.GetComponent<Sticker>().SetupOnPhoneCollider();
-                    // Setup passes true so the count limits and the "already has an ability"
-                    // checks are skipped and saved placements are never rejected. The space check
-                    // still runs, and a sticker that no longer fits is left positioned but not
-                    // added to the list.
+                    // Setup passes true so the space and count limits and the "already has an
+                    // ability" checks are skipped and saved placements are never rejected.
                     StickerAddedToPhone(stickerObj.GetComponent<Sticker>().data, true);
                     tk2dSprite sprite = stickerObj.GetComponent<tk2dSprite>();
                     // Wider sprites get a lower sorting order so smaller stickers draw on top.
@@ -438,9 +436,10 @@ public class StickerScreenManager : MonoBehaviour {
     public bool StickerAddedToPhone(StickerData data, bool isSetup = false) {
 
         // check if ppgirl has space open for this sticker
-        if (!PPGirlHasSpaceOpenForSticker(data)) {
+        // During setup the sticker is already counted in the list, and saved placements fit.
+        if (!isSetup && !PPGirlHasSpaceOpenForSticker(data)) {
 
-            if (!isSetup) { ShowMessageWithText("STICKER_MSG1"); }
+            ShowMessageWithText("STICKER_MSG1");
             return false;
         }
 

@@ -108,6 +108,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HerPhoneFilledPastHalfOpensAgainWithEachStickerShownOnHerStatBar()
+        {
+            // A heart, a pow, a perk, two spice recharges and the laser eyes fill 80 of the phone's 100.
+            OpenBlossomsPhoneWith(15, 17, 16, 14, 14, 1);
+            foreach (StickerDataObj collected in Player.instance.data.collectedStickers.ToArray()) DragToPhone(collected);
+            Play.More("scene StickerScreen", "wait 2");
+            Tap(UpgradeScreenManager.instance.ppGirlBtnColliders[0].transform);
+            Play.More("wait 0.5");
+            Assert.True(StickerScreenManager.instance.statBar.spiceAbilityButton.activeSelf);
+            Assert.Equal("SPACE_OPEN20%", StickerScreenManager.instance.spaceOpenTMP.text);
+        }
+
+        [Fact]
         public void AgeGateOpensTheScreenOnTheRightAnswerAndPlayLeadsThroughAChapterToItsStage()
         {
             Play.Script("scene Title", "wait 0.5");
