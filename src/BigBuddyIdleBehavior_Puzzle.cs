@@ -1,20 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-[System.Serializable]
-public class BigBuddyIdlePuzzleData : StateData {
-
-	/// <summary>
-	/// Number of enemy turns the boss idles before it picks an attack.
-	/// </summary>
-	public int attackTurnCooldown = 4;
-	/// <summary>
-	/// Pairs of health fraction and enemy count; the lowest fraction still above current health
-	/// sets the count.
-	/// </summary>
-	public List<BigBuddyActor.ChargeAttackThresholdData> spawnAttackEnemyThreshold;
-}
-
 public class BigBuddyIdleBehavior_Puzzle : State {
 
 	private BigBuddyIdlePuzzleData idleData;
@@ -39,8 +25,8 @@ public class BigBuddyIdleBehavior_Puzzle : State {
 	private void HandleOnEnemyTurn() {
 		turnCounter++;
 		// Stays true on every later turn until the state changes, so an attack is chosen each turn
-		// once the cooldown is reached.
-		if (turnCounter >= idleData.attackTurnCooldown) {
+		// once the cooldown is reached; a cooldown of 0 never attacks.
+		if (idleData.attackTurnCooldown > 0 && turnCounter >= idleData.attackTurnCooldown) {
 			// Default enemy count when no threshold applies; 2 sits above any health fraction, so
 			// the first match is always taken.
 			int turnThreshold = 3;
@@ -73,7 +59,8 @@ public class BigBuddyIdleBehavior_Puzzle : State {
 	}
 	
 	/// <summary>
-	/// Runs every frame, so with one enemy or none the next enemy turn always triggers an attack.
+	/// Runs every frame, so with one enemy or none the next enemy turn triggers an attack, unless
+	/// a cooldown of 0 turns attacks off.
 	/// </summary>
 	public override void Update() {
 		// force attack next turn if only 1 enemy left

@@ -88,9 +88,11 @@ public class FistMalfunctionBehavior : AIBehavior
 	{
 		TimerManager.StopTimer(finishTimer, false);
 		fistActor.CountDamageToMalfunction = true;
+		actor.health.isInvincible = false;
 		
 		if (tapEffect != null)
 			ObjectPool.PoolObject(tapEffect);
+		tapEffect = null;
 		
 		fistActor.StopRedGlow();
 	}

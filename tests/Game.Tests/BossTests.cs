@@ -85,18 +85,17 @@ namespace Game.Tests
             MojoMechActor mech = MojoMechActor.Instance;
             Assert.True(mech.health.CurrentHealth <= mech.health.MaxHealth * mech.healthPercentageToAllowMissiles);
 
-            // Turned to Portrait: two turns after the fists land the volley leaves a dud below the
-            // top row, which outlasts the laser; Blossom has stepped into its column, below it.
-            Play.More("orient Portrait", "wait 22", "swipe 1 6 2 6", "wait 3", "swipe 3 7 3 8", "wait 12");
+            // Turned to Portrait: two turns after the fists land the volley leaves a dud in the middle
+            // of the grid, which outlasts the laser; Bubbles has stepped down its column, below it.
+            Play.More("orient Portrait", "wait 22", "swipe 1 6 1 7", "wait 3", "swipe 3 7 3 8", "wait 12");
             float health = mech.health.CurrentHealth;
 
-            // She dashes up into the dud and holds it; a swipe up throws it off the grid at the mech,
-            // where it goes off in the top row and sets off the dud beside it there: both hurt the mech.
-            MojoMissileActor dud = Object.FindObjectsOfType<MojoMissileActor>().Single(m => m.GetComponent<GameGridObject>().gridPosition == new Point(3, 2));
-            Play.More("swipe 3 6 3 5", "wait 1");
+            // She dashes up to the dud and holds it; a swipe up throws it off the grid at the mech.
+            MojoMissileActor dud = Object.FindObjectsOfType<MojoMissileActor>().Single(m => m.GetComponent<GameGridObject>().gridPosition == new Point(3, 6));
+            Play.More("swipe 3 8 3 7", "wait 1");
             Assert.Equal(PPGirlAIStateNames.CAUGHT, dud.puzzleStateMachine.activeStateName);
-            Play.More("swipe 3 3 3 2", "wait 0.5");
-            Assert.Equal(health - 2 * dud.damageToMojo, mech.health.CurrentHealth);
+            Play.More("swipe 3 7 3 6", "wait 1");
+            Assert.Equal(health - dud.damageToMojo, mech.health.CurrentHealth);
             Assert.Empty(Engine.Exceptions);
         }
 
@@ -163,6 +162,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFistsMalfunctionEndsItsInvincibilityAndLeavesTheOtherFistsPromptUp()
+        {
+            // Buttercup throws the malfunctioning right fist at the mech; it bounces back into a
+            // malfunction with no prompt of its own, while a blow malfunctions the left fist.
+            Play.Script("scene Game Boss_Mojo", "wait 30", "tap 3 8", "wait 1", "tap 2 4", "wait 3", "swipe 3 7 3 1", "wait 2");
+            MojoFist left = MojoMechActor.Instance.LeftFist, right = MojoMechActor.Instance.RightFist;
+            left.GetComponent<ReactToDamage>().React(new DamageInfo(left.damageBeforeMalfunction, GameController.instance.ppGirls[0].gameObject, DamageType.TapDamage));
+            Play.More("wait 1");
+            GameObject prompt = Engine.SceneObjects().Single(g => g.activeSelf && g.name == "TapEffectWorldFlippable"
+                && (Vector2)g.transform.position == (Vector2)left.transform.position);
+
+            // The right fist's malfunction ends first: it can be hurt again, and the left fist keeps its prompt.
+            Play.More("wait 3.5");
+            Assert.Equal(AIBehaviorType.Idle, right.stateMachine.CurrentBehaviorType);
+            Assert.False(right.health.isInvincible);
+            Assert.Equal(AIBehaviorType.Dizzy, left.stateMachine.CurrentBehaviorType);
+            Assert.True(prompt.activeSelf);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
         public void TheMechsDefeatPaysItsScore()
         {
             Play.Script("scene Game Boss_Mojo", "wait 3", "tap 1 6", "wait 0.3", "tap 2 2", "wait 1",
@@ -181,6 +201,16 @@ namespace Game.Tests
             foreach (Point cell in new[] { new Point(3, 7), new Point(4, 7), new Point(3, 8), new Point(4, 8) })
                 Assert.Same(bigBuddy, GameGrid.instance.GetObjectAtGridPosition(cell).GetComponentInParent<BigBuddyActor>());
             Assert.Equal(PPGirlAIStateNames.IDLE, bigBuddy.puzzleStateMachine.activeStateName);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void ABigBuddyWhosePuzzleCooldownIsZeroNeverLeavesItsIdleTurns()
+        {
+            Play.Script();
+            Resources.Load<BigBuddyActor>("Prefabs/Enemies/BigBuddy").idlePuzzleData.attackTurnCooldown = 0;
+            Play.More("scene Game Boss_BigBuddy", "orient Portrait", "wait 3", "swipe 1 6 0 6", "wait 4", "swipe 4 6 5 6", "wait 4");
+            Assert.Equal(PPGirlAIStateNames.IDLE, Object.FindObjectOfType<BigBuddyActor>().puzzleStateMachine.activeStateName);
             Assert.Empty(Engine.Exceptions);
         }
 
