@@ -19,7 +19,7 @@ namespace Game.Tests
             return SpawnerManager.instance.enemies.Select(e => e.GetComponent<EnemyActor>()).ToArray();
         }
 
-        static EnemyActor Enemy(EnemyType type)
+        internal static EnemyActor Enemy(EnemyType type)
         {
             return Enemies().Single(e => e.enemyType == type);
         }

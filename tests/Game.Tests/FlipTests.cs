@@ -68,7 +68,7 @@ namespace Game.Tests
         {
             // Blossom fights the black; a blow of hers lands during its transition back to Action mode.
             Play.Script("scene Game Test_Enemies", "wait 3.5", "orient Portrait", "wait 3", "orient LandscapeLeft");
-            EnemyActor black = SpawnerManager.instance.enemies.Select(e => e.GetComponent<EnemyActor>()).Single(e => e.enemyType == EnemyType.Black);
+            EnemyActor black = EnemyTests.Enemy(EnemyType.Black);
             float health = black.health.CurrentHealth;
             Play.More("wait 1.5");
             Assert.True(black.health.CurrentHealth < health);

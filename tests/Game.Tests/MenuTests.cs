@@ -22,6 +22,12 @@ namespace Game.Tests
         {
             Play.Script();
             foreach (int uid in uids) Player.instance.CollectSticker(DataManager.instance.stickerDatabase.GetSticker(uid));
+            OpenBlossomsPhone();
+        }
+
+        /// <summary>Opens the sticker screen on Blossom's phone.</summary>
+        static void OpenBlossomsPhone()
+        {
             Play.More("scene StickerScreen", "wait 2");
             Tap(UpgradeScreenManager.instance.ppGirlBtnColliders[0].transform);
             Play.More("wait 0.5");
@@ -113,9 +119,7 @@ namespace Game.Tests
             // A heart, a pow, a perk, two spice recharges and the laser eyes fill 80 of the phone's 100.
             OpenBlossomsPhoneWith(15, 17, 16, 14, 14, 1);
             foreach (StickerDataObj collected in Player.instance.data.collectedStickers.ToArray()) DragToPhone(collected);
-            Play.More("scene StickerScreen", "wait 2");
-            Tap(UpgradeScreenManager.instance.ppGirlBtnColliders[0].transform);
-            Play.More("wait 0.5");
+            OpenBlossomsPhone();
             Assert.True(StickerScreenManager.instance.statBar.spiceAbilityButton.activeSelf);
             Assert.Equal("SPACE_OPEN20%", StickerScreenManager.instance.spaceOpenTMP.text);
         }
